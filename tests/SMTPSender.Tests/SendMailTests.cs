@@ -41,7 +41,7 @@ namespace SMTPSender.Tests
         }
 
         [Fact]
-        public void SendMail_DeliversSubjectBodyAndAttachment()
+        public async Task SendMail_DeliversSubjectBodyAndAttachment()
         {
             var listener = new TcpListener(IPAddress.Loopback, 0);
             listener.Start();
@@ -53,8 +53,8 @@ namespace SMTPSender.Tests
                 Task<string> receiving = ReceiveOne(listener);
                 new SMTPSender().SendMail("127.0.0.1", port, 0, 10000, "sender@example.org", "secret",
                     "receiver@example.org", "Match report", "Final score 3:2", attachment);
-                Assert.True(receiving.Wait(10000));
-                string mail = receiving.Result;
+                Assert.Same(receiving, await Task.WhenAny(receiving, Task.Delay(10000)));
+                string mail = await receiving;
                 Assert.Contains("RCPT TO:<receiver@example.org>", mail);
                 Assert.Contains("Subject: Match report", mail);
                 Assert.Contains("Final score 3:2", mail);
