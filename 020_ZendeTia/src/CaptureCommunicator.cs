@@ -305,13 +305,13 @@ namespace ZendeTia
 
             if (_msConnecton != null)
             {
-                System.Runtime.InteropServices.Marshal.ReleaseComObject(_msConnecton);
+                if (System.Runtime.InteropServices.Marshal.IsComObject(_msConnecton)) System.Runtime.InteropServices.Marshal.ReleaseComObject(_msConnecton);
                 _msConnecton = null;
             }
 
             if (_msQueue != null)
             {
-                System.Runtime.InteropServices.Marshal.ReleaseComObject(_msQueue);
+                if (System.Runtime.InteropServices.Marshal.IsComObject(_msQueue)) System.Runtime.InteropServices.Marshal.ReleaseComObject(_msQueue);
                 _msQueue = null;
             }
 
@@ -702,7 +702,7 @@ namespace ZendeTia
 
             if (!CreateNewQueue(_captureInfo.QueueName))
             {
-                System.Runtime.InteropServices.Marshal.ReleaseComObject(_msConnecton);
+                if (System.Runtime.InteropServices.Marshal.IsComObject(_msConnecton)) System.Runtime.InteropServices.Marshal.ReleaseComObject(_msConnecton);
                 _msConnecton = null;
                 string err = String.Format(StringResources.Err_Queue_CreationFail, _captureInfo.QueueName);
                 ErrorStateStr = err;

@@ -65,7 +65,8 @@ namespace ZendeTia
 
             // Changing the extension to "" leaves a trailing dot, which the next line removes,
             // giving the executable's path without its extension.
-            string exeFullPath = Path.ChangeExtension(Process.GetCurrentProcess().MainModule.FileName, "");
+            // Under Mono the main module is the runtime itself, so the program's own file is used.
+            string exeFullPath = Path.ChangeExtension(Type.GetType("Mono.Runtime") == null ? Process.GetCurrentProcess().MainModule.FileName : typeof(CultureMgr).Assembly.Location, "");
             exeFullPath = exeFullPath.Substring(0,exeFullPath.Length - 1);
             string appPath = Path.GetDirectoryName( exeFullPath );
 
