@@ -38,8 +38,9 @@ namespace SLIceHockeyRefereeNS
             {
                 // Creating the COM board object is attempted once here, and any failure only
                 // clears the flag, so a missing board is reported later by StartTimeUpdate when
-                // UseBoard is set.
-                _sportTime = (SLSportTime)Activator.CreateInstance(Marshal.GetTypeFromCLSID(new Guid("4084B7CB-B2DD-49FC-98B1-BBD364DEF274")));
+                // UseBoard is set. Under Mono, where activation by CLSID aborts the runtime, the
+                // board's co-class is created with new.
+                _sportTime = Type.GetType("Mono.Runtime") != null ? new SLSportTime() : (SLSportTime)Activator.CreateInstance(Marshal.GetTypeFromCLSID(new Guid("4084B7CB-B2DD-49FC-98B1-BBD364DEF274")));
                 _bTableExist = true;
             }
             catch
@@ -378,6 +379,7 @@ namespace SLIceHockeyRefereeNS
             _fenverexInfoInternal.StartFenverexTime = 0;
             _fenverexInfoInternal.IsRunning = true;
             _fenverexInfoInternal.Time = 0;
+            _fenverexInfoInternal.ForwardTime = 0;
             ResetBacktimer();
             _fenverexInfoInternal.Period = period;
             foreach (PenaltyInfoInternal penalty in _fenverexInfoInternal.PenaltiesInternal)
