@@ -3,6 +3,7 @@ using System.IO;
 using System.Collections.Generic;
 using System.Xml;
 using System.Runtime.InteropServices;
+using SLStreamCapture;
 
 namespace SLGraphWrapper
 {

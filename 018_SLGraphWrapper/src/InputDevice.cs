@@ -6,6 +6,7 @@ using System.Text;
 
 using SLGraphServiceLib;
 using SLGraphInstanceLib;
+using SLStreamCapture;
 
 namespace SLGraphWrapper
 {

@@ -5,6 +5,7 @@ using System.Text;
 using System.Xml;
 using System.Globalization;
 using System.Runtime.InteropServices;
+using SLStreamCapture;
 
 
 namespace SLGraphWrapper

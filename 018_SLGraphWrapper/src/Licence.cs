@@ -1,5 +1,6 @@
 using System;
 using System.Xml;
+using SLStreamCapture;
 
 namespace SLGraphWrapper
 {
@@ -68,14 +69,14 @@ namespace SLGraphWrapper
                     {
                         // Released whether or not the graph took the licence; the graph is
                         // expected to hold its own reference.
-                        System.Runtime.InteropServices.Marshal.ReleaseComObject(curLicence);
+                        Marshal.ReleaseComObject(curLicence);
                     }
                 }
                 return licence;
             }
             finally
             {
-                System.Runtime.InteropServices.Marshal.ReleaseComObject(licenceMgr);
+                Marshal.ReleaseComObject(licenceMgr);
             }
         }
 

@@ -1,5 +1,6 @@
 using System;
 using System.Xml;
+using SLStreamCapture;
 
 namespace SLGraphWrapper
 {
@@ -102,14 +103,14 @@ namespace SLGraphWrapper
                         finally
                         {
                             if (licence != null)
-                                System.Runtime.InteropServices.Marshal.ReleaseComObject(licence);
+                                Marshal.ReleaseComObject(licence);
                         }
                     }
                 }
                 finally
                 {
                     if (licenceMgr != null)
-                        System.Runtime.InteropServices.Marshal.ReleaseComObject(licenceMgr);
+                        Marshal.ReleaseComObject(licenceMgr);
                 }
             }
             else

@@ -10,6 +10,7 @@ using System.Threading;
 using System.ServiceProcess;
 using System.Globalization;
 using Read64bitRegistryFrom32bitApp;
+using SLStreamCapture;
 
 namespace SLGraphWrapper
 {
@@ -34,11 +35,11 @@ namespace SLGraphWrapper
         {
             // Writes a default Timeout of "10" only when the value is missing or empty; a failed
             // write is ignored and startup continues.
-            if (string.IsNullOrEmpty(RegistryWOW6432.GetRegKey64(RegHive.HKEY_LOCAL_MACHINE, @"Software\BelnoTia\SLGraphWrapper", "Timeout")))
+            if (string.IsNullOrEmpty(RegistryWOW6432.GetRegKey64(RegHive.HKEY_LOCAL_MACHINE, @"Software\PrivaDor-NSK\SLGraphWrapper", "Timeout")))
             {
                 try
                 {
-                    RegistryWOW6432.SetRegKey64(RegHive.HKEY_LOCAL_MACHINE, @"Software\BelnoTia\SLGraphWrapper", RegSAM.WOW64_64Key, "Timeout", "10");
+                    RegistryWOW6432.SetRegKey64(RegHive.HKEY_LOCAL_MACHINE, @"Software\PrivaDor-NSK\SLGraphWrapper", RegSAM.WOW64_64Key, "Timeout", "10");
                 }
                 catch
                 {

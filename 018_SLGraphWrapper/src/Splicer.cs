@@ -5,6 +5,7 @@ using System.Xml;
 using SLGraphInstanceLib;
 using SLGraphServiceLib;
 using System.Runtime.InteropServices;
+using SLStreamCapture;
 
 namespace SLGraphWrapper
 {

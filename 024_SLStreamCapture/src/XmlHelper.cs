@@ -151,5 +151,120 @@ namespace SLStreamCapture {
             catch {}
             return false;
         }
+
+        public static void AppendAttribute(XmlNode node, string name, string value) {
+            AppendAttribute(node.OwnerDocument, node, name, value);
+        }
+
+        /// <summary>
+        /// The same search as GetFirtsElementByName(nodeList, name), with the name first.
+        /// </summary>
+        public static XmlNode GetFirtsElementByName(string name, XmlNodeList nodeList) {
+            return GetFirtsElementByName(nodeList, name);
+        }
+
+        public static void CopyNode(XmlNode dstNode, XmlNode srcNode) {
+            CopyNode(dstNode.OwnerDocument, dstNode, srcNode);
+        }
+
+        public static bool GetUlongAttribute(XmlNode node, string name, out ulong value) {
+            value = 0;
+            try {
+                XmlAttribute attr = GetAttributeByName(node, name);
+                value = Convert.ToUInt64(attr.Value);
+                return true;
+            }
+            catch { }
+            return false;
+        }
+
+        /// <summary>
+        /// Compares two element lists, ignoring non-element nodes, attribute order and the order of
+        /// elements named in keyAttrs (pairs of element name and the attribute that identifies it);
+        /// other elements are compared by position. Attribute names and values are compared
+        /// exactly.
+        /// </summary>
+        public static bool CompareXml(XmlNodeList nodes1, XmlNodeList nodes2, string[][] keyAttrs) {
+            System.Collections.Generic.List<XmlNode> list1 = Elements(nodes1), list2 = Elements(nodes2);
+            if (list1.Count != list2.Count) {
+                return false;
+            }
+            for (int i = 0; i < list1.Count; i++) {
+                XmlNode node1 = list1[i];
+                XmlNode node2 = list2[i];
+                string key = null;
+                foreach (string[] pair in keyAttrs) {
+                    if (pair[0] == node1.Name) {
+                        key = pair[1];
+                    }
+                }
+                if (key != null) {
+                    XmlAttribute keyAttr = GetAttributeByName(node1, key);
+                    node2 = null;
+                    foreach (XmlNode candidate in list2) {
+                        XmlAttribute candidateAttr = GetAttributeByName(candidate, key);
+                        if (candidate.Name == node1.Name && keyAttr != null && candidateAttr != null && candidateAttr.Value == keyAttr.Value) {
+                            node2 = candidate;
+                            break;
+                        }
+                    }
+                }
+                if (node2 == null || node1.Name != node2.Name || node1.Attributes.Count != node2.Attributes.Count) {
+                    return false;
+                }
+                foreach (XmlAttribute attr in node1.Attributes) {
+                    XmlAttribute attr2 = node2.Attributes[attr.Name];
+                    if (attr2 == null || attr2.Value != attr.Value) {
+                        return false;
+                    }
+                }
+                if (!CompareXml(node1.ChildNodes, node2.ChildNodes, keyAttrs)) {
+                    return false;
+                }
+            }
+            return true;
+        }
+
+        private static System.Collections.Generic.List<XmlNode> Elements(XmlNodeList nodes) {
+            System.Collections.Generic.List<XmlNode> list = new System.Collections.Generic.List<XmlNode>();
+            foreach (XmlNode node in nodes) {
+                if (node.NodeType == XmlNodeType.Element) {
+                    list.Add(node);
+                }
+            }
+            return list;
+        }
+
+        /// <summary>
+        /// Appends &lt;Error Code="code" Description="description"/&gt; under node (the
+        /// &lt;Result&gt; element of a reply).
+        /// </summary>
+        public static void AddErrorDescription(XmlNode node, int code, string description) {
+            XmlNode error = node.AppendChild(node.OwnerDocument.CreateElement("Error"));
+            AppendAttribute(error, "Code", code.ToString());
+            AppendAttribute(error, "Description", description);
+        }
+
+        /// <summary>
+        /// Reads the first &lt;Error Code Description/&gt; element anywhere in the reply; returns
+        /// false with code 0 and an empty description when there is none or the reply is not XML.
+        /// </summary>
+        public static bool GetErrorDescription(string result, out int code, out string description) {
+            code = 0;
+            description = "";
+            try {
+                XmlDocument doc = new XmlDocument();
+                doc.LoadXml(result);
+                XmlNode error = doc.GetElementsByTagName("Error")[0];
+                if (error == null) {
+                    return false;
+                }
+                GetIntAttribute(error, "Code", out code);
+                GetStringAttribute(error, "Description", out description);
+                return true;
+            }
+            catch { }
+            return false;
+        }
     }
 }
