@@ -44,6 +44,8 @@ namespace EvveVex
 
         public AppColorsResources()
         {
+            // The theme: the styles that the framework's controls look up.
+            MergedDictionaries.Add(new ResourceDictionary { Source = new Uri("/EvveVex;component/Theme.xaml", UriKind.Relative) });
             Entries = new Dictionary<string, Entry>();
 
             foreach (var info in typeof(SystemColors).GetProperties())

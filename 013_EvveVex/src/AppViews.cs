@@ -50,6 +50,20 @@ namespace EvveVex
             return Instance.NewSaveInfo(type, name);
         }
 
+        public static ViewSaveInfo NewInfo<T>(string name = null) where T : FrameworkElement
+        {
+            var type = new ViewTypeInfo<T>();
+            type.GetTypeInfo();
+            return NewInfo(type, name);
+        }
+
+        public static ViewSaveInfo GetInfo<T>(FrameworkElement view, string name = null) where T : FrameworkElement
+        {
+            var type = new ViewTypeInfo<T>();
+            type.GetTypeInfo();
+            return GetInfo(view, type, name);
+        }
+
         public static ViewSaveInfo GetInfo(ViewTypeInfo type, string name = null)
         {
             return Instance.GetSaveInfo(type, name);

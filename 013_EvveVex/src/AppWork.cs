@@ -39,6 +39,11 @@ namespace EvveVex
             StartDuration = DateTimeOffset.Now - StartTime;
         }
 
+        public static void StartMany(bool exit, bool supportrestart = false)
+        {
+            AppInfo.StartMany(exit, supportrestart);
+        }
+
         public static bool IsFinishing, IsFinished;
         public static bool IsSessionEnding;
 

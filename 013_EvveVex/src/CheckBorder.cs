@@ -312,7 +312,7 @@ namespace EvveVex
         }
         private double Op(int index, double def)
         {
-            return MinMaxLimit.Limit
+            return NumericExtensions.Limit
                 (index < Opacities.Count ? Opacities[index] : def, 0, 1);
         }
 

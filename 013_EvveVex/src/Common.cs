@@ -7,6 +7,10 @@ namespace EvveVex
 {
     public static class Brushes
     {
+        public static Brush Transparent { get { return System.Windows.Media.Brushes.Transparent; } }
+        public static Brush Red { get { return System.Windows.Media.Brushes.Red; } }
+        public static Brush Silver { get { return System.Windows.Media.Brushes.Silver; } }
+
         /// <summary>
         /// The textures use a fixed seed, so they look the same on every run.
         /// </summary>

@@ -193,7 +193,7 @@ namespace EvveVex {
         }
     }
 
-    public static class MinMaxLimit {
+    public static class NumericExtensions {
         /// <summary>
         /// Caps the value at maxValue, which is an upper bound despite the name.
         /// </summary>
@@ -211,5 +211,6 @@ namespace EvveVex {
         /// Clamps into the int range before casting, so large longs saturate instead of wrapping.
         /// </summary>
         public static int ToInt(this long value) { return (int)value.Limit((long)int.MinValue, (long)int.MaxValue); }
+        public static double Distance(this double a, double b) { return Math.Abs(a - b); }
     }
 }

@@ -100,13 +100,12 @@ namespace EvveVex
         }
         /// <summary>
         /// Calls matched for every list item with the same Str, so duplicates in the list each get
-        /// a call; unmatched runs once per item with none. An empty list returns at once and calls
-        /// neither.
+        /// a call; unmatched runs once per item with none, so against an empty list every item is
+        /// unmatched.
         /// </summary>
         public static void Match<T, M>(this IList<T> list, IEnumerable<M> items, Action<T, M> matched, Action<M> unmatched) where T : IHashString where M : IHashString
         {
             var count = list.Count;
-            if (count == 0) return;
             // Hash codes are copied to an array so Array.IndexOf can jump between candidates.
             var codes = new Int32[count];
             var index = 0;

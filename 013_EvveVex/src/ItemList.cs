@@ -32,6 +32,7 @@ namespace EvveVex
             // Lists typed on ItemDummy are read-only and skip item copying in SetFrom, because
             // creating an ItemDummy would throw.
             _Dummy = typeof(T) == typeof(ItemDummy);
+            _NotifyEnabled = true;
         }
 
         protected override void InitializeField(string name, object value)

@@ -36,7 +36,9 @@ namespace EvveVex
 
             SM sm = "";
             AddChunkItem(sm, item);
-            return sm;
+            // The item's own chunks without the closing item header, the form that Parse reads.
+            string s = sm;
+            return s.Substring(0, s.LastIndexOf(ItemSeparator));
         }
 
         /// <summary>

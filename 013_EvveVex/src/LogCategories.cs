@@ -26,7 +26,7 @@ namespace EvveVex // begin Logger;
         {
             Categories.Clear();
 
-            Categories.AddRange(Fixed);
+            if (Fixed != null) Categories.AddRange(Fixed);
 
             foreach (string name in value.CommaSplit())
             {

@@ -21,6 +21,8 @@ namespace EvveVex // begin Logger
             {
                 Message = message;
                 Categories.Fixed = message.Categories;
+                // Applies the message's own categories; saved settings loaded later add to them.
+                Categories.Str = null;
             }
 
             public void SetMask(long mask, bool urgent)
@@ -125,6 +127,8 @@ namespace EvveVex // begin Logger
                 LogMessage = message;
 
                 Location = LogMessage.Location;
+
+                Message = LogMessage.Message;
 
                 Urgent = LogMessage.Urgent;
             }

@@ -73,14 +73,14 @@ namespace EvveVex
             Created = info.CreationTime;
             Modified = info.LastWriteTime;
             FileSize = info.Length;
-            TypesCount = RegAssembly.GetTypes().Length;
+            TypesCount = GetTypes(RegAssembly).Length;
 
             // automatic translation, static languages
             var ts = typeof(IStaticFieldNotify);
-            foreach (var y in assembly.GetTypes())
+            foreach (var y in GetTypes(assembly))
             {
                 if (!y.ContainsGenericParameters)
-                    foreach (var z in y.GetFields(BindingFlags.Static | BindingFlags.Public | BindingFlags.DeclaredOnly | BindingFlags.NonPublic))
+                    foreach (var z in GetFields(y))
                         try
                         {
                             if (ts.IsAssignableFrom(z.FieldType))
@@ -97,6 +97,36 @@ namespace EvveVex
             }
 
             Errors = errors.ToString();
+        }
+
+        /// <summary>
+        /// The static fields of the type; none where a field's type can't load (Mono has no WPF).
+        /// </summary>
+        static FieldInfo[] GetFields(Type type)
+        {
+            try
+            {
+                return type.GetFields(BindingFlags.Static | BindingFlags.Public | BindingFlags.DeclaredOnly | BindingFlags.NonPublic);
+            }
+            catch (TypeLoadException)
+            {
+                return new FieldInfo[0];
+            }
+        }
+
+        /// <summary>
+        /// The types that load: where some can't (Mono has no WPF), the others are still scanned.
+        /// </summary>
+        static Type[] GetTypes(Assembly assembly)
+        {
+            try
+            {
+                return assembly.GetTypes();
+            }
+            catch (ReflectionTypeLoadException ex)
+            {
+                return Array.FindAll(ex.Types, t => t != null);
+            }
         }
     }
 }

@@ -159,6 +159,7 @@ namespace EvveVex
 
         public void CommandClose()
         {
+            Close();
         }
 
         /// <summary>

@@ -615,6 +615,11 @@ namespace EvveVex
       }
 
       public static List<TypeT> Types = new List<TypeT>() ;
+
+      /// <summary>
+      /// Taken for a saved item whose type name is not found; null drops such items.
+      /// </summary>
+      public static TypeT Dummy ;
     }
 
     /// <summary>
@@ -641,7 +646,7 @@ namespace EvveVex
       {
         TypeInfo = new TypeT() ;
         TypeInfo.SetType(type) ;
-        Str = name ;
+        Str = name ?? Incrementor.Space.Increment(TypeInfo.Str,1) ;
       }
 
       public SaveInfo( TypeT type, string name )
@@ -727,7 +732,7 @@ namespace EvveVex
       {
         base.SetMembersFrom(item) ;
         if ( TypeInfo == null )
-          TypeInfo = TypeInfo<T,TypeT>.Types.Find(Incrementor.Space.Basic(Str)) ; // Search for TypeInfo
+          TypeInfo = TypeInfo<T,TypeT>.Types.Find(Incrementor.Space.Basic(Str)) ?? TypeInfo<T,TypeT>.Dummy ; // Search for TypeInfo
       }
 
       public void SetTypeName( Type type, string name )
@@ -1114,7 +1119,7 @@ namespace EvveVex
         NextTime = DateTimeOffset.Now + Interval ;
       }
 
-      public static AppTimer DoOnce( Action action, double delay )
+      public static AppTimer DoOnce( Action action, double delay = 0 )
       {
         // Interval 0 with a false result means exactly one run, after delay seconds.
         return new AppTimer(0,delay,()=>{ action() ; return false ; }) ;
