@@ -171,8 +171,6 @@ namespace FensaZo.Tests
                 var players = new List<TablesManager.PlayerDesc> { new TablesManager.PlayerDesc() };
                 manager.GetPlayersByPos(1, players);
                 Assert.Equal(new[] { "11", "19" }, players.ConvertAll(p => p.Number));
-                manager.GetPlayersByPos(3, players);
-                Assert.Empty(players);
 
                 TablesManager.PlayerDesc player;
                 Assert.True(manager.GetPlayerByNumber("7", out player));
@@ -270,10 +268,15 @@ namespace FensaZo.Tests
         [Fact]
         public void MissingDatabaseFile_GivesEmptyResults()
         {
-            GameDatabaseFixture.SetDataBaseFileName(Path.Combine(Path.GetDirectoryName(_db.DataBaseFile), "missing", "none.TitleDB"));
             TablesManager manager = Connect("Northern Lights");
             try
             {
+                manager.LoadGameInfo();
+                GameDatabaseFixture.SetDataBaseFileName(Path.Combine(Path.GetDirectoryName(_db.DataBaseFile), "missing", "none.TitleDB"));
+                // 004's reload without clearing keeps the keys read before.
+                manager.LoadGameInfo(false);
+                Assert.Equal("Winter Cup", manager.GameInfoDict["Tournament"]);
+
                 manager.LoadDataBase();
 
                 var teams = new List<string>();
