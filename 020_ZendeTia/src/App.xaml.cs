@@ -41,6 +41,9 @@ namespace ZendeTia
             // Must be set before InitializeComponent and Run so that resources load in the chosen
             // language.
             Thread.CurrentThread.CurrentUICulture = application.CultureMgr.CurrCulture;
+            // Error texts are also made on the communicators' worker threads, which keep the
+            // system's UI culture.
+            StringResources.Culture = application.CultureMgr.CurrCulture;
             
             application.InitializeComponent();            
 
