@@ -30,24 +30,6 @@ namespace SLIceHockeyReferee.Tests
         }
 
         [Fact]
-        public void BoardPenaltiesFollowTheBoardSlots()
-        {
-            FenverexInfoInternal info = new FenverexInfoInternal();
-            info.AddPenalty(true, "Home", 17, 90, 0, true);
-            info.AddPenalty(true, "Home", 17, 85, 5, true);
-            info.AddPenalty(true, "Home", 8, 60, 5, true);
-            info.AddPenalty(false, "Guest", 17, 40, 5, true);
-            Assert.Equal(3, info.PenaltiesInternal.Count);
-            Assert.Equal(85, info.PenaltiesInternal[0].CurrentPenaltyTime);
-
-            // The board no longer shows home #17: only that penalty goes.
-            info.RemoveNonexistentPenalty(true, new List<int> { 8 });
-            Assert.Equal(new[] { 8, 17 }, info.Penalties.ConvertAll(p => p.PlayerNumber));
-            Assert.Equal(new[] { true, false }, info.Penalties.ConvertAll(p => p.IsOwn));
-            Assert.Equal(2, info.PenaltiesInternal.Count);
-        }
-
-        [Fact]
         public void PenaltyCarriesOverIntoTheNextPeriod()
         {
             TimeMgr timeMgr = new TimeMgr(new FenverexInfoMgr(), new Settings(), GameDescTests.Load(GameDescTests.IceHockey), new DatabaseMgr(null));

@@ -75,7 +75,7 @@ namespace SLIceHockeyReferee.Tests
             board.SetPlayTime(2, 300, false);
             // Board team 1 is the home team (team 1), board team 0 the guests.
             board.SetPenalty(0, 1, 17, 90);
-            board.SetPenalty(0, 0, 4, 45);
+            board.SetPenalty(0, 0, 17, 45);
             board.SetInfo(5, "3");
             board.SetInfo(6, "1");
 
@@ -84,6 +84,7 @@ namespace SLIceHockeyReferee.Tests
             FenverexInfoInternal info = timeMgr.FenverexInfoInternal;
             Assert.True(timeMgr.TableExist);
 
+            int guestPenaltyId;
             timeMgr.StartTimeUpdate();
             try
             {
@@ -94,19 +95,24 @@ namespace SLIceHockeyReferee.Tests
                     Assert.Equal(300, info.Time);
                     Assert.Equal(900, info.ForwardTime);
                     Assert.False(info.IsRunning);
-                    Assert.Equal(new[] { 17, 4 }, info.Penalties.ConvertAll(p => p.PlayerNumber));
+                    Assert.Equal(new[] { 17, 17 }, info.Penalties.ConvertAll(p => p.PlayerNumber));
                     Assert.Equal(new[] { 90.0, 45.0 }, info.Penalties.ConvertAll(p => p.Time));
                     Assert.Equal(new[] { true, false }, info.Penalties.ConvertAll(p => p.IsOwn));
                     Assert.Equal(new[] { 0, 1 }, info.Team2PeriodsScore);
+                    guestPenaltyId = info.Penalties[1].PenaltyID;
                 }
 
-                // The board's home slot is cleared and a goal is added.
+                // The guests' slot shows a new time of the same player, the home slot is cleared
+                // and a goal is added: only the home penalty goes, the guests' one takes the time.
+                board.SetPenalty(0, 0, 17, 40);
                 board.SetPenalty(0, 1, 0, 0);
                 board.SetInfo(5, "4");
-                WaitFor(info, () => info.Penalties.Count == 1 && info.Team1PeriodsScore[1] == 4);
+                WaitFor(info, () => !info.Penalties.Exists(p => p.IsOwn) && info.Team1PeriodsScore[1] == 4);
                 lock (info)
                 {
-                    Assert.Equal(4, info.Penalties[0].PlayerNumber);
+                    Assert.Single(info.Penalties);
+                    Assert.Equal(guestPenaltyId, info.Penalties[0].PenaltyID);
+                    Assert.Equal(40, info.Penalties[0].Time);
                 }
             }
             finally
