@@ -42,7 +42,7 @@ namespace EvveVex
         /// </summary>
         public static void BeginInvoke(Action action)
         {
-            Dispatcher.BeginInvoke(action);
+            Dispatcher.BeginInvoke(DispatcherPriority.Normal, action);
         }
     }
 }

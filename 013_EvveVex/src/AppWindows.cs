@@ -79,6 +79,8 @@ namespace EvveVex
                 Top = new Docking.TopHostPane(trans.DockingHost, SaveInfo);
                 Top.SetFrom(SaveInfo.Docking);
             }
+            // the saved place, before the window first shows (also for windows reopened at start)
+            Wnd.SourceInitialized += (s, e) => RestorePosition();
             Wnd.Loaded += Wnd_Loaded;
             Wnd.Closing += Wnd_Closing;
             Wnd.Closed += Wnd_Closed;

@@ -100,8 +100,7 @@ namespace EvveVex.Tests
 
             target.SetFrom(source);
 
-            Assert.Equal(1, target.Count);
-            Assert.Equal(10, target[0].Count.Val);
+            Assert.Equal(10, Assert.Single(target).Count.Val);
         }
 
         [Fact]

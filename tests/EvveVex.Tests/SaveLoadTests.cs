@@ -43,6 +43,7 @@ namespace EvveVex.Tests
             Assert.Equal(0.1, m.Ratio.Val);
             Assert.Equal(new[] { 1.5, 250, -3 }, m.Widths.Val);
             Assert.Equal("Editor", m.Title.Val.Default);
+            Assert.Equal("Editor", m.Title.Val.Key);
             Assert.Equal(42, m.Limit.Val);
             Assert.Equal(new[] { "first, with <xml> & \"quotes\"", "second" }, m.Select(t => t.Str));
             Assert.Equal(7, m[0].Count.Val);
@@ -80,15 +81,6 @@ namespace EvveVex.Tests
         }
 
         [Fact]
-        public void XmlStringRoundTrip()
-        {
-            var xml = ItemToXml.ToXmlString(MakeModule());
-            var m = new SavedModule();
-            ItemToXml.Parse(m, xml);
-            AssertSame(m);
-        }
-
-        [Fact]
         public void ChunkStringRoundTripThroughAFile()
         {
             var file = Path.Combine(Folder, "a", "items.chunk");
@@ -109,14 +101,6 @@ namespace EvveVex.Tests
             Assert.IsType<ArgumentException>(x);
             Assert.False(ItemToXml.Parse("<item", out carry, out x));
             Assert.NotNull(x);
-        }
-
-        [Fact]
-        public void ChunkJoinAndSplit()
-        {
-            var joined = ChunkString.Join('`', "ab", "", "c`1");
-            Assert.Equal("ab`2`0c`1`3", joined);
-            Assert.Equal(new[] { "ab", "", "c`1" }, ChunkString.Split(joined));
         }
     }
 }

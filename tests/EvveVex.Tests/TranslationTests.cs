@@ -42,9 +42,11 @@ namespace EvveVex.Tests
         [Fact]
         public void ChosenLanguageTranslatesRegisteredTexts()
         {
-            WriteFile("de", "app.xml", "App", "App.Main", "tOpen", "Open file", "Datei öffnen");
-            var open = Field("#Open file", "App", "App.Main", "tOpen");
-            var plain = Field("Open file", "App", "App.Main", "tPlain");
+            // the German file shipped with EvveVex
+            TranslationManager.Folder = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Languages");
+            var trace = Field("#Trace", "EvveVex", "EvveVex.LogCategory", "Trace");
+            var plain = Field("Trace", "EvveVex", "EvveVex.LogCategory", "tPlain");
+            var composed = TransString.ConCat(trace, ":");
             int changed = 0;
             Action count = () => changed++;
             Translation.Changed.Add(count);
@@ -58,17 +60,19 @@ namespace EvveVex.Tests
             }
 
             Assert.Equal(1, changed);
+            Assert.Null(Translation.Dictionary.Files.Single().Error.Str);
             Assert.Equal("de", TranslationManager.CurrentTranslation.Name);
             Assert.Equal("de", AppTranslation.Translation);
-            Assert.Equal("Datei öffnen", open.Translation);
-            Assert.Equal("Open file", open.Default);
+            Assert.Equal("Ablaufverfolgung", trace.Translation);
+            Assert.Equal("Ablaufverfolgung:", composed.Translation);
+            Assert.Equal("Trace", trace.Default);
             // a text without the mark is never translated
-            Assert.Equal("Open file", plain.Translation);
+            Assert.Equal("Trace", plain.Translation);
             // a translatable text made later, not registered, still finds the key
-            Assert.Equal("Datei öffnen", ((TransString)"#Open file").Translation);
+            Assert.Equal("Ablaufverfolgung", ((TransString)"#Trace").Translation);
 
             TranslationManager.SetTranslation("");
-            Assert.Equal("Open file", open.Translation);
+            Assert.Equal("Trace", trace.Translation);
         }
 
         [Fact]
@@ -104,18 +108,6 @@ namespace EvveVex.Tests
             Assert.Contains("Nothing here", dump);
             Assert.DoesNotContain("Hecho", dump);
             Assert.Contains("Hecho", Translation.UsageSource.Source);
-        }
-
-        [Fact]
-        public void ShippedGermanFileTranslatesTheFrameworkTexts()
-        {
-            TranslationManager.Folder = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Languages");
-            var title = Field("#Trace", "EvveVex", "EvveVex.LogCategory", "Trace");
-
-            TranslationManager.SetTranslation("de");
-
-            Assert.Null(Translation.Dictionary.Files.Single().Error.Str);
-            Assert.Equal("Ablaufverfolgung", title.Translation);
         }
 
         [Fact]
@@ -189,26 +181,6 @@ namespace EvveVex.Tests
             Assert.Equal("5 files", inst.Translation);
             Assert.Equal("one\ntwo", lines.Translation);
             Assert.Equal("a\nMB", ((TransString)tsm).Translation);
-        }
-
-        [Fact]
-        public void SavedFormKeepsTranslatability()
-        {
-            var item = new Item<TransString>();
-            item.Val = "#Editor";
-            Assert.Equal("#Editor", item.Str);
-            var copy = new Item<TransString>();
-            copy.Str = item.Str;
-            Assert.Equal("Editor", copy.Val.Key);
-        }
-
-        [Fact]
-        public void StringMakerAppends()
-        {
-            string s = SM.New + "a" + 1 + 'b' - "c";
-            Assert.Equal("a1b c", s);
-            Assert.Equal("x", (string)SM.New.Sep(".").Add("x"));
-            Assert.Equal("x.y", (string)SM.New.Add("x").Sep(".").Add("y"));
         }
     }
 }

@@ -43,7 +43,7 @@ namespace Common
                         string text;
                         using (var reader = new StreamReader(Server))
                             text = reader.ReadToEnd();
-                        Dispatcher.BeginInvoke(new Action(() => { if (Message != null) Message(text); }));
+                        Dispatcher.BeginInvoke(DispatcherPriority.Normal, new Action(() => { if (Message != null) Message(text); }));
                     }
                 }
                 catch (Exception)

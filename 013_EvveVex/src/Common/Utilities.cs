@@ -73,7 +73,9 @@ namespace Common
             while (!condition())
             {
                 if (DateTime.UtcNow > end) return false;
-                Dispatcher.CurrentDispatcher.Invoke(DispatcherPriority.Background, new Action(() => { }));
+                var frame = new DispatcherFrame();
+                Dispatcher.CurrentDispatcher.BeginInvoke(DispatcherPriority.Background, new Action(() => frame.Continue = false));
+                Dispatcher.PushFrame(frame);
                 System.Threading.Thread.Sleep(1);
             }
             return true;
