@@ -115,9 +115,10 @@ namespace BriviTor
 
         /// <summary>
         /// This grid is never shown. It holds the GameEvent schema and rows, with column headers as
-        /// names and Tags as SQL types.
+        /// names and Tags as SQL types. It has no new-row placeholder: under Mono such a grid throws
+        /// when its columns are rebuilt.
         /// </summary>
-        DataGridView dgvGameEvent = new DataGridView();
+        DataGridView dgvGameEvent = new DataGridView { AllowUserToAddRows = false };
 
         int[] cmdprf = { 1000, 2000 };
         #endregion
@@ -733,6 +734,9 @@ namespace BriviTor
                 dbfile = path;
             }
             catch { }
+            // The next save copies GameEvent rows from the stored database, also when the grids
+            // were restored after a language switch and OpenDB did not run.
+            _olddbf = _dbf;
             loadOK = false;
             if(DataSaver.CanDeserialize(dgvGameInfo.Name))
             {
@@ -776,6 +780,11 @@ namespace BriviTor
             {
                 loadOK = true;
                 DataSaver.DataGridViewDeserialize(ref dgvFTeamPlayers);
+                // ReadCSV, which did not run, fills the map FIBAScope reads; the restored columns
+                // carry the same template names.
+                foreach (DataGridViewColumn c in dgvFTeamPlayers.Columns)
+                    if (c.Tag is TypeOfColumn && ((TypeOfColumn)c.Tag).Visible && !change.ContainsKey(((TypeOfColumn)c.Tag).Source))
+                        change.Add(((TypeOfColumn)c.Tag).Source, ((TypeOfColumn)c.Tag).Name);
             }
             else
             {
@@ -849,7 +858,7 @@ namespace BriviTor
 							foreach (String fl in Directory.GetFiles(Path.GetDirectoryName(Application.ExecutablePath), "*.csv"))
 								File.Copy(fl, Path.Combine(pt, Path.GetFileName(fl)));
 						}
-						kl.SetStringValue(Key, path, 1);
+						kl.SetStringValue(String.IsNullOrEmpty(Key) ? "DataBaseFileName" : Key, path, 1);
 					}
 					kl.Close();
 					dbfile = path; 
@@ -1086,6 +1095,10 @@ namespace BriviTor
                                 catch { }
                                 if (String.IsNullOrEmpty(create))
                                 {
+                                    // A database never opened here (first start, language switch) has
+                                    // no schema loaded yet; it comes from the CSV folder made above.
+                                    if (dgvGameEvent.ColumnCount == 0)
+                                        ReadCSV(Path.Combine(s, "GameEvent.csv"), dgvGameEvent);
                                     string ss = "CREATE TABLE GameEvent (";
                                     foreach (DataGridViewColumn c in dgvGameEvent.Columns)
                                     {
@@ -1766,7 +1779,8 @@ namespace BriviTor
 
         /// <summary>
         /// Double-clicking a path column picks a file and stores it relative to the database
-        /// folder. A cell in edit mode restarts editing so the editor shows the new value.
+        /// folder. A cell in edit mode gets its editor refreshed so it shows the new value (CancelEdit:
+        /// under Mono EndEdit would write the editor's old text back over it).
         /// </summary>
         private void dgvGameInfo_CellMouseDoubleClick(object sender, DataGridViewCellMouseEventArgs e)
         {
@@ -1780,7 +1794,7 @@ namespace BriviTor
                     LoadFile.RelativePath(Path.GetDirectoryName(dbfile), ofp.FileNames[0]);
                 if (dgv[e.ColumnIndex, e.RowIndex].IsInEditMode)
                 {
-                    dgv.EndEdit();
+                    dgv.CancelEdit();
                     dgv.BeginEdit(false);
                 }
                 this.Changed = true;

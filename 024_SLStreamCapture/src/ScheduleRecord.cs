@@ -72,7 +72,7 @@ namespace SLStreamCapture
         public ScheduleDesc()
         {
             SLRegServiceLib.ISLDefaultDirectories dd
-                = new SLRegServiceLib.ISLDefaultDirectoriesClass();
+                = new SLRegServiceLib.SLDefaultDirectoriesClass();
             // Asks the registration service for the default capture folder; this COM call runs in
             // every constructor, including ones made only for defaults.
             m_folderPath = dd.GetDefaultDirectory();

@@ -20,7 +20,7 @@ namespace SLAbout
             {
                 // Any creation failure is swallowed and leaves _aboutObj null. Show then returns
                 // false and SetAddInfo does nothing.
-                _aboutObj = Activator.CreateInstance(Type.GetTypeFromCLSID(CLSID));
+                _aboutObj = Activator.CreateInstance(Marshal.GetTypeFromCLSID(CLSID));
             }
             catch
             {

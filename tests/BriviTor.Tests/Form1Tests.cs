@@ -1,0 +1,233 @@
+using System;
+using System.Globalization;
+using System.IO;
+using System.Threading;
+using System.Windows.Forms;
+using Community.CsharpSqlite.SQLiteClient;
+using Microsoft.Win32;
+using Xunit;
+
+namespace BriviTor.Tests
+{
+    /// <summary>
+    /// The jobs of the editor, run through Form1's own handlers on a shown form (xvfb).
+    /// </summary>
+    public class Form1Tests
+    {
+        public Form1Tests()
+        {
+            TestEnv.Init();
+            TestEnv.LastDialog = null;
+        }
+
+        private static DataGridView Grid(Form1 f, string name)
+        {
+            return TestEnv.Get<DataGridView>(f, name);
+        }
+
+        private static object Scalar(string db, string sql)
+        {
+            using (SqliteConnection c = new SqliteConnection("Version=3, uri=file:" + db))
+            {
+                c.Open();
+                using (SqliteCommand cmd = new SqliteCommand(sql, c))
+                    return cmd.ExecuteScalar();
+            }
+        }
+
+        [Fact]
+        public void SavedDatabaseOpensAgainWithTheSameData()
+        {
+            string db = Path.Combine(TestEnv.NewDir("save"), "game.TitleDB");
+            Form1 f = TestEnv.Show("SaveTest", db);
+            using (TestEnv.NoDialogs(f))
+            {
+                Grid(f, "dgvGameInfo")["dgvGameInfoTournament", 0].Value = "Cup";
+                Grid(f, "dgvTrans")["dgvTransPeriod", 0].Value = "Period!";
+                Grid(f, "dgvFTeamInfo")["dgvFTeamInfoName", 0].Value = "Dynamo";
+                DataGridView p1 = Grid(f, "dgvFTeamPlayers");
+                ToolStripButton add3 = TestEnv.Get<ToolStripButton>(f, "addToolStripButton3");
+                TestEnv.Call(f, "addToolStripButton3_Click", add3, EventArgs.Empty);
+                TestEnv.Call(f, "addToolStripButton3_Click", add3, EventArgs.Empty);
+                // The add button leaves a cell in edit mode.
+                p1.CancelEdit();
+                p1["dgvFTeamPlayersNumber", 0].Value = 7L;
+                p1["dgvFTeamPlayersFirstName", 0].Value = "Ivan";
+                p1["dgvFTeamPlayersNumber", 1].Value = 9L;
+                p1["dgvFTeamPlayersFirstName", 1].Value = "Oleg";
+                // "#" puts Oleg first.
+                p1[2, 0].Value = 2;
+                p1[2, 1].Value = 1;
+                TestEnv.Call(f, "addToolStripButton3_Click", TestEnv.Get<ToolStripButton>(f, "addToolStripButton4"), EventArgs.Empty);
+                Grid(f, "dgvSTeamPlayers").CancelEdit();
+                Grid(f, "dgvSTeamPlayers")["dgvSTeamPlayersNumber", 0].Value = 5L;
+
+                TestEnv.Call(f, "saveToolStripMenuItem_Click", null, EventArgs.Empty);
+                Assert.Null(TestEnv.LastDialog);
+                Assert.False(TestEnv.Get<bool>(f, "Changed"));
+            }
+            TestEnv.Close(f);
+
+            // 002's database service finds the file under this value.
+            using (RegistryKey k = Registry.LocalMachine.OpenSubKey(@"Software\PrivaDor-Nsk\HockeyDataBase"))
+                Assert.Equal(db, k.GetValue("DataBaseFileName"));
+
+            Form1 g = TestEnv.Show("SaveTest", db);
+            try
+            {
+                Assert.Equal("Cup", Grid(g, "dgvGameInfo")["dgvGameInfoTournament", 0].Value);
+                Assert.Equal("Period!", Grid(g, "dgvTrans")["dgvTransPeriod", 0].Value);
+                Assert.Equal("Dynamo", Grid(g, "dgvFTeamInfo")["dgvFTeamInfoName", 0].Value);
+                DataGridView p1 = Grid(g, "dgvFTeamPlayers");
+                Assert.Equal(2, p1.RowCount);
+                Assert.Equal(new object[] { "Oleg", 1, 9L }, new[] { p1["dgvFTeamPlayersFirstName", 0].Value, p1[2, 0].Value, p1["dgvFTeamPlayersNumber", 0].Value });
+                Assert.Equal("Ivan", p1["dgvFTeamPlayersFirstName", 1].Value);
+                DataGridView p2 = Grid(g, "dgvSTeamPlayers");
+                Assert.Equal(1, p2.RowCount);
+                Assert.Equal(1, p2[1, 0].Value);
+                Assert.NotEqual(p1[0, 0].Value, p2[0, 0].Value);
+            }
+            finally
+            {
+                TestEnv.Close(g);
+            }
+        }
+
+        [Fact]
+        public void SaveKeepsGameEventRowsAndResetTimeInfoEmptiesThem()
+        {
+            string db = Path.Combine(TestEnv.NewDir("events"), "game.TitleDB");
+            Form1 f = TestEnv.Show("EventTest", db);
+            using (TestEnv.NoDialogs(f))
+            {
+                TestEnv.Call(f, "saveToolStripMenuItem_Click", null, EventArgs.Empty);
+                Scalar(db, "INSERT INTO GameEvent (ID, Period, Type, Player1, Player2) VALUES (1, 2, 1, 0, '1_0')");
+
+                TestEnv.Call(f, "saveToolStripMenuItem_Click", null, EventArgs.Empty);
+                Assert.Equal("1_0", Scalar(db, "SELECT Player2 FROM GameEvent WHERE ID = 1"));
+
+                TestEnv.Call(f, "resetTimeInfoToolStripMenuItem_Click", null, EventArgs.Empty);
+                Assert.Equal(0L, Scalar(db, "SELECT count(*) FROM GameEvent"));
+                Assert.Null(TestEnv.LastDialog);
+            }
+            TestEnv.Close(f);
+        }
+
+        [Fact]
+        public void FibaLogLoadsTeamsAndPollingUpdatesPlayers()
+        {
+            string dir = TestEnv.NewDir("fiba");
+            string db = Path.Combine(dir, "game.TitleDB");
+            string log = Path.Combine(dir, "live.xml");
+            File.Copy(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Samples", "fiba-sample.xml"), log);
+            Form1 f = TestEnv.Show("FibaTest", db, true);
+            using (TestEnv.NoDialogs(f))
+            {
+                TestEnv.Call(f, "saveToolStripMenuItem_Click", null, EventArgs.Empty);
+                TestEnv.Set(f, "FibaLogFile", log);
+
+                TestEnv.Call(f, "toolStripButton4_Click", null, EventArgs.Empty);
+                Assert.Equal("River City", Grid(f, "dgvSTeamInfo")["dgvSTeamInfoName", 0].Value);
+                DataGridView p1 = Grid(f, "dgvFTeamPlayers");
+                Assert.Equal(5, p1.RowCount);
+                Assert.Equal(10004, p1[0, 0].Value);
+                Assert.Equal("Lund", p1["dgvFTeamPlayersShortName", 0].Value);
+
+                // One pass: the log's BOXSCORE statistics go into the players of both teams.
+                TestEnv.Set(f, "SingleCircle", true);
+                ToolStripButton poll = TestEnv.Get<ToolStripButton>(f, "toolStripButton3");
+                TestEnv.Call(f, "toolStripButton3_Click", poll, EventArgs.Empty);
+                DateTime end = DateTime.Now.AddSeconds(20);
+                while ((poll.Checked || !TestEnv.Get<bool>(f, "Stoped")) && DateTime.Now < end)
+                {
+                    Application.DoEvents();
+                    Thread.Sleep(20);
+                }
+                Assert.False(poll.Checked);
+                Assert.Equal(12L, Scalar(db, "SELECT Points FROM Players WHERE TeamID = 0 AND Number = 4"));
+                Assert.Equal("16:25", Scalar(db, "SELECT PlayTime FROM Players WHERE TeamID = 1 AND Number = 33"));
+                Assert.Equal(12L, Grid(f, "dgvFTeamPlayers")["dgvFTeamPlayersPoints", 0].Value);
+                Assert.Null(TestEnv.LastDialog);
+            }
+            TestEnv.Close(f);
+        }
+
+        [Fact]
+        public void LanguageSwitchRebuildsTheFormAndKeepsTheData()
+        {
+            CultureInfo ui = Thread.CurrentThread.CurrentUICulture, culture = Application.CurrentCulture;
+            Properties.Settings.Default.Language = 1033;
+            string db = Path.Combine(TestEnv.NewDir("lang"), "game.TitleDB");
+            Form1 f = TestEnv.Show("LangTest", db);
+            try
+            {
+                Grid(f, "dgvFTeamInfo")["dgvFTeamInfoName", 0].Value = "Dynamo";
+                TestEnv.Set(f, "Changed", true);
+                TestEnv.Call(f, "englishToolStripMenuItem_Click", TestEnv.Get<ToolStripMenuItem>(f, "русскийToolStripMenuItem"), EventArgs.Empty);
+                Assert.True(f.IsDisposed || !f.Visible);
+                Assert.Equal(1049, Properties.Settings.Default.Language);
+
+                // What Program.Main does when Language changed: the form is built again.
+                Form1 g = TestEnv.Show("LangTest", db);
+                Assert.Equal("Первая команда", TestEnv.Get<Label>(g, "label4").Text);
+                Assert.Equal("Dynamo", Grid(g, "dgvFTeamInfo")["dgvFTeamInfoName", 0].Value);
+                Assert.True(TestEnv.Get<bool>(g, "Changed"));
+                // FIBA polling still knows which log attribute fills which column.
+                Assert.Equal("Points", TestEnv.Get<System.Collections.Generic.Dictionary<string, string>>(g, "change")["PTS"]);
+                TestEnv.Close(g);
+            }
+            finally
+            {
+                Properties.Settings.Default.Language = 1033;
+                Properties.Settings.Default.Save();
+                Thread.CurrentThread.CurrentUICulture = ui;
+                Application.CurrentCulture = culture;
+            }
+        }
+
+        [Fact]
+        public void AddedPlayersTakeNewIdsAndRemovingOneClosesTheGapInTheOrder()
+        {
+            string db = Path.Combine(TestEnv.NewDir("order"), "game.TitleDB");
+            Form1 f = TestEnv.Show("OrderTest", db);
+            ToolStripButton add = TestEnv.Get<ToolStripButton>(f, "addToolStripButton3");
+            DataGridView p1 = Grid(f, "dgvFTeamPlayers");
+            for (int i = 0; i < 3; i++)
+            {
+                TestEnv.Call(f, "addToolStripButton3_Click", add, EventArgs.Empty);
+                p1.CancelEdit();
+                p1.CurrentCell = p1[3, p1.RowCount - 1];
+            }
+            Assert.Equal(new object[] { 0, 1, 2 }, new[] { p1[0, 0].Value, p1[0, 1].Value, p1[0, 2].Value });
+            Assert.Equal(new object[] { 1, 2, 3 }, new[] { p1[2, 0].Value, p1[2, 1].Value, p1[2, 2].Value });
+
+            p1.CurrentCell = p1[3, 1];
+            TestEnv.Call(f, "removeToolStripButton3_Click", TestEnv.Get<ToolStripButton>(f, "removeToolStripButton3"), EventArgs.Empty);
+            Assert.Equal(new object[] { 0, 2 }, new[] { p1[0, 0].Value, p1[0, 1].Value });
+            Assert.Equal(new object[] { 1, 2 }, new[] { p1[2, 0].Value, p1[2, 1].Value });
+            TestEnv.Close(f);
+        }
+
+        [Fact]
+        public void PlayersExportedToCsvImportIntoTheOtherTeam()
+        {
+            string dir = TestEnv.NewDir("csvjob");
+            Form1 f = TestEnv.Show("CsvTest", Path.Combine(dir, "game.TitleDB"));
+            DataGridView p1 = Grid(f, "dgvFTeamPlayers"), p2 = Grid(f, "dgvSTeamPlayers");
+            TestEnv.Call(f, "addToolStripButton3_Click", TestEnv.Get<ToolStripButton>(f, "addToolStripButton3"), EventArgs.Empty);
+            p1.CancelEdit();
+            p1["dgvFTeamPlayersNumber", 0].Value = 23L;
+            p1["dgvFTeamPlayersShortName", 0].Value = "Holm, S.";
+            string csv = Path.Combine(dir, "players.csv");
+            TestEnv.Call(f, "WriteCSV", csv, p1);
+
+            Assert.True((bool)TestEnv.Call(f, "ReadCSV", csv, p2));
+            Assert.Equal(1, p2.RowCount);
+            Assert.Equal(23L, p2["dgvSTeamPlayersNumber", 0].Value);
+            Assert.Equal("Holm, S.", p2["dgvSTeamPlayersShortName", 0].Value);
+            // The imported row belongs to the second team and gets a new ID and "#" 1.
+            Assert.Equal(new object[] { 1, 1, 1 }, new[] { p2[0, 0].Value, p2[1, 0].Value, p2[2, 0].Value });
+            TestEnv.Close(f);
+        }
+    }
+}
