@@ -2,12 +2,13 @@ using System;
 using System.Collections;
 using System.Collections.Generic;
 using System.Xml;
+using SLStreamCapture;
 
 namespace SLGraphClient
 {
    	[System.Runtime.InteropServices.Guid("23DFAAFE-BC8C-41fb-A27B-35A1D3EAB2A4")]
 	[System.Runtime.InteropServices.ClassInterface(System.Runtime.InteropServices.ClassInterfaceType.None)]
-	[System.Runtime.InteropServices.ProgId("SLGraphClient.SLGOutputDevice")]
+	[System.Runtime.InteropServices.ProgId("SLGraphClient.SLGOutputProgram")]
     public class SLGOutputProgram : ISLGOutputProgram,
         ISLGOutputProgram2,
         ISLGSupportErrorInfo,
@@ -113,9 +114,9 @@ namespace SLGraphClient
             XmlAttribute attrName = XmlHelper.GetAttributeByName(xmlOutputProgram, XmlTags.Name);
             if (attrName != null)
                 _name = attrName.Value;
-            XmlHelper.GetUIntAttribute(xmlOutputProgram, XmlTags.PID, out _pid);
-            XmlHelper.GetUIntAttribute(xmlOutputProgram, XmlTags.PIDPCR, out _pidPCR);
-            _isInitialized = XmlHelper.GetUIntAttribute(xmlOutputProgram, XmlTags.Number, out _index);
+            XmlHelper.GetUintAttribute(xmlOutputProgram, XmlTags.PID, out _pid);
+            XmlHelper.GetUintAttribute(xmlOutputProgram, XmlTags.PIDPCR, out _pidPCR);
+            _isInitialized = XmlHelper.GetUintAttribute(xmlOutputProgram, XmlTags.Number, out _index);
             // The Id attribute of this node names the owning output device, not the program; the
             // program's own id comes from the OutputProgram attribute.
             _device = graph.GetOutputDeviceById(XmlHelper.GetAttributeByName(xmlOutputProgram, XmlTags.Id).Value);
@@ -150,8 +151,8 @@ namespace SLGraphClient
                     {
                         uint id;
                         uint pid;
-                        if (XmlHelper.GetUIntAttribute(xmlOutputStream, XmlTags.Id, out id) &&
-                            XmlHelper.GetUIntAttribute(xmlOutputStream, XmlTags.PID, out pid))
+                        if (XmlHelper.GetUintAttribute(xmlOutputStream, XmlTags.Id, out id) &&
+                            XmlHelper.GetUintAttribute(xmlOutputStream, XmlTags.PID, out pid))
                         {
                             foreach (SLGStream stream in _streams)
                             {

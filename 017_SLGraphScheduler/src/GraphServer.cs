@@ -4,6 +4,7 @@ using System.Xml;
 using System.ServiceModel;
 using System.Threading;
 using System.Net;
+using SLStreamCapture;
 
 namespace SLGraphScheduler
 {
@@ -167,10 +168,12 @@ namespace SLGraphScheduler
 
                         EndpointAddress serverAddress = new EndpointAddress("net.pipe://" + _address + "/SLGraphWrapper");
                         graphWrapper = new SLGraphWrapperClient(binding, serverAddress);
+                        // Opened here, so that a pipe that fails (always under Mono) falls back to net.tcp below.
+                        graphWrapper.Open();
                         namedPipeFailed = true;
                     }
                 }
-                catch { }
+                catch { CloseSession(graphWrapper); }
 
                 if (!namedPipeFailed)
                 {

@@ -7,6 +7,7 @@ using System.Xml;
 using System.IO;
 using System.Globalization;
 using System.Diagnostics;
+using SLStreamCapture;
 
 namespace SLGraphScheduler
 {
@@ -209,7 +210,8 @@ namespace SLGraphScheduler
             string schedulerId = "", configDirectory = "";
             try
             {
-                configDirectory = Path.GetDirectoryName(Process.GetCurrentProcess().MainModule.FileName);
+                // Mono: MainModule is the mono executable; BaseDirectory is the program's folder there and on Windows.
+                configDirectory = AppDomain.CurrentDomain.BaseDirectory;
                 RegistryKey root;
                 root = Registry.LocalMachine.CreateSubKey(@"Software\PrivaDor-NSK\SLGraphScheduler");
                 try

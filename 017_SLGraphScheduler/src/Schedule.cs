@@ -6,6 +6,7 @@ using System.Xml;
 using System.Threading;
 using System.IO;
 using System.Globalization;
+using SLStreamCapture;
 
 namespace SLGraphScheduler
 {

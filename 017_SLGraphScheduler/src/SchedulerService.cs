@@ -31,7 +31,14 @@ namespace SLGraphScheduler
                 // The scheduler constructor below runs on this thread and reads the registry and
                 // the configuration files, so the service asks for 120 s more before its start
                 // counts as failed.
-                RequestAdditionalTime(120000);
+                try
+                {
+                    RequestAdditionalTime(120000);
+                }
+                catch (NotImplementedException)
+                {
+                    // Mono's ServiceBase (mono-service) doesn't implement it; nothing waits there.
+                }
                 System.Diagnostics.Trace.WriteLine("SchedulerService::OnStart in");
                 // The constructor also starts the scheduler's own checking thread, so sessions and
                 // waiting for servers begin before the host is open.
@@ -53,14 +60,14 @@ namespace SLGraphScheduler
                         System.Diagnostics.Trace.WriteLine("SchedulerService::OnStart::initThread new ServiceHost(scheduler, uri)");
 
                         //Add a service endpoint
-                        NetNamedPipeBinding npBinding = new NetNamedPipeBinding("Scheduler_NamedPipeBinding");
+                        NetNamedPipeBinding npBinding = CreatePipeBinding();
                         // Passing an instance to ServiceHost needs the service type to use
                         // InstanceContextMode.Single, as SLGraphScheduler does. The binding names
                         // refer to binding sections in the application configuration.
                         serviceHost.AddServiceEndpoint(typeof(ISLGraphScheduler), npBinding, "net.pipe://localhost/SLGraphScheduler/");
                         System.Diagnostics.Trace.WriteLine("SchedulerService::OnStart::initThread NetNamedPipe endpoint added");
 
-                        WSHttpBinding httpBinding = new WSHttpBinding("Scheduler_HttpBinding");
+                        WSHttpBinding httpBinding = CreateHttpBinding();
                         serviceHost.AddServiceEndpoint(typeof(ISLGraphScheduler), httpBinding, "http://localhost:8732/SLGraphScheduler");
                         System.Diagnostics.Trace.WriteLine("SchedulerService::OnStart::initThread WSHttp endpoint added");
 
@@ -113,6 +120,51 @@ namespace SLGraphScheduler
             }
         }
 
+        /// <summary>
+        /// Console start (-console, used under Mono): the service's own start and stop without the
+        /// service control manager. Runs until Enter, or until killed when stdin is at its end.
+        /// </summary>
+        internal void RunConsole()
+        {
+            OnStart(new string[0]);
+            if (Console.ReadLine() == null)
+                Thread.Sleep(Timeout.Infinite);
+            OnStop();
+        }
+
+        // Mono: the binding constructors that take a configuration name throw
+        // NotImplementedException; the settings of app.config are then made in code.
+        static NetNamedPipeBinding CreatePipeBinding()
+        {
+            try
+            {
+                return new NetNamedPipeBinding("Scheduler_NamedPipeBinding");
+            }
+            catch (NotImplementedException)
+            {
+                NetNamedPipeBinding binding = new NetNamedPipeBinding(NetNamedPipeSecurityMode.None);
+                binding.MaxBufferSize = 1000000;
+                binding.MaxReceivedMessageSize = 1000000;
+                binding.ReaderQuotas.MaxStringContentLength = 1000000;
+                return binding;
+            }
+        }
+
+        static WSHttpBinding CreateHttpBinding()
+        {
+            try
+            {
+                return new WSHttpBinding("Scheduler_HttpBinding");
+            }
+            catch (NotImplementedException)
+            {
+                WSHttpBinding binding = new WSHttpBinding(SecurityMode.None);
+                binding.MaxReceivedMessageSize = 1000000;
+                binding.ReaderQuotas.MaxStringContentLength = 1000000;
+                return binding;
+            }
+        }
+
 		protected override void Dispose(bool disposing)
 		{
 			if (disposing && (components != null))
@@ -130,9 +182,12 @@ namespace SLGraphScheduler
 
     static class Program
     {
-        static void Main()
+        static void Main(string[] args)
         {
-            ServiceBase.Run(new ServiceBase[] { new SchedulerService() });
+            if (args.Length > 0 && args[0] == "-console")
+                new SchedulerService().RunConsole();
+            else
+                ServiceBase.Run(new ServiceBase[] { new SchedulerService() });
         }
     }
 }
