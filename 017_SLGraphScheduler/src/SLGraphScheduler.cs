@@ -297,6 +297,7 @@ namespace SLGraphScheduler
         
         public void Log(string source, string type, string message)
         {
+            Trace.WriteLine(string.Format("SLGraphScheduler {0} {1}: {2}", source, type, message));
         }
 
         /// <summary>

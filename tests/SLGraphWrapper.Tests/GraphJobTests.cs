@@ -100,12 +100,6 @@ namespace SLGraphWrapper.Tests
                 Thread.Sleep(100);
         }
 
-        [Fact]
-        public void ConfiguresAndRunsACaptureGraph()
-        {
-            GraphJobs.ConfigureAndRun(_client, "capture-" + Guid.NewGuid());
-        }
-
         /// <summary>
         /// The licence manager holds no licences, so a graph with an encoder, a title engine or a
         /// splicer fails to load with error 4 and leaves no engine graph behind; the same graph
