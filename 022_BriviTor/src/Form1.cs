@@ -1500,7 +1500,8 @@ namespace BriviTor
             dgv[2, i].Value = dgv.RowCount;
 
             dgv.Select();
-            dgv[3, i].Selected = true;
+            if (dgv.Columns[3].Visible)
+                dgv.CurrentCell = dgv[3, i];
             dgv.BeginEdit(false);
 
             Changed = true;

@@ -124,7 +124,8 @@ namespace BriviTor.Tests
             using (TestEnv.NoDialogs(f))
             {
                 TestEnv.Call(f, "saveToolStripMenuItem_Click", null, EventArgs.Empty);
-                TestEnv.Set(f, "FibaLogFile", log);
+                using (TestEnv.Answer(f, TestEnv.Press("OK", log)))
+                    TestEnv.Call(f, "settingsToolStripMenuItem_Click", null, EventArgs.Empty);
 
                 TestEnv.Call(f, "toolStripButton4_Click", null, EventArgs.Empty);
                 Assert.Equal("River City", Grid(f, "dgvSTeamInfo")["dgvSTeamInfoName", 0].Value);
@@ -195,17 +196,144 @@ namespace BriviTor.Tests
             for (int i = 0; i < 3; i++)
             {
                 TestEnv.Call(f, "addToolStripButton3_Click", add, EventArgs.Empty);
+                // Editing starts in the new row's first template column (Number).
+                Assert.Equal(new[] { 3, i }, new[] { p1.CurrentCell.ColumnIndex, p1.CurrentCell.RowIndex });
                 p1.CancelEdit();
-                p1.CurrentCell = p1[3, p1.RowCount - 1];
             }
             Assert.Equal(new object[] { 0, 1, 2 }, new[] { p1[0, 0].Value, p1[0, 1].Value, p1[0, 2].Value });
             Assert.Equal(new object[] { 1, 2, 3 }, new[] { p1[2, 0].Value, p1[2, 1].Value, p1[2, 2].Value });
 
+            // Typing 3 into the first "#" moves the others up; a number past the row count is refused.
+            Assert.True(EditOrder(p1, 0, "3"));
+            Assert.Equal(new object[] { 3, 1, 2 }, new[] { p1[2, 0].Value, p1[2, 1].Value, p1[2, 2].Value });
+            Assert.False(EditOrder(p1, 1, "4"));
+            p1.CancelEdit();
+            Assert.Equal(1, p1[2, 1].Value);
+
             p1.CurrentCell = p1[3, 1];
             TestEnv.Call(f, "removeToolStripButton3_Click", TestEnv.Get<ToolStripButton>(f, "removeToolStripButton3"), EventArgs.Empty);
             Assert.Equal(new object[] { 0, 2 }, new[] { p1[0, 0].Value, p1[0, 1].Value });
-            Assert.Equal(new object[] { 1, 2 }, new[] { p1[2, 0].Value, p1[2, 1].Value });
+            Assert.Equal(new object[] { 2, 1 }, new[] { p1[2, 0].Value, p1[2, 1].Value });
             TestEnv.Close(f);
+        }
+
+        private static bool EditOrder(DataGridView dgv, int row, string text)
+        {
+            dgv.CurrentCell = dgv[2, row];
+            dgv.BeginEdit(true);
+            dgv.EditingControl.Text = text;
+            return dgv.EndEdit();
+        }
+
+        [Fact]
+        public void FirstStartAsksWhereToCreateTheDatabase()
+        {
+            string db = Path.Combine(TestEnv.NewDir("first"), "game.TitleDB");
+            Form1 f = new Form1("FirstStart", false);
+            TestEnv.Get<SaveFileDialog>(f, "sfd").InitialDirectory = Path.GetDirectoryName(db);
+            using (TestEnv.Answer(f, TestEnv.Press("Save", db)))
+            {
+                f.Show();
+                Application.DoEvents();
+            }
+            Assert.Equal(db, TestEnv.Get<string>(f, "dbfile"));
+            // The CSV folder gets the templates beside the executable (the test host has none).
+            Assert.True(Directory.Exists(Path.Combine(Path.GetDirectoryName(db), "CSV")));
+            using (RegistryKey k = Registry.LocalMachine.OpenSubKey(@"Software\PrivaDor-Nsk\HockeyDataBase"))
+                Assert.Equal(db, k.GetValue("FirstStart"));
+            TestEnv.Close(f);
+        }
+
+        [Fact]
+        public void NewStartsAnEmptyDatabaseAndSaveAsWritesACopy()
+        {
+            Form1 f = TestEnv.Show("NewTest", Path.Combine(TestEnv.NewDir("old"), "old.TitleDB"));
+            Grid(f, "dgvFTeamInfo")["dgvFTeamInfoName", 0].Value = "Dynamo";
+            TestEnv.Set(f, "Changed", true);
+            string db = Path.Combine(TestEnv.NewDir("new"), "new.TitleDB");
+            TestEnv.Seed(db);
+            using (TestEnv.Answer(f, TestEnv.Press("No"), TestEnv.Press("Save", db)))
+                TestEnv.Call(f, "newToolStripMenuItem_Click", null, EventArgs.Empty);
+            Assert.Equal("", Grid(f, "dgvFTeamInfo")["dgvFTeamInfoName", 0].Value);
+            Assert.Equal(0L, Scalar(db, "SELECT count(*) FROM GameEvent"));
+            Assert.True(Directory.Exists(Path.Combine(Path.GetDirectoryName(db), "BASE")));
+
+            Grid(f, "dgvGameInfo")["dgvGameInfoTournament", 0].Value = "Cup";
+            string copy = Path.Combine(TestEnv.NewDir("saveas"), "copy.TitleDB");
+            using (TestEnv.Answer(f, TestEnv.Press("Save", copy)))
+                TestEnv.Call(f, "saveAsToolStripMenuItem_Click", null, EventArgs.Empty);
+            Assert.Equal("Cup", Scalar(copy, "SELECT Value FROM GameInfo WHERE Key = 'Tournament'"));
+            Assert.Equal(copy, TestEnv.Get<string>(f, "dbfile"));
+            TestEnv.Close(f);
+        }
+
+        [Fact]
+        public void ClearResetsOneGridAndReloadsItsAppendScript()
+        {
+            string db = Path.Combine(TestEnv.NewDir("clear"), "game.TitleDB");
+            Form1 f = TestEnv.Show("ClearTest", db);
+            File.WriteAllText(Path.Combine(Path.GetDirectoryName(db), "CSV", "TeamAppend.sql"), "CREATE INDEX t_name ON Teams(Name)");
+            DataGridView t = Grid(f, "dgvSTeamInfo");
+            t["dgvSTeamInfoName", 0].Value = "Dynamo";
+            TestEnv.Call(f, "newToolStripButton_Click", TestEnv.Get<ToolStripButton>(f, "newToolStripButton2"), EventArgs.Empty);
+            Assert.Equal(new object[] { 1, "", "CREATE INDEX t_name ON Teams(Name)" }, new[] { t[0, 0].Value, t["dgvSTeamInfoName", 0].Value, t.Tag });
+            TestEnv.Close(f);
+        }
+
+        [Fact]
+        public void HeaderClicksCycleCaseAndHideColumns()
+        {
+            Form1 f = TestEnv.Show("HeaderTest", Path.Combine(TestEnv.NewDir("header"), "game.TitleDB"));
+            DataGridView t = Grid(f, "dgvFTeamInfo");
+            t["dgvFTeamInfoName", 0].Value = "dynamo MOSCOW";
+            int col = t.Columns["dgvFTeamInfoName"].Index;
+            string seen = "";
+            foreach (MouseButtons b in new[] { MouseButtons.Middle, MouseButtons.Middle, MouseButtons.Middle, MouseButtons.Right })
+            {
+                TestEnv.Call(f, "dgvFTeamInfo_ColumnHeaderMouseClick", t, new DataGridViewCellMouseEventArgs(col, -1, 0, 0, new MouseEventArgs(b, 1, 0, 0, 0)));
+                seen += t[col, 0].Value + ";";
+            }
+            Assert.Equal("DYNAMO MOSCOW;dynamo moscow;Dynamo moscow;Dynamo moscow;", seen);
+
+            // The right click opened the column list; unchecking Name hides that column only.
+            CustomCheckedListBox list = (CustomCheckedListBox)TestEnv.Find(f, c => c is CustomCheckedListBox);
+            list.SetItemChecked(0, false);
+            TestEnv.Call(f, "columnSel_Leave", list, EventArgs.Empty);
+            Assert.False(t.Columns[col].Visible);
+            Assert.True(t.Columns["dgvFTeamInfoShortName"].Visible);
+            TestEnv.Close(f);
+        }
+
+        [Fact]
+        public void PathColumnTakesThePickedFileRelativeToTheDatabase()
+        {
+            string dir = TestEnv.NewDir("path");
+            Form1 f = TestEnv.Show("PathTest", Path.Combine(dir, "game.TitleDB"));
+            string logo = Path.Combine(dir, "img", "logo.png");
+            Directory.CreateDirectory(Path.GetDirectoryName(logo));
+            File.WriteAllText(logo, "");
+            DataGridView t = Grid(f, "dgvFTeamInfo");
+            int col = t.Columns["dgvFTeamInfoLogo"].Index;
+            TestEnv.Get<OpenFileDialog>(f, "ofp").InitialDirectory = dir;
+            using (TestEnv.Answer(f, TestEnv.Press("Open", logo)))
+                TestEnv.Call(f, "dgvGameInfo_CellMouseDoubleClick", t, new DataGridViewCellMouseEventArgs(col, 0, 0, 0, new MouseEventArgs(MouseButtons.Left, 2, 0, 0, 0)));
+            Assert.Equal(LoadFile.RelativePath(dir, logo), t[col, 0].Value);
+            Assert.True(TestEnv.Get<bool>(f, "Changed"));
+            TestEnv.Close(f);
+        }
+
+        [Fact]
+        public void ClosingWithChangesAsksAndYesSaves()
+        {
+            string db = Path.Combine(TestEnv.NewDir("close"), "game.TitleDB");
+            Form1 f = TestEnv.Show("CloseTest", db);
+            Grid(f, "dgvFTeamInfo")["dgvFTeamInfoName", 0].Value = "Dynamo";
+            TestEnv.Set(f, "Changed", true);
+            using (TestEnv.Answer(f, TestEnv.Press("Yes")))
+                f.Close();
+            Assert.True(f.IsDisposed || !f.Visible);
+            Assert.Equal("Dynamo", Scalar(db, "SELECT Name FROM Teams WHERE ID = 0"));
+            f.Dispose();
         }
 
         [Fact]

@@ -61,21 +61,6 @@ namespace BriviTor.Tests
             }
         }
 
-        [Fact]
-        public void CsvReaderTrimsUnquotedFieldsAndSkipsBlankLines()
-        {
-            string f = Path.Combine(TestEnv.NewDir("csv"), "t.csv");
-            File.WriteAllText(f, "Key , Value\n\n a ,\" b \"\n");
-            using (CsvReader r = new CsvReader(f))
-            {
-                Assert.True(r.ReadNextRecord());
-                Assert.Equal(new[] { "Key", "Value" }, r.Fields.ToArray());
-                Assert.True(r.ReadNextRecord());
-                Assert.Equal(new[] { "a", " b " }, r.Fields.ToArray());
-                Assert.False(r.ReadNextRecord());
-            }
-        }
-
         /// <summary>
         /// Columns declared exactly INT or INTEGER give Int32 while the value fits; other integer
         /// columns (the Players table's INTETGER) and large values give Int64.

@@ -1,5 +1,6 @@
 using System;
 using System.IO;
+using System.Linq;
 using System.Reflection;
 using System.Windows.Forms;
 using Xunit;
@@ -71,13 +72,7 @@ namespace BriviTor.Tests
         /// </summary>
         public static Form1 Show(string key, string dbPath, bool fiba = false)
         {
-            string csv = Path.Combine(Path.GetDirectoryName(dbPath), "CSV");
-            if (!Directory.Exists(csv))
-            {
-                Directory.CreateDirectory(csv);
-                foreach (string t in Directory.GetFiles(AppDomain.CurrentDomain.BaseDirectory, "*.csv"))
-                    File.Copy(t, Path.Combine(csv, Path.GetFileName(t)));
-            }
+            Seed(dbPath);
             SLRegServiceLib.SLLocalMachineKey k = new SLRegServiceLib.SLLocalMachineKey();
             k.Create("HockeyDataBase");
             k.SetStringValue(key, dbPath, 1);
@@ -86,6 +81,17 @@ namespace BriviTor.Tests
             f.Show();
             Application.DoEvents();
             return f;
+        }
+
+        public static void Seed(string dbPath)
+        {
+            string csv = Path.Combine(Path.GetDirectoryName(dbPath), "CSV");
+            if (!Directory.Exists(csv))
+            {
+                Directory.CreateDirectory(csv);
+                foreach (string t in Directory.GetFiles(AppDomain.CurrentDomain.BaseDirectory, "*.csv"))
+                    File.Copy(t, Path.Combine(csv, Path.GetFileName(t)));
+            }
         }
 
         /// <summary>
@@ -126,5 +132,63 @@ namespace BriviTor.Tests
         }
 
         public static string LastDialog;
+
+        /// <summary>
+        /// Answers the dialogs the form's code opens, one step per dialog in order; a dialog
+        /// beyond them is closed and its text kept in LastDialog.
+        /// </summary>
+        public static IDisposable Answer(Form main, params Action<Form>[] steps)
+        {
+            int next = 0;
+            return new System.Threading.Timer(_ =>
+            {
+                if (!main.IsHandleCreated)
+                    return;
+                main.BeginInvoke((Action)(() =>
+                {
+                    // The last open form is the modal one on top.
+                    foreach (Form w in Application.OpenForms.Cast<Form>().Reverse())
+                    {
+                        if (w != main && w.Visible)
+                        {
+                            if (next < steps.Length)
+                                steps[next++](w);
+                            else
+                            {
+                                LastDialog = w.Text + " | " + string.Join(" | ", w.Controls.Cast<Control>().Select(c => c.Text));
+                                w.Close();
+                            }
+                            return;
+                        }
+                    }
+                }));
+            }, null, 700, 700);
+        }
+
+        /// <summary>
+        /// Types text (if any) into the dialog's file name or text box, then presses the button.
+        /// </summary>
+        public static Action<Form> Press(string button, string text = null)
+        {
+            return w =>
+            {
+                if (text != null)
+                    (Find(w, c => c is ComboBox && ((ComboBox)c).DropDownStyle == ComboBoxStyle.DropDown) ?? Find(w, c => c is TextBox)).Text = text;
+                ((IButtonControl)Find(w, c => c is IButtonControl && c.Text.Replace("&", "") == button)).PerformClick();
+            };
+        }
+
+        public static Control Find(Control parent, Func<Control, bool> match)
+        {
+            foreach (Control c in parent.Controls)
+            {
+                if (match(c))
+                    return c;
+                Control d = Find(c, match);
+                if (d != null)
+                    return d;
+            }
+            return null;
+        }
     }
 }
