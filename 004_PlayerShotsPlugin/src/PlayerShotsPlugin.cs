@@ -654,13 +654,11 @@ namespace PlayerShotsPlugin
             RaiseTitleAnimationFIFOStop(true, 0);
         }
 
-        protected override bool StopInternal()
+        protected override void StopInternal()
         {
             _fifoPlayer.UnpausedAtFrame(0);
 
             RaiseTitleAnimationStopping();
-
-            return true;
         }
 
         protected override void AbortInternal()

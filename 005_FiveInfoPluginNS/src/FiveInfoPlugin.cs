@@ -35,6 +35,7 @@ namespace FiveInfoPluginNS
         static string s_xmlFieldUseDefaultTeam  = "UseDefaultTeam";
         static string s_xmlFieldShowPreview     = "ShowPreview";
         static string s_xmlFieldPlayersCount    = "PlayersCount";
+        static string s_xmlFieldDatabaseAddr    = "DataBaseAddr";
 
         static string s_playerPos5ColumnName = "Pos5";
 
@@ -121,7 +122,7 @@ namespace FiveInfoPluginNS
             else
             {
                 // We need to get teams id according to team name and players from data object.
-                bGotTeamInfo = m_tableManager.GetTeamInfoByName(_teamName, ref teamSNane, ref _teamId, ref teamLogoName, ref teamRegion, teamParams);
+                bGotTeamInfo = m_tableManager.GetTeamInfoByName(_teamName, out teamSNane, out _teamId, out teamLogoName, out teamRegion, teamParams);
                 if (bGotTeamInfo)
                 {
                     // Let's copy all to our players array.
@@ -172,7 +173,7 @@ namespace FiveInfoPluginNS
                 for (int i = 0; i < _playersNumber.Length; ++i)
                 {
                     // Нашли игрока с нужным именем в указанной команде
-                    m_tableManager.GetPlayerByNumber(_playersNumber[i], ref player);
+                    m_tableManager.GetPlayerByNumber(_playersNumber[i], out player);
                     if (player != null)
                     {
                         // Check if we have alternative pos by 5
@@ -569,6 +570,7 @@ namespace FiveInfoPluginNS
             if (!int.TryParse(pluginElement.GetAttribute(s_xmlFieldPlayersCount), out count))
                 count = 5;
             _teamName = pluginElement.GetAttribute(s_xmlFieldTeamName);
+            m_tableManager.DataBaseAddress = pluginElement.GetAttribute(s_xmlFieldDatabaseAddr);
             // The count has to be set before the number attributes are read, so the array has the
             // size that was saved.
             PlayersCount = count;
@@ -598,6 +600,7 @@ namespace FiveInfoPluginNS
 
             pluginElement.SetAttribute(s_xmlFieldPlayersCount, _playersCount.ToString());
             pluginElement.SetAttribute(s_xmlFieldTeamName, _teamName);
+            pluginElement.SetAttribute(s_xmlFieldDatabaseAddr, m_tableManager.DataBaseAddress);
 
             for(int pl = 0; pl < _playersNumber.Length; ++pl)
             {

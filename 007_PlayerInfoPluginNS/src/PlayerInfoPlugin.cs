@@ -19,6 +19,7 @@ namespace PlayerInfoPluginNS
         private static string s_xmlFieldShow = "ShowOnStart";
         private static string s_xmlFieldUseDataObject = "UseDataObject";
         private static string s_xmlFieldShowPreview = "ShowPreview";
+        private static string s_xmlFieldDatabaseAddr = "DataBaseAddr";
         private Queue<PlayerInfoWindow.TitleWindowStoryboardTypes> m_storyboardQueue =
             new Queue<PlayerInfoWindow.TitleWindowStoryboardTypes>();
 
@@ -48,7 +49,7 @@ namespace PlayerInfoPluginNS
             m_tableManager.LoadTeamInfo();
             string teamName = m_tableManager.TeamName;
             string teamLogo = m_tableManager.TeamLogo;
-            string country;
+            string country = null;
             string shortName = "";
 
             if (_bUseDataObject && _titleDataObject != null)
@@ -71,7 +72,7 @@ namespace PlayerInfoPluginNS
                                                         ref teamName,
                                                         ref shortName,
                                                         ref teamLogo,
-                                                        out country,
+                                                        ref country,
                                                         teamParams);
             if (bRet)
             {

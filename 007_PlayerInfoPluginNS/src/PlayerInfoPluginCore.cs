@@ -88,6 +88,7 @@ namespace PlayerInfoPluginNS
 
             // Here, we should read XML element where we save all the runtime configuration,
             // that we set before, such as when user configuring plugin configuration in runtime.
+            m_tableManager.DataBaseAddress = pluginElement.GetAttribute(s_xmlFieldDatabaseAddr);
             m_tableManager.TeamName = pluginElement.GetAttribute(s_xmlFieldTeamName);
             m_playerNumber = pluginElement.GetAttribute(s_xmlFieldPlayerNumber);
             bool.TryParse(pluginElement.GetAttribute(s_xmlFieldShow).ToString(), out m_bShowOnStart);
@@ -104,6 +105,7 @@ namespace PlayerInfoPluginNS
                 throw new ArgumentNullException();
 
             // Here, we should save XML element with the runtime configuration, that is used by plugin.
+            pluginElement.SetAttribute(s_xmlFieldDatabaseAddr, m_tableManager.DataBaseAddress);
             pluginElement.SetAttribute(s_xmlFieldTeamName, m_tableManager.TeamName);
             pluginElement.SetAttribute(s_xmlFieldPlayerNumber, m_playerNumber);
             pluginElement.SetAttribute(s_xmlFieldShow, m_bShowOnStart.ToString());

@@ -95,12 +95,12 @@ namespace PlayerInfoPluginNS
 
 
         // Связь с ControlCtrl графического интерфейса "root"-плагина
-        PlayerInfoPlugin m_parentTitlePlugin = null;
+        TitlePluginBase m_parentTitlePlugin = null;
         #endregion fields
 
 
         #region Конструкторы
-        public PlayerInfoWindow(PlayerInfoPlugin plugin)
+        public PlayerInfoWindow(TitlePluginBase plugin)
             : base()
         {
             this.m_parentTitlePlugin = plugin;
@@ -113,7 +113,7 @@ namespace PlayerInfoPluginNS
         public TimeSpan DisappearanceSbDuration { get { return m_disappearanceSbDuration; } }
         public TimeSpan IdleSbDuration { get { return m_idleSbDuration; } }
 
-        public PlayerInfoPlugin ParentTitlePlugin { get { return m_parentTitlePlugin; } }
+        public TitlePluginBase ParentTitlePlugin { get { return m_parentTitlePlugin; } }
 
         public string TeamName
         {

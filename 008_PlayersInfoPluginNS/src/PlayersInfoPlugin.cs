@@ -27,6 +27,9 @@ namespace PlayersInfoPluginNS
         private static string s_xmlFieldShow = "ShowOnStart";
         private static string s_xmlFieldUseDataObject = "UseDataObject";
         private static string s_xmlFieldShowPreview = "ShowPreview";
+        private static string s_xmlFieldDatabaseAddr = "DataBaseAddr";
+        private static string s_xmlFieldPlayersCount = "PlayersCount";
+        private static string s_xmlFieldPlayerNumber = "PlayerNumber{0}";
 
         private int m_animationThreadHangTimeout = 20 ;
         private int m_currSbFrame;
@@ -50,6 +53,14 @@ namespace PlayersInfoPluginNS
         private bool _bShowPreview = true;
 
         #endregion private data
+
+        /// <summary>
+        /// Number of players the title shows (the run-time dialog's player rows).
+        /// </summary>
+        public int PlayersCount
+        {
+            get { return _playersCount; }
+        }
 
         #region private helpers methods
 
@@ -114,7 +125,7 @@ namespace PlayersInfoPluginNS
             TablesManagerNS.TablesManager.PlayerDesc playerInfo = null;
             foreach (string numbers in _playersNumbers)
             {
-                _tableManager.GetPlayerByNumber(numbers, ref playerInfo);
+                _tableManager.GetPlayerByNumber(numbers, out playerInfo);
                 if (playerInfo != null)
                 {
                     foreach (var wnd in m_titleWnds)
@@ -449,13 +460,13 @@ namespace PlayersInfoPluginNS
         public object Clone()
         {
             // Only the configuration is copied. Windows, run state and the data object are not, so
-            // a clone must be initialised on its own. The player count and the first player number
-            // are not copied either.
+            // a clone must be initialised on its own. The first player number is not copied either.
             PlayersInfoPlugin clone = new PlayersInfoPlugin();
             clone.XamlFile = XamlFile; 
             clone.m_bUseDefaultFile = m_bUseDefaultFile;
             clone._tableManager.DataBaseAddress = _tableManager.DataBaseAddress;
             clone._tableManager.TeamName = _tableManager.TeamName;
+            clone._playersCount = _playersCount;
             foreach (string playerNumbr in _playersNumbers)
             {
                 clone._playersNumbers.Add(playerNumbr);
@@ -490,7 +501,13 @@ namespace PlayersInfoPluginNS
         {
             if (pluginElement == null)
                 throw new ArgumentNullException();
+            _tableManager.DataBaseAddress = pluginElement.GetAttribute(s_xmlFieldDatabaseAddr);
             _tableManager.TeamName = pluginElement.GetAttribute(s_xmlFieldTeamName);
+            if (!int.TryParse(pluginElement.GetAttribute(s_xmlFieldPlayersCount), out _playersCount))
+                _playersCount = 2;
+            _playersNumbers.Clear();
+            for (int i = 0; pluginElement.HasAttribute(String.Format(s_xmlFieldPlayerNumber, i)); i++)
+                _playersNumbers.Add(pluginElement.GetAttribute(String.Format(s_xmlFieldPlayerNumber, i)));
             // A missing or invalid attribute leaves the flag false. Show preview is the exception,
             // because it defaults to true.
             bool.TryParse(pluginElement.GetAttribute(s_xmlFieldShow).ToString(), out m_bShowOnStart);
@@ -506,7 +523,11 @@ namespace PlayersInfoPluginNS
         {
             if (pluginElement == null)
                 throw new ArgumentNullException();
+            pluginElement.SetAttribute(s_xmlFieldDatabaseAddr, _tableManager.DataBaseAddress);
             pluginElement.SetAttribute(s_xmlFieldTeamName, _tableManager.TeamName);
+            pluginElement.SetAttribute(s_xmlFieldPlayersCount, _playersCount.ToString());
+            for (int i = 0; i < _playersNumbers.Count; i++)
+                pluginElement.SetAttribute(String.Format(s_xmlFieldPlayerNumber, i), _playersNumbers[i]);
             pluginElement.SetAttribute(s_xmlFieldShow, m_bShowOnStart.ToString());
             pluginElement.SetAttribute(s_xmlFieldUseDataObject, _bUseDataObject.ToString());
             pluginElement.SetAttribute(s_xmlFieldShowPreview, _bShowPreview.ToString());

@@ -16,6 +16,7 @@ using System.Xml;
 using Microsoft.Win32;
 using SLGraphClient;
 using RemultiplexerSimple;
+using SLStreamCapture;
 
 namespace RemultiplexerSimpleNS
 {

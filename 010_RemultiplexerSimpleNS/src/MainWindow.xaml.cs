@@ -3,7 +3,7 @@ using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Interop;
 using SLAboutNet;
-using RemultiplexerSimpleNS.PropertyGrid;
+using SLStreamCapture.PropertyGrid;
 
 namespace RemultiplexerSimpleNS
 {

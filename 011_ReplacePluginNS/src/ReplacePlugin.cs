@@ -35,6 +35,7 @@ namespace ReplacePluginNS
         private static string s_xmlFieldUseDataObject = "UseDataObject";
         private static string s_xmlFieldShowPreview = "ShowPreview";
         private static string s_xmlFieldReplaceFile = "ReplaceFile";
+        private static string s_xmlFieldDatabaseAddr = "DataBaseAddr";
         private static string s_xmlElementReplace = "Replace";
         private static string s_xmlFieldKey = "Key";
         private static string s_xmlFieldValue = "Value";
@@ -298,6 +299,7 @@ namespace ReplacePluginNS
             if (pluginElement == null)
                 throw new ArgumentNullException("ReplacePlugin::LoadInternal pluginElement == null");
 
+            _tableManager.DataBaseAddress = pluginElement.GetAttribute(s_xmlFieldDatabaseAddr);
             _tableManager.TeamName = pluginElement.GetAttribute(s_xmlFieldTeamName);
             _playerNumber = pluginElement.GetAttribute(s_xmlFieldPlayerNumber);
 			
@@ -347,6 +349,7 @@ namespace ReplacePluginNS
             if (pluginElement == null)
                 throw new ArgumentNullException("ReplacePlugin::SaveInternal pluginElement == null");
 
+            pluginElement.SetAttribute(s_xmlFieldDatabaseAddr, _tableManager.DataBaseAddress);
             pluginElement.SetAttribute(s_xmlFieldTeamName, _tableManager.TeamName);
             pluginElement.SetAttribute(s_xmlFieldPlayerNumber, _playerNumber);
             

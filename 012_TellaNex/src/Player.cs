@@ -164,7 +164,7 @@ namespace TellaNex
 							if (name == m_szDevice)
 							{
 								objTitleEng_Info = info;
-								objMgr.GetObjectFullName(ref info, ref szTitleEng_FullName);
+								objMgr.GetObjectFullName(ref info, out szTitleEng_FullName);
 								szTitleEng_ShortName = string.Format("{0} {1}", wchar2string(info.m_BoardName), wchar2string(info.m_FDObjName));
 								break;
 							}
@@ -793,6 +793,88 @@ namespace TellaNex
 				pSrc1 += 32 * dx;
 				pSrc2 += 32 * dx;
 				pDst += 4 * dx;
+			}
+		}
+
+		/// <summary>
+		/// The preview as JPEG: nSourceType 0 is the output preview, 1 the input preview, 2 the
+		/// logo. Null when the player is not inited, the source is missing or fails, or the preview
+		/// frame is still nFrameIndex; else nFrameIndex becomes the new frame number.
+		/// </summary>
+		unsafe public byte[] GetImage(MovieListLibraryLib.ISLTMMovieCreator creator, int nSourceType, ref uint nFrameIndex)
+		{
+			lock (this)
+			{
+				if (!m_bInited || m_Player == null) return null;
+				uint nFrame = (uint)PreviewFrameNumber();
+				if (nFrame == nFrameIndex) return null;
+				try
+				{
+					byte[] image = null;
+					if (nSourceType == 2)
+					{
+						// m_pLogo holds the encoded logo; new byte[1] means no logo, null a logo
+						// still to be rendered at the output's size.
+						if (m_pLogo == null)
+						{
+							FDExtSrvdLib.CBoardVideoParams objDesc = new FDExtSrvdLib.CBoardVideoParams();
+							m_OutputPreview.FDGetVideoParams(ref objDesc);
+							var movie = (MovieListLibraryLib.ISLTMMovie7)creator.CreateMovie(MovieListLibraryLib.SLTMMovieType.Image, m_szLogo, 0, objDesc.m_DX, objDesc.m_DY);
+							var prep = new MovieListLibraryLib.PrepareInfo { _requestedFormatsOrder = new uint[] { 8, 0xFFFFFFFF, 0xFFFFFFFF, 0xFFFFFFFF } };
+							prep._cb = System.Runtime.InteropServices.Marshal.SizeOf(prep);
+							movie.PrepareEx(ref prep);
+							var shot = new MovieListLibraryLib.ShotInfo();
+							shot._cb = System.Runtime.InteropServices.Marshal.SizeOf(shot);
+							movie.GetCurrShotEx(ref shot);
+							System.Runtime.InteropServices.Marshal.Copy(shot._pShot, m_pBuffer4Image, 0, Math.Min(m_nImageSize, 4 * shot._cx * shot._cy));
+							Marshal.ReleaseComObject(movie);
+							m_pLogo = ScaleAndEncode(shot._cx, shot._cy);
+						}
+						if (m_pLogo.Length > 1) image = m_pLogo;
+					}
+					else
+					{
+						var video = (nSourceType == 0 ? m_OutputPreview : nSourceType == 1 ? m_InputPreview : null) as FDExtSrvdLib.IFDCaptureVideoEx;
+						if (video == null) return null;
+						FDExtSrvdLib.CBoardVideoParams objDesc = new FDExtSrvdLib.CBoardVideoParams();
+						video.FDGetVideoParams(ref objDesc);
+						ulong nNumber, nWSS;
+						fixed (byte* p = m_pBuffer4Image)
+						{
+							video.FDReadVideoFrameData(p, (uint)m_nImageSize, 4 * objDesc.m_DX, out nNumber, out nWSS, FDExtSrvdLib.CFDCaptureVideoFormat.FDCaptureVideoFormat_BGRA);
+						}
+						image = ScaleAndEncode(objDesc.m_DX, objDesc.m_DY);
+					}
+					if (image != null) nFrameIndex = nFrame;
+					return image;
+				}
+				catch
+				{
+					return null;
+				}
+			}
+		}
+
+		/// <summary>
+		/// Downscales the frame in m_pBuffer4Image, 4x2 when wider than 1024 pixels, else 2x1, and
+		/// encodes it; each pixel then stands for an area twice as wide as tall, hence 48 x 96 dpi.
+		/// </summary>
+		unsafe private byte[] ScaleAndEncode(int dx, int dy)
+		{
+			fixed (byte* p = m_pBuffer4Image)
+			{
+				if (dx > 1024)
+				{
+					dx /= 4;
+					dy /= 2;
+					Scale_4x2(p, dx, dy);
+				}
+				else
+				{
+					dx /= 2;
+					Scale_2x1(p, dx, dy);
+				}
+				return EncodeImage((IntPtr)p, dx, dy, 48.0, 96.0);
 			}
 		}
 

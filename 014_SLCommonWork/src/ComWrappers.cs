@@ -118,7 +118,7 @@ namespace ComWrappers {
                try {
                     // The Dump scope wraps the call with the text "Type.Action(Params)", for
                     // example "SLGPIMgr.CreateGPIByIndex(3)".
-                    using (new C.Dump(String.Format("{0}.{1}({2})", TypeName, ActionText, ParamsText))) {
+                    using (new Dump(String.Format("{0}.{1}({2})", TypeName, ActionText, ParamsText))) {
                          action();
                     }
                } catch (Exception e) {
@@ -172,7 +172,7 @@ namespace ComWrappers {
                // ComClose releases the COM object and then restores the action, parameters, error
                // text and result, so the report of the last real call survives the close and is
                // not replaced by "Close instance".
-               EClose(() => Marshal.ReleaseComObject(ComObject));
+               EClose(() => { if (Marshal.IsComObject(ComObject)) Marshal.ReleaseComObject(ComObject); });
                ActionText = action;
                ParamsText = par;
                ErrorText = error;
@@ -290,7 +290,7 @@ namespace ComWrappers {
                int index = pNextIndex;
                // The traced parameter is the index before the call, because the argument text is
                // built before the lambda runs.
-               Do(() => Com.GetNextValidGPIInfo(ref index, out name, out type), "GetNextValidGPIInfo", index.ToString());
+               Do(() => Com.GetNextValidGPIInfo(ref index, ref name, ref type), "GetNextValidGPIInfo", index.ToString());
                pGPIName = name;
                pGPIType = type;
                pNextIndex = index;
@@ -385,7 +385,7 @@ namespace ComWrappers {
 
           public void GetStats(out int pCountUp, out int pCountDown, out int pCurrentStateUp){
                int up = 0, down = 0, state = 0;
-               Do(() => Com.GetStats(out up, out down, out state), "GetStats");
+               Do(() => Com.GetStats(ref up, ref down, ref state), "GetStats");
                pCountUp = up;
                pCountDown = down;
                pCurrentStateUp = state;

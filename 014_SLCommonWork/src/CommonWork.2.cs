@@ -14,6 +14,8 @@ namespace SLCommonWork
             SettingsDirectory = dirs.GetSettingsDirectory() ?? (AppInfo.AppUserDataFolder + "\\" + AppInfo.Company);
             string savefolder = SettingsDirectory + "\\" + AppInfo.ProductVariant;
             AppWork.Start(savefolder);
+            // The library's styles (Style_BeamsButton of PropFile) for every window of the program.
+            System.Windows.Application.Current?.Resources.MergedDictionaries.Add(new System.Windows.ResourceDictionary { Source = new System.Uri("/SLCommonWork;component/Styles.xaml", System.UriKind.Relative) });
             }
         }
     }

@@ -344,7 +344,7 @@ namespace SLCommonWork
             {
             using (new Dump(SM.New + "Thread " + Name + " notify " + action))
                 {
-                base.Execute(action, notify);
+                base.Notify(action, notify);
                 }
             }
         }

@@ -83,7 +83,7 @@ namespace SLCommonWork
             Messages.Add(log);
             }
         int GetInt(char[] chars, int offset) => chars[offset] + (chars[offset + 1] << 16);
-        long GetLong(char[] chars, int offset) => GetInt(chars, offset) + ((long)GetInt(chars, offset + 2) << 32);
+        long GetLong(char[] chars, int offset) => (uint)GetInt(chars, offset) + ((long)GetInt(chars, offset + 2) << 32);
         string GetString(char[] chars, ref int index)
             {
             int count = chars.Length;

@@ -225,7 +225,7 @@ public class SLGPIFace
 		public virtual void Close () {
 			if (!IsOpen) return;
 			IsOpen=false;
-			Marshal.ReleaseComObject (OpenObject);
+			if (Marshal.IsComObject (OpenObject)) Marshal.ReleaseComObject (OpenObject);
 			OpenObject=null;
 			}
 			

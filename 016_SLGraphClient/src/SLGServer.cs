@@ -198,7 +198,11 @@ namespace SLGraphClient
             XmlNode xmlGraph;
             try
             {
-                XmlRequest.AppendXml(request.DocumentElement, xml);
+                // a whole document, as a template or a saved file holds it (an XML declaration may lead)
+                XmlDocument graphDoc = new XmlDocument();
+                graphDoc.XmlResolver = null;
+                graphDoc.LoadXml(xml);
+                request.DocumentElement.AppendChild(request.ImportNode(graphDoc.DocumentElement, true));
                 xmlGraph = XmlHelper.GetFirtsElementByName(request.DocumentElement.ChildNodes, XmlTags.Graph);
             }
             catch (XmlException ex)

@@ -192,6 +192,7 @@ namespace SLGraphScheduler
                 }
                 if (graphWrapper.OpenSession(_sessionId, SecondsToDeath))
                 {
+                    _graphWrapper = graphWrapper;
                     String result = "";
                     if (SendRequest(out result, GraphMgrString, @"<Request Request=""ListGraphs""/>"))
                     {
@@ -236,7 +237,6 @@ namespace SLGraphScheduler
                         catch { }
                     }
 
-                    _graphWrapper = graphWrapper;
                     return true;
                 }
             }

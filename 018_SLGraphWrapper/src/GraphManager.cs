@@ -15,6 +15,7 @@ namespace SLGraphWrapper
     internal class GraphManager
     {
         private readonly List<Graph> _graphs = new List<Graph>();
+        private readonly Dictionary<Graph, Session> _owners = new Dictionary<Graph, Session>();
         private readonly List<EncoderType> _encoderTypes = new List<EncoderType>();
         private readonly string _folder = AppDomain.CurrentDomain.BaseDirectory;
 
@@ -59,13 +60,14 @@ namespace SLGraphWrapper
         }
 
         /// <summary>
-        /// Drops the configuration graphs that the closed session was editing; its running graphs stay.
+        /// Drops the configuration graphs that the closed session was editing; its running graphs stay,
+        /// and so do those of another session opened with the same id (a restarted scheduler).
         /// </summary>
         public void OnSessionClosed(Session session)
         {
             List<Graph> closed;
             lock (_graphs)
-                closed = _graphs.FindAll(graph => graph.OwnerSessionId == session.Id && graph.CreationPurporse == GraphCreationPurpose.Configuration);
+                closed = _graphs.FindAll(graph => _owners[graph] == session && graph.CreationPurporse == GraphCreationPurpose.Configuration);
             foreach (Graph graph in closed)
                 DeleteGraph(graph);
         }
@@ -165,7 +167,10 @@ namespace SLGraphWrapper
             if (!graph.LoadConfiguration(xmlGraph, xmlResult))
                 return false;
             lock (_graphs)
+            {
                 _graphs.Add(graph);
+                _owners[graph] = session;
+            }
             SaveGraph(graph, xmlDocRes, xmlResult);
             return true;
         }
@@ -191,7 +196,10 @@ namespace SLGraphWrapper
         private void DeleteGraph(Graph graph)
         {
             lock (_graphs)
+            {
                 _graphs.Remove(graph);
+                _owners.Remove(graph);
+            }
             SLGraphServiceLib.ISLGraphMgr slGraphMgr = new SLGraphServiceLib.SLGraphMgrClass();
             try
             {

@@ -45,7 +45,7 @@ namespace RefereeExample
                     {
                         lock (info)
                         {
-                            timeMgr.StartNextPeriod(2, false);
+                            timeMgr.StartNextPeriod(info.Period + 1, false);
                         }
                         Console.WriteLine("-- next period");
                     }

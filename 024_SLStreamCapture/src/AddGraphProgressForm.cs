@@ -84,7 +84,7 @@ namespace SLStreamCapture {
             }
             
             SLGScheduleTask scheduleTask = null;
-            if (m_mainForm.Scheduler.Schedule.AddTask(createdGraph.Task, m_startDateTimes[m_progressIndex], m_stopDateTimes[m_progressIndex], false, ref scheduleTask) != 0 || scheduleTask == null) {
+            if (m_mainForm.Scheduler.Schedule.AddTask(createdGraph.Task, m_startDateTimes[m_progressIndex], m_stopDateTimes[m_progressIndex], false, out scheduleTask) != 0 || scheduleTask == null) {
                 // If scheduling fails, the task and graph just created are removed, so no graph is
                 // left without a schedule entry. The file is then counted as done.
                 m_mainForm.Scheduler.DeleteTask(createdGraph.Name);

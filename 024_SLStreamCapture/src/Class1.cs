@@ -26,6 +26,7 @@ namespace SLStreamCapture
         Normal,
         EveryDay,
         Weekly,
-        Daily
+        Daily,
+        OneTime = Normal
     }
 }

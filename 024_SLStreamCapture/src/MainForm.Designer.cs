@@ -50,6 +50,7 @@ namespace SLStreamCapture
             this.modifyRecordToolStripMenuItem = new System.Windows.Forms.ToolStripMenuItem();
             this.removeRecordToolStripMenuItem = new System.Windows.Forms.ToolStripMenuItem();
             this.removeAllRecordsToolStripMenuItem = new System.Windows.Forms.ToolStripMenuItem();
+            this.setFileNameTemplateToolStripMenuItem = new System.Windows.Forms.ToolStripMenuItem();
             this.helpToolStripMenuItem = new System.Windows.Forms.ToolStripMenuItem();
             this.aboutToolStripMenuItem = new System.Windows.Forms.ToolStripMenuItem();
             this.toolStrip1 = new System.Windows.Forms.ToolStrip();
@@ -226,7 +227,8 @@ namespace SLStreamCapture
             this.addRecordToolStripMenuItem,
             this.modifyRecordToolStripMenuItem,
             this.removeRecordToolStripMenuItem,
-            this.removeAllRecordsToolStripMenuItem});
+            this.removeAllRecordsToolStripMenuItem,
+            this.setFileNameTemplateToolStripMenuItem});
             this.scheduleToolStripMenuItem.Name = "scheduleToolStripMenuItem";
             this.scheduleToolStripMenuItem.Size = new System.Drawing.Size(67, 20);
             this.scheduleToolStripMenuItem.Text = "Schedule";
@@ -266,6 +268,13 @@ namespace SLStreamCapture
             this.removeAllRecordsToolStripMenuItem.Size = new System.Drawing.Size(174, 22);
             this.removeAllRecordsToolStripMenuItem.Text = "Remove all records";
             this.removeAllRecordsToolStripMenuItem.Click += new System.EventHandler(this.removeAllRecordsToolStripMenuItem_Click);
+            // 
+            // setFileNameTemplateToolStripMenuItem
+            // 
+            this.setFileNameTemplateToolStripMenuItem.Name = "setFileNameTemplateToolStripMenuItem";
+            this.setFileNameTemplateToolStripMenuItem.Size = new System.Drawing.Size(174, 22);
+            this.setFileNameTemplateToolStripMenuItem.Text = "File name template";
+            this.setFileNameTemplateToolStripMenuItem.Click += new System.EventHandler(this.setFileNameTemplateToolStripMenuItem_Click);
             // 
             // helpToolStripMenuItem
             // 
@@ -598,6 +607,7 @@ namespace SLStreamCapture
         private System.Windows.Forms.ToolStripButton toolBtnScheduler;
         private System.Windows.Forms.ToolStripButton toolBtnDisconnect;
         private System.Windows.Forms.ToolStripMenuItem removeAllRecordsToolStripMenuItem;
+        private System.Windows.Forms.ToolStripMenuItem setFileNameTemplateToolStripMenuItem;
         private System.Windows.Forms.ToolStripButton toolBtnAddRecord;
         private System.Windows.Forms.ToolStripButton toolBtnRemoveRecord;
         private System.Windows.Forms.ToolStripButton toolBtnRemoveAllRecords;

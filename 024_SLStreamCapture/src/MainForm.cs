@@ -73,7 +73,7 @@ namespace SLStreamCapture
             {
                 // Failure here is ignored, and _initDirectory stays empty, so file dialogs open in
                 // their default folder.
-                SLRegServiceLib.ISLDefaultDirectories defaultDirectories = (SLRegServiceLib.ISLDefaultDirectories)Activator.CreateInstance(Type.GetTypeFromCLSID(new Guid("af581f2b-a951-489b-afe6-8d6d9d2d0b16")));
+                SLRegServiceLib.ISLDefaultDirectories defaultDirectories = new SLRegServiceLib.SLDefaultDirectoriesClass();
                 if (defaultDirectories != null)
                 {
                     _initDirectory = defaultDirectories.GetDefaultDirectory();
@@ -151,7 +151,9 @@ namespace SLStreamCapture
 
             if (m_msConnecton != null) 
             {
-                Marshal.ReleaseComObject(m_msConnecton);
+                // Only a COM object is released; Mono's stand-in is a managed one.
+                if (Marshal.IsComObject(m_msConnecton))
+                    Marshal.ReleaseComObject(m_msConnecton);
                 m_msConnecton = null;
             }
         }
@@ -201,8 +203,7 @@ namespace SLStreamCapture
                 Close();
             }
 
-            Type type = Type.GetTypeFromCLSID(new Guid("af581f2b-a951-489b-afe6-8d6d9d2d0b16"));
-            SLRegServiceLib.ISLDefaultDirectories defaultDirectories = (SLRegServiceLib.ISLDefaultDirectories)Activator.CreateInstance(type);
+            SLRegServiceLib.ISLDefaultDirectories defaultDirectories = new SLRegServiceLib.SLDefaultDirectoriesClass();
             
             // Fallback path under the user's LocalApplicationData. It is replaced when the
             // default-directories object is available.
@@ -336,8 +337,7 @@ namespace SLStreamCapture
 
             try
             {
-                Type type = Type.GetTypeFromCLSID(new Guid("af581f2b-a951-489b-afe6-8d6d9d2d0b16"));
-                SLRegServiceLib.ISLDefaultDirectories defaultDirectories = (SLRegServiceLib.ISLDefaultDirectories)Activator.CreateInstance(type);
+                SLRegServiceLib.ISLDefaultDirectories defaultDirectories = new SLRegServiceLib.SLDefaultDirectoriesClass();
 
                 String configDirectory = String.Format("{0}\\{1}",
                 Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData),
@@ -649,14 +649,14 @@ namespace SLStreamCapture
             }
 
             SLGServer server = null;
-            if (m_scheduler.GetServer(serverName, ref server) != 0 || server == null)
+            if (m_scheduler.GetServer(serverName, out server) != 0 || server == null)
             {
                 MessageBox.Show(String.Format(Properties.Resources.Err_Server_Get, serverName), Text, MessageBoxButtons.OK, MessageBoxIcon.Error);
                 return;
             }
 
             SLGGraph graph = null;
-            if (server.GetGraphByName(graphName, ref graph) != 0 || graph == null)
+            if (server.GetGraphByName(graphName, out graph) != 0 || graph == null)
             {
                 MessageBox.Show(String.Format(Properties.Resources.Err_Graph_Get, graphName), Text, MessageBoxButtons.OK, MessageBoxIcon.Error);
                 return;
@@ -708,7 +708,7 @@ namespace SLStreamCapture
                 System.Collections.IEnumerator servers = null;
                 lock (m_scheduler)
                 {
-                    if (m_scheduler.GetServersEnumerator(ref servers) != 0 || servers == null)
+                    if (m_scheduler.GetServersEnumerator(out servers) != 0 || servers == null)
                     {
                         return;
                     }
@@ -762,7 +762,7 @@ namespace SLStreamCapture
             {
                 lock (m_scheduler)
                 {
-                    if (m_scheduler.GetServersEnumerator(ref servers) != 0 || servers == null)
+                    if (m_scheduler.GetServersEnumerator(out servers) != 0 || servers == null)
                     {
                         MessageBox.Show(Properties.Resources.ResourceManager.GetString("Err_CantFillSchedulesTabCtrl"), Text, MessageBoxButtons.OK, MessageBoxIcon.Error);
                         return;
@@ -793,7 +793,7 @@ namespace SLStreamCapture
                             server.UpdateInputDevices();
                             server.UpdateOutputDevices();
 
-                            if (server.GetGraphsEnumerator(ref graphs) != 0 || graphs == null)
+                            if (server.GetGraphsEnumerator(out graphs) != 0 || graphs == null)
                             {
                                 lock (schedulesTabCtrl)
                                 {
@@ -1095,7 +1095,7 @@ namespace SLStreamCapture
             getInputProgram(inputDevice, out inputProgram);
             if (inputProgram == null)
             {
-                if ((hr = inputDevice.AddInputProgram(Properties.Resources.ResourceManager.GetString("InputProgramName"), programIndex, pidsArray, usageFlags.ToArray(), ref inputProgram)) != 0 || inputProgram == null)
+                if ((hr = inputDevice.AddInputProgram(Properties.Resources.ResourceManager.GetString("InputProgramName"), programIndex, pidsArray, usageFlags.ToArray(), out inputProgram)) != 0 || inputProgram == null)
                 {
                     // A non-zero result with a program returned gives hr. A missing program gives
                     // a generic failure code, even when the call itself returned 0.
@@ -1112,10 +1112,10 @@ namespace SLStreamCapture
             SLGOutputProgram outputProgram = null;
             // The output program is looked up by the fixed value 1, and the same value is used
             // again when it is created or reconfigured below.
-            inputProgram.GetOutputProgram(outputDevice, 1, ref outputProgram);
+            inputProgram.GetOutputProgram(outputDevice, 1, out outputProgram);
             if (outputProgram == null)
             {
-                if ((hr = inputProgram.AddOutputProgram(outputDevice, 1, 0, Properties.Resources.ResourceManager.GetString("OutputProgramName"), pidsArray, pidsArray, ref outputProgram)) != 0 || outputProgram == null)
+                if ((hr = inputProgram.AddOutputProgram(outputDevice, 1, 0, Properties.Resources.ResourceManager.GetString("OutputProgramName"), pidsArray, pidsArray, out outputProgram)) != 0 || outputProgram == null)
                 {
                     return (outputProgram != null)? hr : unchecked((int)0x80004005);
                 }
@@ -1182,7 +1182,7 @@ namespace SLStreamCapture
             lock (m_scheduler)
             {
                 SLGServer server = null;
-                if ((hr = m_scheduler.GetServer(serverName, ref server)) != 0)
+                if ((hr = m_scheduler.GetServer(serverName, out server)) != 0)
                 {
                     MessageBox.Show(String.Format(Properties.Resources.Err_Server_Get, serverName), Text, MessageBoxButtons.OK, MessageBoxIcon.Error);
                     return hr;
@@ -1193,7 +1193,7 @@ namespace SLStreamCapture
                 server.UpdateGraphs();
 
                 SLGGraph graphToRemove = null;
-                if ((hr = server.GetGraphByName(graphName, ref graphToRemove)) != 0)
+                if ((hr = server.GetGraphByName(graphName, out graphToRemove)) != 0)
                 {
                     MessageBox.Show(String.Format(Properties.Resources.Err_Graph_Get, graphName), Text, MessageBoxButtons.OK, MessageBoxIcon.Error);
                     return hr;
@@ -1244,14 +1244,14 @@ namespace SLStreamCapture
             int hr = 0;
             
             SLGServer server = null;
-            if ((hr = m_scheduler.GetServer(serverName, ref server)) != 0)
+            if ((hr = m_scheduler.GetServer(serverName, out server)) != 0)
             {
                 MessageBox.Show(String.Format(Properties.Resources.Err_Server_Get, serverName), Text, MessageBoxButtons.OK, MessageBoxIcon.Error);
                 return hr;
             }
             
             SLGGraph graph = null;
-            if ((hr = server.GetGraphByName(graphName, ref graph)) != 0)
+            if ((hr = server.GetGraphByName(graphName, out graph)) != 0)
             {
                 MessageBox.Show(String.Format(Properties.Resources.Err_Graph_Get, graphName), Text, MessageBoxButtons.OK, MessageBoxIcon.Error);
                 return hr;
@@ -1281,7 +1281,7 @@ namespace SLStreamCapture
                 {
                     graphConfigForm.InputDeviceName = inputDevice.Name;
                     String config = null;
-                    inputDevice.GetConfiguration(ref config);
+                    inputDevice.GetConfiguration(out config);
                     graphConfigForm.InputDeviceConfig = config;
                 }
                    
@@ -1289,7 +1289,7 @@ namespace SLStreamCapture
                 {
                     graphConfigForm.OutputDeviceName = outputDevice.Name;
                     String config = null;
-                    outputDevice.GetConfiguration(ref config);
+                    outputDevice.GetConfiguration(out config);
                     graphConfigForm.OutputDeviceConfig = config;
                 }
 
@@ -1299,7 +1299,7 @@ namespace SLStreamCapture
                     SLGDeviceType outputDeviceType = null;
 
                     System.Collections.IEnumerator inputDevices = null;
-                    server.GetInputDevicesEnumenator(ref inputDevices);
+                    server.GetInputDevicesEnumenator(out inputDevices);
                     inputDevices.Reset();
                     while (inputDevices.MoveNext())
                     {
@@ -1312,7 +1312,7 @@ namespace SLStreamCapture
                      }
 
                      System.Collections.IEnumerator outputDevices = null;
-                     server.GetOutputDevicesEnumenator(ref outputDevices);
+                     server.GetOutputDevicesEnumenator(out outputDevices);
                      outputDevices.Reset();
                      while (outputDevices.MoveNext())
                      {
@@ -1340,7 +1340,7 @@ namespace SLStreamCapture
                         {
                             graph.RemoveInputDevice(inputDevice);
                             inputDevice = null;
-                            hr = graph.AddInputDevice(inputDeviceType, graphConfigForm.InputDeviceName, graphConfigForm.InputDeviceConfig, ref inputDevice);
+                            hr = graph.AddInputDevice(inputDeviceType, graphConfigForm.InputDeviceName, graphConfigForm.InputDeviceConfig, out inputDevice);
                             if (hr != 0)
                             {
                                 throw new COMException("", hr);
@@ -1359,7 +1359,7 @@ namespace SLStreamCapture
                         {
                             graph.RemoveOutputDevice(outputDevice);
                             outputDevice = null;
-                            hr = graph.AddOutputDevice(outputDeviceType, graphConfigForm.OutputDeviceName, graphConfigForm.OutputDeviceConfig, ref outputDevice);
+                            hr = graph.AddOutputDevice(outputDeviceType, graphConfigForm.OutputDeviceName, graphConfigForm.OutputDeviceConfig, out outputDevice);
                             if (hr != 0)
                             {
                                 throw new COMException("", hr);
@@ -1368,7 +1368,7 @@ namespace SLStreamCapture
                         else
                         {
                             String deviceConfig = null;
-                            outputDevice.GetConfiguration(ref deviceConfig);
+                            outputDevice.GetConfiguration(out deviceConfig);
                             hr = outputDevice.SetConfiguration(outputDeviceType.DisplayName, null, graphConfigForm.OutputDeviceConfig);
                             if (hr != 0)
                             {
@@ -1376,7 +1376,7 @@ namespace SLStreamCapture
                             }
 
                             deviceConfig = null;
-                            outputDevice.GetConfiguration(ref deviceConfig);
+                            outputDevice.GetConfiguration(out deviceConfig);
                         }
 
                         SLGInputProgram inputProgram = null;
@@ -1431,12 +1431,12 @@ namespace SLStreamCapture
             lock (m_scheduler)
             {
                 SLGServer server = null;
-                if ((hr = m_scheduler.GetServer(serverName, ref server)) != 0)
+                if ((hr = m_scheduler.GetServer(serverName, out server)) != 0)
                 {
                     return hr;
                 }
 
-                if ((hr = server.CreateGraph(graphName, ref graph)) != 0 || graph == null)
+                if ((hr = server.CreateGraph(graphName, out graph)) != 0 || graph == null)
                 {
                     return hr;
                 }
@@ -1458,7 +1458,7 @@ namespace SLStreamCapture
                     SLGDeviceType outputDeviceType = null;
 
                     System.Collections.IEnumerator inputDevices = null;
-                    server.GetInputDevicesEnumenator(ref inputDevices);
+                    server.GetInputDevicesEnumenator(out inputDevices);
                     inputDevices.Reset();
                     while (inputDevices.MoveNext())
                     {
@@ -1471,7 +1471,7 @@ namespace SLStreamCapture
                      }
 
                      System.Collections.IEnumerator outputDevices = null;
-                     server.GetOutputDevicesEnumenator(ref outputDevices);
+                     server.GetOutputDevicesEnumenator(out outputDevices);
                      outputDevices.Reset();
                      while (outputDevices.MoveNext())
                      {
@@ -1490,14 +1490,14 @@ namespace SLStreamCapture
                             throw new COMException("", unchecked((int)0x80004005));
                         }
                         SLGInputDevice inputDevice = null;
-                        hr = graph.AddInputDevice(inputDeviceType, graphConfigForm.InputDeviceName, graphConfigForm.InputDeviceConfig, ref inputDevice);
+                        hr = graph.AddInputDevice(inputDeviceType, graphConfigForm.InputDeviceName, graphConfigForm.InputDeviceConfig, out inputDevice);
                         if (hr != 0)
                         {
                             throw new COMException("", hr);
                         }
 
                         SLGOutputDevice outputDevice = null;
-                        hr = graph.AddOutputDevice(outputDeviceType, graphConfigForm.OutputDeviceName, graphConfigForm.OutputDeviceConfig, ref outputDevice);
+                        hr = graph.AddOutputDevice(outputDeviceType, graphConfigForm.OutputDeviceName, graphConfigForm.OutputDeviceConfig, out outputDevice);
                         if (hr != 0)
                         {
                             throw new COMException("", hr);
@@ -1572,10 +1572,10 @@ namespace SLStreamCapture
                     // "B_1" already present gives "B_2", and m_graphNum ends at 3.
                     subGraphName = String.Format("{0}_{1}", baseGraph.Name, m_graphNum++);
                     subGraph = null;
-                    server.GetGraphByName(subGraphName, ref subGraph);
+                    server.GetGraphByName(subGraphName, out subGraph);
                 } while(subGraph != null);
 
-                if ((hr = server.CreateGraph(subGraphName, ref subGraph)) != 0)
+                if ((hr = server.CreateGraph(subGraphName, out subGraph)) != 0)
                 {
                     return hr;
                 }
@@ -1585,7 +1585,7 @@ namespace SLStreamCapture
                 m_scheduler.DeleteTask(subGraphName);
 
                 String xmlData = null;
-                if ((hr = baseGraph.GetXmlConfiguration(ref xmlData)) != 0)
+                if ((hr = baseGraph.GetXmlConfiguration(out xmlData)) != 0)
                 {
                     return hr;
                 }
@@ -1605,7 +1605,7 @@ namespace SLStreamCapture
                 }
 
                 SLGTask task = null;
-                if ((hr = m_scheduler.CreateTask(subGraphName, ref task)) != 0)
+                if ((hr = m_scheduler.CreateTask(subGraphName, out task)) != 0)
                 {
                     server.DeleteGraph(subGraphName);
                     return hr;
@@ -1650,10 +1650,10 @@ namespace SLStreamCapture
                 {
                     subGraphName = String.Format("{0}_{1}", baseGraph.Name, m_graphNum++);
                     subGraph = null;
-                    server.GetGraphByName(subGraphName, ref subGraph);
+                    server.GetGraphByName(subGraphName, out subGraph);
                 } while(subGraph != null);
 
-                if ((hr = server.CreateGraph(subGraphName, ref subGraph)) != 0)
+                if ((hr = server.CreateGraph(subGraphName, out subGraph)) != 0)
                 {
                     return hr;
                 }
@@ -1661,7 +1661,7 @@ namespace SLStreamCapture
                 m_scheduler.DeleteTask(subGraphName);
 
                 String xmlData = null;
-                if ((hr = baseGraph.GetXmlConfiguration(ref xmlData)) != 0)
+                if ((hr = baseGraph.GetXmlConfiguration(out xmlData)) != 0)
                 {
                     return hr;
                 }
@@ -1681,7 +1681,7 @@ namespace SLStreamCapture
                 }
 
                 SLGTask task = null;
-                if ((hr = m_scheduler.CreateTask(subGraphName, ref task)) != 0)
+                if ((hr = m_scheduler.CreateTask(subGraphName, out task)) != 0)
                 {
                     server.DeleteGraph(subGraphName);
                     return hr;
@@ -1714,7 +1714,7 @@ namespace SLStreamCapture
                     return;
                 }
                 // The server is fetched again by name because createGraph does not hand it back.
-                m_scheduler.GetServer(addGraphForm.Server, ref slgServer);
+                m_scheduler.GetServer(addGraphForm.Server, out slgServer);
                 if (!checkSoftwareID(slgServer.Address))
                 {
                     MessageBox.Show(String.Format(Properties.Resources.Err_No_Registration, addGraphForm.Server), Text, MessageBoxButtons.OK, MessageBoxIcon.Error);
@@ -1737,7 +1737,7 @@ namespace SLStreamCapture
                     if (ctrl != null)
                     {
                         SLGServer slgServer = null;
-                        m_scheduler.GetServer(ctrl.ServerName, ref slgServer);
+                        m_scheduler.GetServer(ctrl.ServerName, out slgServer);
                         if (!checkSoftwareID(slgServer.Address))
                         {
                             MessageBox.Show(String.Format(Properties.Resources.Err_No_Registration, ctrl.ServerName), Text, MessageBoxButtons.OK, MessageBoxIcon.Error);
@@ -1818,7 +1818,7 @@ namespace SLStreamCapture
                                 lock (m_scheduler)
                                 {        
                                     SLGServer server = null;
-                                    if (m_scheduler.GetServer(ctrl.ServerName, ref server) != 0)
+                                    if (m_scheduler.GetServer(ctrl.ServerName, out server) != 0)
                                     {
                                         MessageBox.Show(String.Format(Properties.Resources.Err_Server_Get, ctrl.ServerName), Text, MessageBoxButtons.OK, MessageBoxIcon.Error);
                                         return;
@@ -1842,7 +1842,7 @@ namespace SLStreamCapture
                                     }
 
                                     SLGGraph taskGraph = null;
-                                    server.GetGraphByName(scheduleTask.Task.Name, ref taskGraph);
+                                    server.GetGraphByName(scheduleTask.Task.Name, out taskGraph);
                                     server.UpdateGraphs();
                                     // A record may be edited only while its graph is stopped. The
                                     // graph list is refreshed just before the state is read.
@@ -1880,7 +1880,7 @@ namespace SLStreamCapture
                                     if (taskTimeForm.ShowDialog() == DialogResult.OK)
                                     {
                                         String xmlData = null;
-                                        taskGraph.GetXmlConfiguration(ref xmlData);
+                                        taskGraph.GetXmlConfiguration(out xmlData);
                                         int templateType;
                                         String templateValue;
                                         XmlGraphConfigParser.getDeviceFileTemplate(xmlData, Properties.Resources.ResourceManager.GetString("DeviceName"),
@@ -1960,7 +1960,7 @@ namespace SLStreamCapture
                         if (taskTimeForm.ShowDialog() == DialogResult.OK)
                         {
                             SLGServer server = null;
-                            if (m_scheduler.GetServer(ctrl.ServerName, ref server) != 0 || server == null)
+                            if (m_scheduler.GetServer(ctrl.ServerName, out server) != 0 || server == null)
                             {
                                 MessageBox.Show(String.Format(Properties.Resources.Err_Server_Get, ctrl.ServerName), Text, MessageBoxButtons.OK, MessageBoxIcon.Error);
                                 return;
@@ -1975,7 +1975,7 @@ namespace SLStreamCapture
                                 // to the config.
                                 ctrl.PrevFolder = fileNameForm.Folder;
                                 SLGGraph graphToAdd = null;
-                                if (server.GetGraphByName(ctrl.GraphName, ref graphToAdd) != 0 || graphToAdd == null)
+                                if (server.GetGraphByName(ctrl.GraphName, out graphToAdd) != 0 || graphToAdd == null)
                                 {
                                     MessageBox.Show(String.Format(Properties.Resources.Err_Graph_Get, ctrl.GraphName), Text, MessageBoxButtons.OK, MessageBoxIcon.Error);
                                     return;
@@ -1998,7 +1998,7 @@ namespace SLStreamCapture
                                         // and subgraph are removed so no unscheduled subgraph
                                         // remains.
                                         if (m_scheduler.Schedule.AddTask(subGraph.Task, taskTimeForm.StartDateTime, 
-                                                        taskTimeForm.StopDateTime, taskTimeForm.TaskTimeType == TaskTimeType.EveryDay, ref scheduleTask) != 0 || scheduleTask == null)
+                                                        taskTimeForm.StopDateTime, taskTimeForm.TaskTimeType == TaskTimeType.EveryDay, out scheduleTask) != 0 || scheduleTask == null)
                                         {
                                             m_scheduler.DeleteTask(subGraph.Name);
                                             server.DeleteGraph(subGraph.Name);
@@ -2008,7 +2008,7 @@ namespace SLStreamCapture
                                     }
                                     else
                                     {
-                                        if (m_scheduler.Schedule.AddTask2(subGraph.Task, taskTimeForm.DayOfWeeks, taskTimeForm.StartTimes, taskTimeForm.StopTimes, ref scheduleTask) != 0 || scheduleTask == null)
+                                        if (m_scheduler.Schedule.AddTask2(subGraph.Task, taskTimeForm.DayOfWeeks, taskTimeForm.StartTimes, taskTimeForm.StopTimes, out scheduleTask) != 0 || scheduleTask == null)
                                         {
                                             m_scheduler.DeleteTask(subGraph.Name);
                                             server.DeleteGraph(subGraph.Name);
@@ -2065,7 +2065,7 @@ namespace SLStreamCapture
                                 if (scheduleTask != null)
                                 {
                                     SLGServer server = null;
-                                    if (m_scheduler.GetServer(ctrl.ServerName, ref server) != 0)
+                                    if (m_scheduler.GetServer(ctrl.ServerName, out server) != 0)
                                     {
                                         MessageBox.Show(String.Format(Properties.Resources.Err_Server_Get, ctrl.ServerName), Text, MessageBoxButtons.OK, MessageBoxIcon.Error);
                                         return;
@@ -2077,9 +2077,9 @@ namespace SLStreamCapture
                                         Int32 errorNumber = 0;
                                         String errorSource = null;
                                         String errorDescription = null;
-                                        m_scheduler.Schedule.GetLastErrorInfo(ref errorNumber, ref errorSource, ref errorDescription);
+                                        m_scheduler.Schedule.GetLastErrorInfo(out errorNumber, out errorSource, out errorDescription);
                                         SLGGraph graph = null;
-                                        server.GetGraphByName(task.Name, ref graph);
+                                        server.GetGraphByName(task.Name, out graph);
                                         server.UpdateGraphs();
                                         Int32 attempts = 0;
                                         // Polls up to 19 times at 500 ms (about 9.5 s) for the
@@ -2126,7 +2126,7 @@ namespace SLStreamCapture
                         if (MessageBox.Show(Properties.Resources.ResourceManager.GetString("Qst_RemoveAllRecords"), Text, MessageBoxButtons.YesNo, MessageBoxIcon.Question) == System.Windows.Forms.DialogResult.Yes)
                         {
                             SLGServer server = null;
-                            if (m_scheduler.GetServer(ctrl.ServerName, ref server) != 0)
+                            if (m_scheduler.GetServer(ctrl.ServerName, out server) != 0)
                             {
                                 MessageBox.Show(String.Format(Properties.Resources.Err_Server_Get, ctrl.ServerName), Text, MessageBoxButtons.OK, MessageBoxIcon.Error);
                                 return;
@@ -2166,14 +2166,14 @@ namespace SLStreamCapture
                         if (templateForm.ShowDialog() == DialogResult.OK)
                         {
                             SLGServer server = null;
-                            m_scheduler.GetServer(ctrl.ServerName, ref server);
+                            m_scheduler.GetServer(ctrl.ServerName, out server);
                             if (server == null)
                             {
                                 MessageBox.Show(String.Format(Properties.Resources.Err_Server_Get, ctrl.ServerName), Text, MessageBoxButtons.OK, MessageBoxIcon.Error);
                                 return;
                             }
                             SLGGraph graph = null;
-                            server.GetGraphByName(ctrl.GraphName, ref graph);
+                            server.GetGraphByName(ctrl.GraphName, out graph);
                             if (graph == null)
                             {
                                 MessageBox.Show(String.Format(Properties.Resources.Err_Graph_Get, ctrl.GraphName), Text, MessageBoxButtons.OK, MessageBoxIcon.Error);
@@ -2229,15 +2229,15 @@ namespace SLStreamCapture
                     toolBtnEditGraph.Enabled = ctrl.Editable;                    
 
                     SLGServer server = null;
-                    m_scheduler.GetServer(ctrl.ServerName, ref server);
+                    m_scheduler.GetServer(ctrl.ServerName, out server);
                     if (server != null)
                     {
                         SLGGraph graph = null;
-                        server.GetGraphByName(ctrl.GraphName, ref graph);
+                        server.GetGraphByName(ctrl.GraphName, out graph);
                         if (graph != null)
                         {
                             String xml = null;
-                            graph.GetXmlConfiguration(ref xml);
+                            graph.GetXmlConfiguration(out xml);
                             String splitInterval = XmlGraphConfigParser.getDeviceParam(xml, Properties.Resources.Txt_FilterName, Properties.Resources.Txt_ParamName_SplitInterval);
                             String outputDeviceFileNameTemplate = XmlGraphConfigParser.getDeviceEnumParamValue(xml, Properties.Resources.Txt_FilterName, Properties.Resources.Txt_ParamName_FileNameTemplate);
                             String createYearFolder = XmlGraphConfigParser.getDeviceEnumParamValue(xml, Properties.Resources.Txt_FilterName, Properties.Resources.Txt_ParamName_CreateYearFolder);
@@ -2271,8 +2271,7 @@ namespace SLStreamCapture
                 // COM about box first. If creating or showing it throws, the .NET about form is
                 // shown instead, and aboutToolStripMenuItem_Click falls back once more to
                 // AboutFrom.
-                Type type = Type.GetTypeFromCLSID(new Guid("92B01CAD-E832-4516-AE94-EB0BD965EDB6"));
-                RaldaRex.IShowAboutDlgDispatch aboutDialog = (RaldaRex.IShowAboutDlgDispatch)Activator.CreateInstance(type);
+                RaldaRex.IShowAboutDlgDispatch aboutDialog = new RaldaRex.ShowAboutDlgClass();
 
                 RaldaRex.ISLAboutSetString setString = aboutDialog as RaldaRex.ISLAboutSetString;
                 if (setString != null)
@@ -2408,7 +2407,7 @@ namespace SLStreamCapture
         private void toolBtnLoadGraph_Click(object sender, EventArgs e)
         {
             System.Collections.IEnumerator servers = null;
-            m_scheduler.GetServersEnumerator(ref servers);
+            m_scheduler.GetServersEnumerator(out servers);
             if (servers == null)
             {
                 return;
@@ -2445,11 +2444,11 @@ namespace SLStreamCapture
 
             SLGGraph graph = null;
 
-            if (server.LoadGraphFromFile(fileDialog.FileName, ref graph) != 0 || graph == null)
+            if (server.LoadGraphFromFile(fileDialog.FileName, out graph) != 0 || graph == null)
             {   
                 int errNumber = 0;
                 String errSource = null, errDescription = null;
-                server.GetLastErrorInfo(ref errNumber, ref errSource, ref errDescription);
+                server.GetLastErrorInfo(out errNumber, out errSource, out errDescription);
                 // Error number 0x12 is reported as a name clash; every other failure gets the
                 // generic message.
                 if (errNumber == 0x12)
@@ -2488,10 +2487,10 @@ namespace SLStreamCapture
                     if (ctrl != null)
                     {
                         SLGServer server = null;
-                        m_scheduler.GetServer(ctrl.ServerName, ref server);
+                        m_scheduler.GetServer(ctrl.ServerName, out server);
 
                         SLGGraph graph = null;
-                        if (server.GetGraphByName(ctrl.GraphName, ref graph) != 0)
+                        if (server.GetGraphByName(ctrl.GraphName, out graph) != 0)
                         {                            
                             MessageBox.Show(String.Format(Properties.Resources.Err_Graph_Get, ctrl.GraphName), Text, MessageBoxButtons.OK, MessageBoxIcon.Error);
                             return;

@@ -43,7 +43,7 @@ namespace SLStreamCapture {
             // The task is taken off the schedule before waiting for its graph to stop.
             m_mainForm.Scheduler.Schedule.RemoveTask(taskToDelete);
             SLGGraph graphToDelete = null;
-            m_server.GetGraphByName(task.Name, ref graphToDelete);
+            m_server.GetGraphByName(task.Name, out graphToDelete);
             if (graphToDelete != null) {
                 m_server.UpdateGraphs();
                 // Polls up to 19 times at 500 ms (about 9.5 s), blocking the UI thread. The graph

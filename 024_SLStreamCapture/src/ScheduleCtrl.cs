@@ -67,9 +67,9 @@ namespace SLStreamCapture
         public ScheduleCtrl()
         {
             InitializeComponent();
-            // The default directory comes from a COM object created by CLSID. When that returns
+            // The default directory comes from the default-directories COM object. When that returns
             // null or empty, the user's Personal folder is used instead.
-            ISLDefaultDirectories objDefDirs = (ISLDefaultDirectories)(Activator.CreateInstance(Type.GetTypeFromCLSID(new Guid("AF581F2B-A951-489B-AFE6-8D6D9D2D0B16"))));
+            ISLDefaultDirectories objDefDirs = new SLDefaultDirectoriesClass();
             m_prevFolder = objDefDirs.GetDefaultDirectory();
             if (String.IsNullOrEmpty(m_prevFolder))
             {
@@ -181,7 +181,7 @@ namespace SLStreamCapture
             }
             graph.Update();
             string strConfig = null;
-            graph.GetXmlConfiguration(ref strConfig);
+            graph.GetXmlConfiguration(out strConfig);
             string deviceName;
             if (String.IsNullOrEmpty(strConfig))
                 return false;
@@ -230,13 +230,13 @@ namespace SLStreamCapture
                 return unchecked((int)0x80004005); // E_FAIL
             int nResult = 0;
             SLGServer objServer = null;
-            if ((nResult = m_scheduler.GetServer(m_serverName, ref objServer)) != 0 || objServer == null)
+            if ((nResult = m_scheduler.GetServer(m_serverName, out objServer)) != 0 || objServer == null)
             {
                 MessageBox.Show(String.Format(Properties.Resources.Err_Server_Get, m_serverName), this.Text, MessageBoxButtons.OK, MessageBoxIcon.Error);
                 return nResult;
             }
             SLGGraph objGraph = null;
-            if ((nResult = objServer.GetGraphByName(m_graphName, ref objGraph)) != 0 || objGraph == null)
+            if ((nResult = objServer.GetGraphByName(m_graphName, out objGraph)) != 0 || objGraph == null)
             {
                 return nResult;
             }
@@ -244,7 +244,7 @@ namespace SLStreamCapture
             // Graph list holder
             lock (m_scheduler)
             {
-                objServer.GetGraphsEnumerator(ref enumGraph);
+                objServer.GetGraphsEnumerator(out enumGraph);
                 enumGraph.Reset();
                 while (enumGraph.MoveNext())
                 {
@@ -332,7 +332,7 @@ namespace SLStreamCapture
                 if (info != null)
                 {
                     SLGServer objServer = null;
-                    if (m_scheduler.GetServer(m_serverName, ref objServer) != 0)
+                    if (m_scheduler.GetServer(m_serverName, out objServer) != 0)
                     {
                         return false;
                     }
@@ -340,7 +340,7 @@ namespace SLStreamCapture
                     lock (m_scheduler)
                     {
                         SLGGraph objGraph = null;
-                        if (objServer.GetGraphByName(m_graphName, ref objGraph) != 0)
+                        if (objServer.GetGraphByName(m_graphName, out objGraph) != 0)
                         {
                             return false;
                         }
@@ -477,13 +477,13 @@ namespace SLStreamCapture
                 }
                 int nResult = 0;
                 SLGServer objServer = null;
-                if ((nResult = m_scheduler.GetServer(m_serverName, ref objServer)) != 0 || objServer == null)
+                if ((nResult = m_scheduler.GetServer(m_serverName, out objServer)) != 0 || objServer == null)
                 {
                     MessageBox.Show(String.Format(Properties.Resources.Err_Server_Get, m_serverName), this.Text, MessageBoxButtons.OK, MessageBoxIcon.Error);
                     return nResult;
                 }
                 SLGGraph objGraph = null;
-                if ((nResult = objServer.GetGraphByName(m_graphName, ref objGraph)) != 0 || objGraph == null)
+                if ((nResult = objServer.GetGraphByName(m_graphName, out objGraph)) != 0 || objGraph == null)
                 {
                     MessageBox.Show(String.Format(Properties.Resources.Err_Graph_Get, m_graphName), this.Text, MessageBoxButtons.OK, MessageBoxIcon.Error);
                     return nResult;
@@ -496,7 +496,7 @@ namespace SLStreamCapture
                 m_scheduler.Schedule.Update();
                 lock (m_scheduler)
                 {
-                    objServer.GetGraphsEnumerator(ref enumGraph);
+                    objServer.GetGraphsEnumerator(out enumGraph);
                     enumGraph.Reset();
                     while (enumGraph.MoveNext())
                     {

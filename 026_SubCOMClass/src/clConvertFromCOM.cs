@@ -1,4 +1,6 @@
 using System;
+using System.Runtime.InteropServices;
+using SLTitleHelperLib;
 
 namespace SubCOMClass
 {
@@ -15,6 +17,24 @@ namespace SubCOMClass
         {
             pNames = null;
             Index = 0;
+        }
+
+        /// <summary>
+        /// Takes the named regions of the ISLTitleIOSettings object behind the interface pointer:
+        /// RegCount gets their count and GetNextName hands them out from the first; a list taken
+        /// before is freed.
+        /// </summary>
+        public void GetNamedRegionsList(IntPtr pISLTitleIOSettings)
+        {
+            ReleaseNames();
+            RegCount = 0;
+            Index = 0;
+            var settings = (ISLTitleIOSettings)Marshal.GetObjectForIUnknown(pISLTitleIOSettings);
+            IntPtr names;
+            int count;
+            settings.GetNamedRegionsList(out names, out count);
+            unsafe { pNames = (char**)names; }
+            RegCount = count;
         }
 
         private void ReleaseNames() { unsafe { if (pNames != null) { Module1.free(pNames); pNames = null; } } }

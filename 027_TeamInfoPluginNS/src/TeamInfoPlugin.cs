@@ -20,6 +20,7 @@ namespace TeamInfoPluginNS
     {
         private static string s_xmlFieldTeamName = "TeamName";
         private static string s_xmlFieldShow = "ShowOnStart";
+        private static string s_xmlFieldDatabaseAddr = "DataBaseAddr";
 
         int m_animationThreadHangTimeout = 10000; // 10 seconds timeout
         Queue<TeamInfoWindow.TitleWindowStoryboardTypes> m_storyboardQueue = new Queue<TeamInfoWindow.TitleWindowStoryboardTypes>();
@@ -329,6 +330,7 @@ namespace TeamInfoPluginNS
             if (pluginElement == null)
                 throw new ArgumentNullException();
 
+            m_tableManager.DataBaseAddress = pluginElement.GetAttribute(s_xmlFieldDatabaseAddr);
             m_tableManager.TeamName = pluginElement.GetAttribute(s_xmlFieldTeamName);
             // A missing or malformed attribute makes Boolean.Parse throw. The exception is
             // swallowed, and the current value (false by default) is kept.
@@ -344,6 +346,7 @@ namespace TeamInfoPluginNS
             if (pluginElement == null)
                 throw new ArgumentNullException();
 
+            pluginElement.SetAttribute(s_xmlFieldDatabaseAddr, m_tableManager.DataBaseAddress);
             pluginElement.SetAttribute(s_xmlFieldTeamName, m_tableManager.TeamName);
             // Written as "True" or "False", which Boolean.Parse in LoadInternal accepts back.
             pluginElement.SetAttribute(s_xmlFieldShow, this.m_bShowOnStart.ToString());

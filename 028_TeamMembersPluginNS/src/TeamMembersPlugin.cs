@@ -26,6 +26,7 @@ namespace TeamMembersPluginNS
         static string s_xmlFieldMaxSelectedPlayers = "MaxSelectedPlayers";
         static string s_xmlFieldUseStoryboardWithPostfix = "UseStoryboardWithPostfix";
         static string s_xmlFieldStoryboardPostfix = "StoryboardPostfix";
+        static string s_xmlFieldDatabaseAddr = "DataBaseAddr";
 
         const int MaxSelectedPlayersDefault = 22;
         #endregion
@@ -90,6 +91,7 @@ namespace TeamMembersPluginNS
         string _idleVideoFileName;
         string _endVideoFileName;
         bool _bPausedOnce;
+        MovieListLibraryLib.SLTMMovieReader _movieReader = new MovieListLibraryLib.SLTMMovieReader();
 
         bool _bShowPreview = true;
 
@@ -118,7 +120,7 @@ namespace TeamMembersPluginNS
         void LoadTeamInfo()
         {
             _playersNumbers.Clear();
-            string teamLogoFileName, teamShortName, teamRegion;
+            string teamLogoFileName = null, teamShortName = null, teamRegion = null;
             List<PlayerDesc> arrPlayers = new List<PlayerDesc>();
 
             m_tableManager.LoadTeamInfo2();
@@ -149,7 +151,7 @@ namespace TeamMembersPluginNS
                     }
                 }
 
-                bFoundTeam = m_tableManager.GetTeamInfoById(_teamId, ref _teamName, out teamShortName, out teamLogoFileName, out teamRegion, teamParam);
+                bFoundTeam = m_tableManager.GetTeamInfoById(_teamId, ref _teamName, ref teamShortName, ref teamLogoFileName, ref teamRegion, teamParam);
             }
             else
             {

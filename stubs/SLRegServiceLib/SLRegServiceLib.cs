@@ -71,6 +71,8 @@ namespace SLRegServiceLib
         void Flush();
         void Open(string keyName, uint samDesired);
         void QueryBinaryValueSize(string valueName, out uint pnBytes);
+        void QueryBinaryValue(string valueName, out byte[] pValue);
+        void SetBinaryValue(string valueName, byte[] value);
         void QueryDoubleValue(string valueName, out double pValue);
         void QueryDWORDValue(string valueName, out uint pValue);
         void QueryGUIDValue(string valueName, out Guid pValue);
@@ -212,6 +214,16 @@ namespace SLRegServiceLib
         public void QueryBinaryValueSize(string valueName, out uint pnBytes)
         {
             pnBytes = (uint)((byte[])Get(valueName)).Length;
+        }
+
+        public void QueryBinaryValue(string valueName, out byte[] pValue)
+        {
+            pValue = (byte[])((byte[])Get(valueName)).Clone();
+        }
+
+        public void SetBinaryValue(string valueName, byte[] value)
+        {
+            Key.SetValue(valueName, value ?? new byte[0], RegistryValueKind.Binary);
         }
 
         public void QueryDoubleValue(string valueName, out double pValue)

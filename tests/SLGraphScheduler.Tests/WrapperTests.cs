@@ -142,6 +142,24 @@ namespace SLGraphScheduler.Tests
         }
 
         [Fact]
+        public void DueTaskRunsAgainAfterTheSchedulerRestarts()
+        {
+            XmlNode output = Ok(Server, "<Request Request=\"ListOutputDevices\"/>").SelectSingleNode("OutputDevice[@FilterName='SLFileWriter']");
+            Ok(Server, "<Request Request=\"LoadGraph\"><Graph Name=\"Kept\">" + output.OuterXml + "</Graph></Request>");
+            AddTaskWithEntry("KeptTask", "<Task Task=\"{task}\"/>");
+            Ok("<Task Task=\"KeptTask\"/>", "<Request Request=\"AddGraph\" Server=\"localhost\" Graph=\"Kept\"/>");
+            WaitFor(() => GraphState("Kept") == "Running");
+            Assert.Contains("Kept:Running", WrapperGraphs());
+
+            // A new scheduler on the saved state, while the wrapper still runs the graph.
+            Start();
+            WaitFor(() => TaskState("KeptTask") == "Running" && GraphState("Kept") == "Running");
+            Assert.Equal("Running", GraphState("Kept"));
+            Assert.Equal("Running", TaskState("KeptTask"));
+            Assert.Contains("Kept:Running", WrapperGraphs());
+        }
+
+        [Fact]
         public void TaskWhoseGraphFailsToStartTurnsToError()
         {
             Ok(Server, "<Request Request=\"LoadGraph\"><Graph Name=\"Broken\"><InputDevice FilterName=\"NoSuchFilter\" TypeDevice=\"2\" SubtypeDevice=\"0\" DisplayName=\"None\"/></Graph></Request>");

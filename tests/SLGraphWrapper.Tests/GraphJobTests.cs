@@ -176,16 +176,22 @@ namespace SLGraphWrapper.Tests
 
         /// <summary>
         /// When a session expires, the graphs it was configuring go; its running graphs stay, and
-        /// another session sees and deletes them with ListOthersGraphs and DeleteOtherGraph.
+        /// another session sees and deletes them with ListOthersGraphs and DeleteOtherGraph. A
+        /// session opened again with a live session's id (a restarted scheduler) takes none of the
+        /// live session's graphs when it expires.
         /// </summary>
         [Fact]
         public void SessionExpiryDropsItsConfigurationGraphs()
         {
             WrapperClient shortLived = new WrapperClient(_wrapper.Connect(), 2);
-            WrapperClient other = new WrapperClient(_wrapper.Connect());
+            ISLGraphWrapper otherChannel = _wrapper.Connect();
+            WrapperClient other = new WrapperClient(otherChannel);
+            Assert.True(otherChannel.OpenSession(other.SessionId, 1));
             string configured = "configured-" + Guid.NewGuid();
             string running = "running-" + Guid.NewGuid();
+            string kept = "kept-" + Guid.NewGuid();
             shortLived.Call(GraphJobs.GraphManager, Request("CreateGraph", "", "<Graph Name=\"" + configured + "\"/>"));
+            other.Call(GraphJobs.GraphManager, Request("CreateGraph", "", "<Graph Name=\"" + kept + "\"/>"));
             shortLived.Call(GraphJobs.GraphManager, Request("LoadGraph", "", GraphJobs.PlainGraph(running)));
             Assert.NotNull(other.Call(GraphJobs.GraphManager, Request("ListOthersGraphs")).SelectSingleNode("Graph[@Name='" + configured + "']"));
 
@@ -200,6 +206,7 @@ namespace SLGraphWrapper.Tests
             Assert.Null(others.SelectSingleNode("Graph[@Name='" + configured + "']"));
             XmlElement left = (XmlElement)others.SelectSingleNode("Graph[@Name='" + running + "']");
             Assert.Equal("Running", left.GetAttribute("State"));
+            Assert.NotNull(other.Call(GraphJobs.GraphManager, Request("ListGraphs")).SelectSingleNode("Graph[@Name='" + kept + "']"));
 
             other.Call(GraphJobs.GraphManager, Request("DeleteOtherGraph", "", GraphJobs.GraphObj(left.GetAttribute("Id"))));
             Assert.Null(other.Call(GraphJobs.GraphManager, Request("ListOthersGraphs")).SelectSingleNode("Graph[@Name='" + running + "']"));

@@ -12,11 +12,13 @@ namespace FDMixer
 		{
 		/// <summary>
 		/// Construction calls AWC.StartMany(true) before any window opens, since App.xaml names
-		/// MainWindow as the startup window.
+		/// MainWindow as the startup window; AppWork.Start then loads the saved settings and the
+		/// chosen translation.
 		/// </summary>
 		public App()
 			{
 			AWC.StartMany(true);
+			AWC.Start();
 			} // App 
 
 		[DllImport("Interop.SLTitleHelper.dll")]

@@ -8,6 +8,7 @@ using EvveVex;
 using Common;
 using System.Windows.Threading;
 using System.Windows.Media;
+using Brushes = System.Windows.Media.Brushes;
 
 namespace FDMixer
 {
@@ -117,6 +118,11 @@ namespace FDMixer
             w_Main.DrawButtonPanel(null, null);
         }
 
+        private void cb_HideDisabledButtons_Click(object sender, RoutedEventArgs e)
+        {
+            w_Main.HideDisabledButtons = cb_HideDisabledButtons.IsChecked == true;
+        }
+
         private void b_ButtonLayoutDialog_Cancel_Click(object sender, RoutedEventArgs e)
         {
             if (w_Main != null)
@@ -168,7 +174,7 @@ namespace FDMixer
             if (!IsVisible || w_Main == null)
                 return;
 
-            WindowStyle.SetNoMinMaxButton(this);
+            Common.WindowStyle.SetNoMinMaxButton(this);
 
             tb_Hotkey.PreviewKeyDown += w_Main.w_ButtonDialog.tb_Hotkey_PreviewKeyDown_1;
             // The shared button dialog edits a copy of the take hotkey; OK copies it back.
@@ -193,6 +199,7 @@ namespace FDMixer
                 PrevBPerChain = w_Main.m_ButtonsPerChain;
                 PrevBChainCount = w_Main.m_ButtonsChainsCount;
                 PrevHideDisabled = w_Main.HideDisabledButtons;
+                cb_HideDisabledButtons.IsChecked = PrevHideDisabled;
 
                 // Selection reactions stay off while the GPI list fills and are turned back on by
                 // the deferred action.

@@ -6,7 +6,6 @@ using System.ComponentModel;
 using System.Collections.Generic;
 using System.Windows.Input;
 using System.Reflection;
-using FDEngine;
 using EvveVex;
 using Common;
 

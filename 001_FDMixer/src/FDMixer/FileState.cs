@@ -7,7 +7,6 @@ using System.IO;
 using Microsoft.Win32;
 using Trinet.Networking;
 using MivaRia;
-using TmplAppSettings;
 using FDExtSrvdLib;
 
 namespace FDMixer {

@@ -1,10 +1,8 @@
 namespace FDMixer
 {
-	using ComCategories;
 	using global::FDMixer;
 	using MivaRia;
 	using EvveVex;
-	using SubCom2008;
 	using System;
 	using System.CodeDom.Compiler;
 	using System.Collections.Generic;
@@ -19,6 +17,7 @@ namespace FDMixer
 	using System.Windows.Documents;
 	using System.Windows.Input;
 	using System.Windows.Media;
+	using Brushes = System.Windows.Media.Brushes;
 	using System.Windows.Media.Animation;
 	using System.Windows.Threading;
 

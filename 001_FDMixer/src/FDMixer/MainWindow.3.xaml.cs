@@ -9,7 +9,7 @@ using System.Windows.Input;
 using System.Windows.Media;
 using System.Windows.Shapes;
 using System.Windows.Threading;
-using MivaRia.ucCustomButton;
+using static MivaRia.ucCustomButton;
 using MovieListLibraryLib;
 using EvveVex;
 using Color = System.Windows.Media.Color;
@@ -445,7 +445,7 @@ namespace FDMixer
 
       TransString[] FileString = null;
 
-      if (MovieForInqiure.Init(nsi.sFullName))
+      if (MovieForInqiure.Init(nsi.sFullName, nsi.Marks, DoPrepare: false))
       {
         nsi.sFourCC = clMovieFile.FourCC_to_String(MovieForInqiure.m_Movie_Info._srcFOURCC);
 
@@ -719,6 +719,7 @@ namespace FDMixer
 
             cg.Cols[2].IsVisible = false;
             cg.Cols[2].Type = MivaRia.CustomGrid.eColType.Date;
+            FileListColCount = cg.Cols.Count;
           }
 
           row = cg.InsertLine(new TransString[] { fi.Name, fi.Length.ToString(), Convert.ToString(fi.LastWriteTime, CultureInfo.InstalledUICulture) });

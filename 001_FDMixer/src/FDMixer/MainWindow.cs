@@ -6,10 +6,7 @@ using System.Runtime.InteropServices;
 using Trinet.Networking;
 using MivaRia;
 using SLTitleHelperLib;
-using CroppingEditor;
-using GraphicTools;
 using EvveVex;
-using sclHelpProviderLib;
 
 namespace FDMixer {
     partial class MainWindow {

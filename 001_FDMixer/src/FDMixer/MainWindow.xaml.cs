@@ -23,7 +23,6 @@ using SLGPISERVERDLib;
 using SLTOOLKITLib;
 using System.Windows.Resources;
 using SLTMPlaybackLib;
-using MivaRia.CustomMessageBox;
 using SLTrimEditorLib;
 using CustomGrid = MivaRia.CustomGrid;
 using System.Windows.Forms;
@@ -50,47 +49,30 @@ namespace FDMixer
     public partial class MainWindow : Window
         {
         const int DEFAULT_ButtonsPerChain = 4, DEFAULT_ButtonsChainsCount = 3;
-        static TransString ts_Configurationchanged;
-        static TransString ts_Saveconfigurationchanges;
-        static TransString ts_Deletestring;
-        static TransString ts_CantRunTrimEditor;
-        static TransString ts_Warning;
-        static TransString ts_ClearallcollectionAreYousure;
-        static TransString ts_Refreshlist;
-        static TransString ts_Allfiles;
-        static TransString ts_Allsupportedimages;
-        static TransString ts_Allsupportedvideoformats;
-        static TransString ts_Allsupportedtypes;
-        static TransString ts_Confirmpaneldeleting;
-        static TransString ts_DoYoureallywanttodelete;
-        static TransString ts_collection;
-        static TransString ts_directorywindow;
-        static TransString sMenuItem_AnotherName;
-        static TransString sMenuItem_EnterName;
         public clViewPanels ViewPanels;
         public List<MivaRia.ucCustomButton.stLayerDefinition> ButtonLayers;
-        static TransString ts_DefaultSkin;
-        public static string sDefaultSkin;
-        static TransString ts_Wrongformatofskinfile;
-        static TransString ts_Layerisnotdefined;
-        static TransString ts_Layerfileisnotfound;
-        static TransString ts_Backgroundtilefileisnotfound;
-        static TransString ts_Colorformatnotsupported;
-        static TransString ts_Skinloaderror;
-        public static DbgT DefaultDebugTypes;
+        static TransString ts_DefaultSkin = "#Default skin";
+        public static string sDefaultSkin = "pack://application:,,,/Skins/Default/";
+        static TransString ts_Wrongformatofskinfile = "#Wrong format of skin file";
+        static TransString ts_Layerisnotdefined = "#Layer is not defined";
+        static TransString ts_Layerfileisnotfound = "#Layer file is not found";
+        static TransString ts_Backgroundtilefileisnotfound = "#Background tile file is not found";
+        static TransString ts_Colorformatnotsupported = "#Color format not supported";
+        static TransString ts_Skinloaderror = "#Skin load error";
+        public static DbgT DefaultDebugTypes = DbgT.Exception;
         public bool bFirstRun = true;
         static WindowTypeInfo.Flags TypeFlags;
-        static WindowSaveInfo SaveInfo;
-        static ViewSaveInfo v1;
-        static ViewSaveInfo v2;
-        static ViewSaveInfo v3;
+        static WindowSaveInfo SaveInfo = new WindowSaveInfo<MainWindow>(null);
+        static ViewSaveInfo v1 = new ViewSaveInfo<Grid>(awPanels.awButtonPanel.ToString(), SaveInfo) { PositionPane = awPanels.awButtonPanel.ToString(), SettingsStr = awPanels.awButtonPanel.ToString() };
+        static ViewSaveInfo v2 = new ViewSaveInfo<Grid>(awPanels.awPreviewOut.ToString(), SaveInfo) { PositionPane = awPanels.awPreviewOut.ToString(), SettingsStr = awPanels.awPreviewOut.ToString() };
+        static ViewSaveInfo v3 = new ViewSaveInfo<Grid>(awPanels.awPreviewIn.ToString(), SaveInfo) { PositionPane = awPanels.awPreviewIn.ToString(), SettingsStr = awPanels.awPreviewIn.ToString() };
         static public bool DoNotSave = false;
         bool ConfigLoaded;
 
         public clMovieFile Movie;
         public clPlaybackLib Playback;
-        private static TransString ts_videoformats;
-        private static TransString ts_images;
+        private static TransString ts_videoformats = "#video formats";
+        private static TransString ts_images = "#images";
         private object _CurPlayingObject;
         private object _CurPreviewObject;
         object LastPreviewObject = null;
@@ -98,19 +80,19 @@ namespace FDMixer
         DragTextWindow _w_DragTextWindow;
         static DefaultTraceListener DefTrace = new DefaultTraceListener();
         double si_DefaultHeight;
-        public SLGPILibrary GPILibrary = new SLGPILibrary();
+        public SLGPILibrary GPILibrary;
         static int ArrPos;
-        static TransString ts_Buttons;
-        static TransString ts_Preview;
-        static TransString ts_Outputsignal;
+        static TransString ts_Buttons = "#Buttons";
+        static TransString ts_Preview = "#Preview";
+        static TransString ts_Outputsignal = "#Output signal";
         object WaitingForEndOfAnimation;
         DoubleAnimation myDoubleAnimation;
-        static TransString ts_Loading;
-        static TransString ts_Error_LineInit;
-        static TransString ts_Multichannel_Videomixer;
-        static TransString ts_Aboutprogram;
-        static TransString ts_Version;
-        static TransString ts_Allrightsreserved;
+        static TransString ts_Loading = "#Loading...";
+        static TransString ts_Error_LineInit = "#Error of line initialization: ";
+        static TransString ts_Multichannel_Videomixer = "#Multichannel Videomixer";
+        static TransString ts_Aboutprogram = "#About program";
+        static TransString ts_Version = "#Version";
+        static TransString ts_Allrightsreserved = "#All rights reserved";
         WindowInteropHelper windowHwnd;
         public static bool NetworkIsScanned;
         public static bool DrivesIsScanned;
@@ -129,16 +111,16 @@ namespace FDMixer
         double _m_BtnPanelWidth;
         double _m_BtnPanelHeight;
         public bool m_WidthAndHeightFixed = false;
-        static TransString ts_Wrongdatainconfigurationfile;
-        static TransString ts_Wrongformatofconfigurationfile;
-        static TransString ts_Configurationfilenotfound;
-        static TransString ts_Errorreadingconfiguration;
-        public static TransString ts_OutOfMemory;
+        static TransString ts_Wrongdatainconfigurationfile = "#Wrong data in configuration file";
+        static TransString ts_Wrongformatofconfigurationfile = "#Wrong format of configuration file";
+        static TransString ts_Configurationfilenotfound = "#Configuration file not found";
+        static TransString ts_Errorreadingconfiguration = "#Error reading configuration";
+        public static TransString ts_OutOfMemory = "#Out of memory";
 
-        static TransString ts_Take;
-        static TransString ts_Autotake;
-        static TransString ts_Makebuttonactive;
-        static TransString ts_Makebuttoninactive;
+        static TransString ts_Take = "#Take";
+        static TransString ts_Autotake = "#Auto take";
+        static TransString ts_Makebuttonactive = "#Make button active";
+        static TransString ts_Makebuttoninactive = "#Make button inactive";
 
         DirectoryInfo LastSelectedDir;
 
@@ -146,21 +128,21 @@ namespace FDMixer
         static StreamWriter LogWrite;
         static bool LoggingUnavailable;
 
-        static TransString ts_Image;
-        public static TransString ts_Mb;
-        public static TransString ts_Kb;
-        static TransString ts_CollectionColCaptions;
-        static TransString ts_FileListColCaptions;
+        static TransString ts_Image = "#Image";
+        public static TransString ts_Mb = "#Mb";
+        public static TransString ts_Kb = "#Kb";
+        static TransString ts_CollectionColCaptions = "#Name\nType\nFrame size\nFourCC\nFps\nDuration\nIn\nOut\nAspect\nAudio ch.\nSize\nDate";
+        static TransString ts_FileListColCaptions = "#Name\nSize\nDate";
         double SliderStep;
         double SliderStepLen;
-        static TransString ts_CannotInitVideodevice;
-        static TransString ts_BecauseItNotDefined;
-        static TransString ts_BecauseItHasNoLicense;
-        static TransString ts_Cannotopenfile;
-        static TransString ts_Hasnoavailablevideolines;
-        static TransString ts_Device;
-        static TransString ts_hasnolicenseforFDMixerapplication;
-        static TransString ts_SourceFileNotDefined;
+        static TransString ts_CannotInitVideodevice = "#Cannot init video device";
+        static TransString ts_BecauseItNotDefined = "# because it is not defined";
+        static TransString ts_BecauseItHasNoLicense = "# because it has no license";
+        static TransString ts_Cannotopenfile = "#Cannot open file";
+        static TransString ts_Hasnoavailablevideolines = "# has no available video lines";
+        static TransString ts_Device = "#Device";
+        static TransString ts_hasnolicenseforFDMixerapplication = "#has no license for FDMixer application";
+        static TransString ts_SourceFileNotDefined = "#Source file is not defined";
 
         private void mi_SaveConfig_Click(object sender, RoutedEventArgs e)
             {
@@ -615,7 +597,7 @@ namespace FDMixer
                 }
             // The prepared and last shown video state and the current objects are reset, so
             // nothing from the old device is taken as already on output.
-            Playback.PreparedVideo = Playback.LastShownVideo = VideoTypes.None;
+            Playback.PreparedVideo = Playback.LastShownVideo = VideoTypes.lv_NoVideo;
             CurPlayingObject = null;
             CurPreviewObject = null;
             if (CheckAndInitCurVideoDevice(true))
@@ -673,22 +655,6 @@ namespace FDMixer
             return diff;
             }
 
-        static TransString ts_Collections;
-        static TransString ts_Directorypanels;
-        static TransString ts_Nocollections;
-        static TransString ts_Dirpanelsisnotdefined;
-        static TransString ts_Newcollection;
-        static TransString ts_Newdirectorywindow;
-        static TransString ts_Switchtopanel;
-        static TransString ts_Rename;
-        static TransString ts_Delete;
-        static TransString ts_Changedirectory;
-        static TransString ts_Enterthenameofnewcollection;
-        static TransString ts_Nameofnewdirectorywindow;
-        static TransString ts_Selectafolder;
-        static TransString ts_Entercollectionname;
-        static TransString ts_Enterthepathtoadirectory;
-        static TransString ts_Videofiles;
         public List<string> GetAllMediaFilters()
             {
             FuncTrace(true);

@@ -302,7 +302,7 @@ namespace FDMixer
             FuncTrace(true);
             dt_WaitForPreviewStarts.Stop();
             dtm_LastStart = DateTime.Now;
-            Trace(DbgT.PlayFile, "Старт по таймеру: Интервал {0}", dt_WaitForPreviewStarts.Interval);
+            Trace(DbgT.PlayFile, "Старт по таймеру: Интервал {0}", 1, dt_WaitForPreviewStarts.Interval);
             StartVideoTimer();
 
             FuncTrace(false);
@@ -310,10 +310,14 @@ namespace FDMixer
 
         /// <summary>
         /// Queues an OK dialog on the UI dispatcher and then runs PostMethod after it closes. A
-        /// message already shown once is suppressed unless UnconditionallyShow is set.
+        /// message already shown once is suppressed unless UnconditionallyShow is set. Without
+        /// waTransNeed the message is shown in its current translation; sAddInfo (details such as
+        /// an exception text) goes into the tooltip.
         /// </summary>
-        public void ShowMessageViaInoke(TransString Message, string Caption = "", Delegate PostMethod = null, bool UnconditionallyShow = false, string ToolTip = "")
+        public void ShowMessageViaInoke(TransString Message, string Caption = "", Delegate PostMethod = null, bool UnconditionallyShow = false, string ToolTip = "", bool waTransNeed = true, string sAddInfo = "")
         {
+            if (!waTransNeed) Message = TransString.Untranslatable(Message.Translation);
+            if (!string.IsNullOrEmpty(sAddInfo)) ToolTip = ToolTip == "" ? sAddInfo : ToolTip + "\n" + sAddInfo;
             try
             {
                 FuncTrace(true);
@@ -631,6 +635,13 @@ namespace FDMixer
 
                 double difMs_InPoint_FullDuration = 0;
                 bool initOk = Playback.PreparePlayback(po.bp.FileName, po.bp.Marks.In, po.bp.Marks.Out, out difMs_InPoint_FullDuration);
+                // A file the player is not ready for yet (E_PENDING) is tried again after a pause.
+                if (!initOk && Playback.LastHResult == clPlaybackLib.E_PENDING)
+                {
+                    dt_RepeatAfter_E_Pending.Tag = po;
+                    dt_RepeatAfter_E_Pending.Start();
+                    return false;
+                }
                 // When preparation fails but no error callback is set, execution continues, and
                 // the device check below is called with ConditionForFail set.
                 if (!initOk && po.ErrorOccured != null)
@@ -1032,7 +1043,7 @@ namespace FDMixer
                 d.VersionNum = ts_Version + ". " + EvveVex.AppInfo.MainAssembly.FileVersion;
                 d.CopyrightStr = EvveVex.AppInfo.MainAssembly.Copyright;
                 d.CopyrightCompany = EvveVex.AppInfo.MainAssembly.Company + " " + ts_Allrightsreserved;
-                d.Show(windowHwnd.Handle);
+                d.Show(windowHwnd.Handle, false);
             }
             catch { }
         }

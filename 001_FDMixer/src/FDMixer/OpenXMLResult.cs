@@ -23,16 +23,7 @@ namespace FDMixer
 		/// Any file is accepted, including an empty one.
 		/// </summary>
 		File, // Even empty file will work !
-		VideoIn // What is accepted as video input
+		VideoIn, // What is accepted as video input
+		Live // A live source; such buttons are always disabled
 		} // enum SourceType
-	
-	public enum VideoTypes
-		{
-		/// <summary>
-		/// Zero means no signal, so a default value shows no video.
-		/// </summary>
-		lv_NoSignal = 0,
-		lv_File, 
-		lv_Input
-		};
 	} // namespace

@@ -11,6 +11,9 @@ using System.Diagnostics;
 using TitleSecurity;               //ISLTitleTargetLockSecurity
 using SLTOOLKITLib;
 using EvveVex;
+using System.Windows.Media.Imaging;
+using MivaRia;
+using Pixels = SLCommonWork.Pixels;
 
 namespace FDMixer {
     public enum VideoTypes { lv_NoVideo, lv_Input, lv_File };
@@ -18,6 +21,12 @@ namespace FDMixer {
         static TransString ts_Videonotprepared = "#Video is not prepared";
         const uint TitleSoftwareID = 12322;
         public String sLastException;
+        /// <summary>
+        /// HRESULT of the last failed PreparePlayback (E_PENDING: the file is not ready yet).
+        /// </summary>
+        public long LastHResult;
+        public const long E_PENDING = unchecked((int)0x8000000A);
+        ulong? AutoStartShot = null;
         public stCFDObjectInfo CurFDOutDevice;
         public stCFDObjectInfo CurFDInDevice {
             get {
@@ -481,6 +490,7 @@ namespace FDMixer {
                 MainWindow.FuncTrace( true );
                 stVideoDevice vd = CurrentVideoDevice;
                 sLastException = "";
+                LastHResult = 0;
                 if( vd == null || sFileName == "" )
                     return false;
                 if( vd.Device == null )
@@ -503,6 +513,7 @@ namespace FDMixer {
                     }
                     MainWindow.Trace( MainWindow.DbgT.Exception, errText, 3 );
                     sLastException = errText;
+                    LastHResult = MyApp.GetHResult( err );
                 }
                 // PrepareVideo reports failure either by throwing, which sets sLastException, or
                 // by leaving Duration at its -1 start value.
@@ -514,6 +525,7 @@ namespace FDMixer {
                 // 20, a 50-shot file keeps 20, while a 12-shot file gets 11, one shot less than
                 // its length.
                 FileTransitionShots = (int)Shots > TransitionShots ? TransitionShots : (int)Shots - 1;
+                IsTooShortFile = (int)Shots <= TransitionShots;
                 return true;
             } catch( Exception ex ) {
                 MainWindow.Trace( MainWindow.DbgT.Exception, "NEW EXCEPTION:" + ex.Message );
@@ -828,7 +840,7 @@ namespace FDMixer {
             MainWindow.FuncTrace( true );
             ulong l_frame = 0, l_time = 0;
             if( Capture != null )
-                Capture.FDGetVideoTime( ref l_frame, ref l_time );
+                Capture.FDGetVideoTime( out l_frame, out l_time );
             frame = (long)l_frame;
             // The board time is read as a Windows file time, in 100-nanosecond ticks.
             time = DateTime.FromFileTime( (long)l_time );
@@ -929,6 +941,65 @@ namespace FDMixer {
             dt_PreviewOutput.Interval = TimeSpan.FromMilliseconds( 10 );
             dt_PreviewOutput.Tag = CurrentVideoDevice;
             dt_PreviewOutput.Start();
+        }
+
+        /// <summary>
+        /// Shared tick of dt_PreviewInput (a board input in the preview pane) and
+        /// dt_PreviewOutput (the output in the on-air pane); Tag is the device. A new board frame
+        /// is read into the region's buffer and drawn, the sound levels go to the pane's meter.
+        /// The output tick also arms the auto-start of the preview object when the file on air
+        /// is about to end. Reading gives up after 50 failures in a row.
+        /// </summary>
+        unsafe void dt_PreviewInput_Tick( object sender, EventArgs e ) {
+            DispatcherTimer dt = sender as DispatcherTimer;
+            bool output = dt == dt_PreviewOutput;
+            stPreviewRegionShot shot = output ? s_PreviewOutShot : s_PreviewInShot;
+            stVideoDevice vd = dt.Tag as stVideoDevice;
+            try {
+                MainWindow.FuncTrace( true );
+                if( output && vd != null && vd.Device != null && LastShownVideo == VideoTypes.lv_File
+                    && LastStopShot != null && AutoStartShot != LastStopShot && !dt_AutoStartPlayingPreview.IsEnabled ) {
+                    double rest;
+                    vd.Device.get_RestDuration( out rest );
+                    if( rest < dMinDuration ) {
+                        AutoStartShot = LastStopShot;
+                        dt_AutoStartPlayingPreview.Interval = TimeSpan.FromSeconds( Math.Max( rest, 0 ) );
+                        dt_AutoStartPlayingPreview.Start();
+                    }
+                }
+                if( shot.CaptureVideo == null || shot.Pix == null )
+                    return;
+                shot.dt_LastAttempt_PreviewRegionShot = DateTime.Now;
+                long frame;
+                DateTime time;
+                FDGetVideoTime( shot.CaptureVideo, out frame, out time );
+                if( frame == shot.LastFrame )
+                    return;
+                ulong readFrame, wss;
+                shot.CaptureVideo.FDReadVideoFrameDataEx( (byte*)shot.Pix.Ptr.ToPointer(), (uint)shot.Pix.BufferSize(), shot.Pix.Stride,
+                    0, 0, shot.Pix.W, shot.Pix.H, out readFrame, out wss, CFDCaptureVideoFormat.FDCaptureVideoFormat_BGRA );
+                shot.LastFrame = (long)readFrame;
+                shot.dt_LastTime_ShotPreview = DateTime.Now;
+                BitmapSource bmp = clMovieFile.CreateBmp( shot.Pix.Ptr, shot.Pix.W, shot.Pix.H, MovieFormats.MF_BGRA, false );
+                w_Main.DrawPreviewFrame( output ? w_Main.img_PreviewOut : w_Main.img_PreviewFile, bmp );
+
+                int channels = shot.SoundParams.m_Valid != 0 ? shot.SoundParams.m_Channels : 0;
+                if( channels > 0 ) {
+                    if( shot.SoundLevels == null || shot.SoundLevels.Length != channels )
+                        shot.SoundLevels = new double[channels];
+                    ulong soundFrame;
+                    fixed( double* levels = shot.SoundLevels )
+                        shot.CaptureVideo.GetSoundLevels( levels, (uint)channels, out soundFrame, uint.MaxValue );
+                    ( output ? w_Main.si_PreviewOutRegion : w_Main.si_PreviewRegion ).FillDecibels( shot.SoundLevels );
+                }
+                shot.AttemptsToFail = 0;
+            } catch( Exception ex ) {
+                MainWindow.Trace( MainWindow.DbgT.Exception, "NEW EXCEPTION:" + ex.Message );
+                if( ++shot.AttemptsToFail >= 50 )
+                    dt.Stop();
+            } finally {
+                MainWindow.FuncTrace( false );
+            }
         }
 
         public class stSoundFrame {

@@ -84,8 +84,8 @@ namespace FDMixer
            //выики нижней панели - общие для всех клавиатур
             var ButtonEnabledGpI = new List<clGPIObject>();
             var AllButtons = new List<clButtonProperty>(w_Main.ButtonsCollection.ButtonProperties);
-            // The take button is not in ButtonProperties, so it is added here to get its GPI
-            // switched on as well.
+            // The take button's entry is added here too, so its GPI is switched on even before
+            // DrawButtonPanel has put it into ButtonProperties.
             AllButtons.Add(w_Main.bp_b_Take);
             
             foreach (clButtonProperty b in AllButtons)
@@ -214,14 +214,14 @@ namespace FDMixer
         // Any COM failure leaves GPIObjects with whatever was collected before it.
         try
         {
-            ((SLGPISERVERDLib.ISLGPIMgr)GPIMgr).GetCountOfGPIs(ref GPICountInfo);
+            ((SLGPISERVERDLib.ISLGPIMgr)GPIMgr).GetCountOfGPIs(out GPICountInfo);
             int idx = 0;
             do
             {
                 int PosBeforeSearchNextGPI = idx;
                 clGPIObject GPIObj = new clGPIObject();
                 int CountOfGPIs = 0;
-                ((SLGPISERVERDLib.ISLGPIMgr)GPIMgr).GetCountOfGPIs(ref CountOfGPIs);
+                ((SLGPISERVERDLib.ISLGPIMgr)GPIMgr).GetCountOfGPIs(out CountOfGPIs);
                 ((SLGPISERVERDLib.ISLGPIMgr)GPIMgr).GetNextValidGPIInfo(ref idx, ref GPIObj.Name, ref GPIObj.Type);
                 // GetNextValidGPIInfo advances idx past the entry it returns; an unchanged idx
                 // means the list is exhausted and ends the otherwise endless loop.

@@ -5,18 +5,17 @@ using System.Windows.Controls;
 using System.Windows.Documents;
 using System.Windows.Input;
 using System.Windows.Media;
+using Brushes = System.Windows.Media.Brushes;
 using System.Windows.Media.Imaging;
 using System.Windows.Shapes;
 using System.IO;
 using Microsoft.Win32;
-using ZenmelinLib;
 using System.Windows.Threading;
 using System.Windows.Media.Animation;
 using EvveVex;
 using MivaRia;
 using System.ComponentModel;
 using Common;
-using EvveVex.FileUtils;
 
 namespace FDMixer
 {

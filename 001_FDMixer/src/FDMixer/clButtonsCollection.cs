@@ -8,9 +8,8 @@ using System.Windows.Media;
 using System.Globalization;
 using System.IO;
 using MivaRia;
-using MivaRia.ucCustomButton;
+using static MivaRia.ucCustomButton;
 using EvveVex;
-using TreeViewDialog;
 using SLRegServiceLib;
 
 
@@ -570,6 +569,8 @@ namespace FDMixer
 				w_Main.m_BtnPanelHeight = String2Double(xPanels.Element("Height").Value);
 				double Left = String2Double(xPanels.Element("Left").Value);
 				double Top = String2Double(xPanels.Element("Top").Value);
+				w_Main.gr_ButtonPanelUnderfloor.ColumnDefinitions[0].Width = new GridLength(Left);
+				w_Main.gr_ButtonPanelUnderfloor.RowDefinitions[0].Height = new GridLength(Top);
 				w_Main.m_ButtonsPerChain = Convert.ToInt32(xPanels.Element("ButtonsPerChain").Value);
 				w_Main.m_ButtonsChainsCount = Convert.ToInt32(xPanels.Element("ChainsCount").Value);
 			}

@@ -7,7 +7,6 @@ using MovieListLibraryLib;
 using Trinet.Networking;
 using Trinet.Core.IO.Ntfs;
 using MivaRia;
-using GraphicTools;
 using EvveVex;
 
 namespace FDMixer {

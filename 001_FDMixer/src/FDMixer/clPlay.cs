@@ -1,8 +1,6 @@
 using System;
 using System.Windows.Controls;
 using System.Windows.Threading;
-using CroppingEditor;
-using GraphicTools;
 using MivaRia;
 using EvveVex;
 

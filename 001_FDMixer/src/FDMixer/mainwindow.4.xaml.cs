@@ -17,7 +17,6 @@ using System.Windows.Threading;
 
 using FDExtSrvdLib;
 using MivaRia;
-using SubCom2008;
 using System.Drawing.Imaging;
 using EvveVex;
 

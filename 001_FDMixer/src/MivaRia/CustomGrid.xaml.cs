@@ -9,7 +9,6 @@ using System.Windows.Input;
 using System.Windows.Media;
 using System.Windows.Shapes;
 using System.Windows.Controls;
-using FDMixer;
 using EvveVex;
 
 namespace MivaRia
@@ -531,7 +530,7 @@ namespace MivaRia
 		ContextMenu PopupMenu = new ContextMenu();
 		Grid PreviewGrid = new Grid();
 
-		public Brush ColorOfSelectedRow = Brushes.Bisque;
+		public Brush ColorOfSelectedRow = System.Windows.Media.Brushes.Bisque;
 
 		public CustomGrid()
 		{
@@ -1547,12 +1546,12 @@ namespace MivaRia
 
 			if (CurRow != null)
 			{
-				MainWindow.Trace(MainWindow.DbgT.InnerDebug, "CellGrid_MouseLeftButtonUp: " +
+				MyApp.ShowDebug(MyApp.DbgType.InnerDebug, "CellGrid_MouseLeftButtonUp: " +
 					"DraggedRow.Row = null; CurRow: ", 0, CurRow.Text);
 			}
 			else
 			{
-				MainWindow.Trace(MainWindow.DbgT.InnerDebug, "CellGrid_MouseLeftButtonUp: " +
+				MyApp.ShowDebug(MyApp.DbgType.InnerDebug, "CellGrid_MouseLeftButtonUp: " +
 					"DraggedRow.Row = null; CurRow = null");
 			}
 		}
@@ -1591,8 +1590,8 @@ namespace MivaRia
 			}
 			SelectedRow = CurRow;
 
-			MainWindow.Trace(MainWindow.DbgT.InnerDebug, "CellGrid_MouseLeftButtonDown: CurRow = ", 0, CurRow);
-			MainWindow.Trace(MainWindow.DbgT.InnerDebug, "CellGrid_MouseLeftButtonDown: CurRow.Text = ", 0, CurRow.Text);
+			MyApp.ShowDebug(MyApp.DbgType.InnerDebug, "CellGrid_MouseLeftButtonDown: CurRow = ", 0, CurRow);
+			MyApp.ShowDebug(MyApp.DbgType.InnerDebug, "CellGrid_MouseLeftButtonDown: CurRow.Text = ", 0, CurRow.Text);
 
 			DraggedRow.Row = CurRow;
 			DraggedRow.StartPoint = e.GetPosition(DataGrid);

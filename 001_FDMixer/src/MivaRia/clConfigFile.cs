@@ -10,8 +10,6 @@ using System.Diagnostics;
 
 namespace MivaRia
 {
-	using ValmetiaNew.FDTools;
-
 	/// <summary>
 	/// Holds the per-instance config state and the shared static logging used by the whole tool;
 	/// the log file is opened once per process and reused.
@@ -42,7 +40,7 @@ namespace MivaRia
 			ISLDefaultDirectories dir = dir_def;
 
 			string sLocalMachineDir = "";
-			string _ProjectName = CommonMethods.ProjectName;
+			string _ProjectName = MyApp.ProjectName;
 
 			//Папка с теми же именами, что и созданный ключ реестра
 			try
@@ -58,8 +56,8 @@ namespace MivaRia
 			// A named instance gets its own file, e.g. instance "B" gives
 			// <settings>\<project>\B.cfg, otherwise <project>.cfg.
 			ConfDir = sLocalMachineDir + "\\" + _ProjectName + "\\";
-			if (CommonMethods.InstanceName != "")
-				return ConfDir + CommonMethods.InstanceName + ".cfg";
+			if (MyApp.InstanceName != "")
+				return ConfDir + MyApp.InstanceName + ".cfg";
 			else
 				return ConfDir + _ProjectName + ".cfg";
 		}
@@ -98,7 +96,7 @@ namespace MivaRia
 					try
 					{
 						_slKey = new SLLocalMachineKeyClass();
-						_slKey.Create(CommonMethods.ProjectName);
+						_slKey.Create(MyApp.ProjectName);
 						return _slKey;
 					}
 					catch (Exception e)
@@ -257,7 +255,7 @@ namespace MivaRia
 				}
 				//Создаём файл для логгирования
 				if (!LoggingUnavailable)
-					LogFile = new FileInfo(string.Format(@"{0}\{1}.log", di_ConfigPath.FullName, CommonMethods.ProjectName));
+					LogFile = new FileInfo(string.Format(@"{0}\{1}.log", di_ConfigPath.FullName, MyApp.ProjectName));
 				// If directory creation failed, LogFile is still null here and the exception is
 				// caught, keeping logging off.
 				try
@@ -299,7 +297,7 @@ namespace MivaRia
 
 			res += Message + StackInfo;
 
-			DefTrace.WriteLine(string.Format("<{0}>{1}", CommonMethods.ProjectName, res));
+			DefTrace.WriteLine(string.Format("<{0}>{1}", MyApp.ProjectName, res));
 
 			if (!LoggingUnavailable)
 			{

@@ -11,6 +11,7 @@ namespace MivaRia
     {
         public List<Key> HotKeys = new List<Key>();
         public ModifierKeys ModKeys;
+        public int Count { get { return HotKeys.Count; } }
 
         /// <summary>
         /// A hotkey with no keys and no modifiers matches nothing and is never reported as pressed.

@@ -20,7 +20,10 @@ namespace SLAbout
             {
                 // Any creation failure is swallowed and leaves _aboutObj null. Show then returns
                 // false and SetAddInfo does nothing.
-                _aboutObj = Activator.CreateInstance(Marshal.GetTypeFromCLSID(CLSID));
+                // Mono has no COM: there the stand-in co-class (stubs/RaldaRex) is created by name.
+                _aboutObj = Type.GetType("Mono.Runtime") != null
+                    ? Activator.CreateInstance(Type.GetType("RaldaRex.ShowAboutDlgClass, RaldaRex", true))
+                    : Activator.CreateInstance(Marshal.GetTypeFromCLSID(CLSID));
             }
             catch
             {
@@ -142,7 +145,11 @@ namespace SLAbout
             {
                 if (_aboutObj != null)
                 {
-                    Marshal.ReleaseComObject(_aboutObj);
+                    // Only a COM object is released; Mono's stand-in is a managed one.
+                    if (Marshal.IsComObject(_aboutObj))
+                    {
+                        Marshal.ReleaseComObject(_aboutObj);
+                    }
                     _aboutObj = null;
                 }
 

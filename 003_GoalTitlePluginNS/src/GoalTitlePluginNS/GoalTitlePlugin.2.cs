@@ -6,7 +6,6 @@ using System.Windows.Media.Animation;
 using System.Timers;
 using System.ServiceModel;
 using TitlePluginsInterfaces;
-using TablesManager;
 using FensaZo;
 
 namespace GoalTitlePluginNS

@@ -249,7 +249,7 @@ namespace GoalTitlePluginNS
                 int ind;
                 for (ind = 0; ind < timeCount; ind++)
                 {
-                    _sportTimeExt.GetTimeName(ind, ref timeName);
+                    _sportTimeExt.GetTimeName(ind, out timeName);
                     if (0 == string.Compare(s_timeName, timeName))
                     {
                         _timeInd = ind;
@@ -1162,7 +1162,7 @@ namespace GoalTitlePluginNS
                 buffer = null;
                 do
                 {
-                    m_regionFifo.GetFreeBuffer(ref buffer);
+                    m_regionFifo.GetFreeBuffer(out buffer);
 
                     if (null == buffer)
                     {
@@ -1692,6 +1692,7 @@ namespace GoalTitlePluginNS
                 }
             }
 
+            _tableManager.DataBaseAddress = m_dataBaseAddress;
             _tableManager.CreateDatabaseMgr();
             _nFutureGoal4Team1 = 0;
             _nFutureGoal4Team2 = 0;
@@ -1736,10 +1737,9 @@ namespace GoalTitlePluginNS
             _bStarted = true;
         }
 
-        protected override bool StopInternal()
+        protected override void StopInternal()
         {
             _storyboardsQueue.Enqueue(TitleWindowStoryboardTypes.DisappearanceSb);
-            return true;
         }
 
         protected override void AbortInternal()
@@ -1826,7 +1826,7 @@ namespace GoalTitlePluginNS
             }
 
             pluginElement.SetAttribute(s_xamlFile,              _xamlFile);
-            pluginElement.SetAttribute(s_databaseAddr,          _tableManager.DataBaseAddress);
+            pluginElement.SetAttribute(s_databaseAddr,          m_dataBaseAddress);
             pluginElement.SetAttribute(s_groupsFile,            _szGroupsFile);
             pluginElement.SetAttribute(s_title,                 _szTitle);
             pluginElement.SetAttribute(s_useGroups,             _bUseGroups.ToString());

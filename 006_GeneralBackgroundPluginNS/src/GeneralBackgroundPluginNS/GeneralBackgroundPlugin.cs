@@ -1404,6 +1404,7 @@ namespace GeneralBackgroundPluginNS
                 m_bUseDefaultFile = dlg.UseDefaultXaml;
 
                 m_dataBaseAddress = dlg.DatabaseAddr;
+                m_tableManager.DataBaseAddress = dlg.DatabaseAddr;
 
                 _bShowPreview = dlg.ShowPreview;
             }
@@ -1452,6 +1453,7 @@ namespace GeneralBackgroundPluginNS
                 plugin.XamlFile = XamlFile;
                 plugin.m_bUseDefaultFile = m_bUseDefaultFile;
                 plugin.m_dataBaseAddress = m_dataBaseAddress;
+                plugin.m_tableManager.DataBaseAddress = m_tableManager.DataBaseAddress;
                 plugin.m_projectPath = m_projectPath;
 
                 plugin._bShowPreview = _bShowPreview;
@@ -1488,6 +1490,11 @@ namespace GeneralBackgroundPluginNS
         public event OnTitleAnimationPauseHandler OnTitleAnimationPaused;
 
         public event OnTitleAnimationStopAtFrameHandler OnTitleAnimationStoppedAtFrame;
+
+        // Both teams come from the game database; this plug-in takes nothing from the host's selection.
+        public void SetDataObject(ITitleDataObject obj)
+        {
+        }
 
         #endregion ITitlePlugin3 Members
 

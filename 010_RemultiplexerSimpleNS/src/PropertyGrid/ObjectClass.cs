@@ -4,7 +4,7 @@ using System.ComponentModel;
 using System.Collections.Generic;
 using System.Xml;
 
-namespace RemultiplexerSimpleNS.PropertyGrid
+namespace SLStreamCapture.PropertyGrid
 {
     /// <summary>
     /// Exposes XML parameter sections to a property grid. Each section with an Id becomes an

@@ -2,7 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.ComponentModel;
 
-namespace RemultiplexerSimpleNS.PropertyGrid
+namespace SLStreamCapture.PropertyGrid
 {
     /// <summary>
     /// Offers a fixed list of values for a property. With a null list, the property accepts free

@@ -39,12 +39,12 @@ namespace SLCommonWork.ComWrappers {
         }
         public void FDGetSoundParams( out CBoardSoundParams pSoundParams ) {
             CBoardSoundParams ret = new CBoardSoundParams();
-            Do(() => Com.FDGetSoundParams(out ret), "FDGetSoundParams", null);
+            Do(() => Com.FDGetSoundParams(ref ret), "FDGetSoundParams", null);
             pSoundParams = ret;
         }
         public void FDGetVideoParams( out CBoardVideoParams pVideoParams ) {
             CBoardVideoParams ret = new CBoardVideoParams();
-            Do(() => Com.FDGetVideoParams(out ret), "FDGetVideoParams", null);
+            Do(() => Com.FDGetVideoParams(ref ret), "FDGetVideoParams", null);
             pVideoParams = ret;
         }
         public void FDGetVideoTime( out ulong pFrameNumber, out ulong pFrameTime ) {

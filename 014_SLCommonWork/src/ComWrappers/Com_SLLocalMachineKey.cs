@@ -59,6 +59,16 @@ namespace SLCommonWork.ComWrappers {
             Do(() => Com.QueryBinaryValueSize(valueName, out pnb), "QueryBinaryValueSize", valueName); 
             pnBytes = pnb; 
         }
+        /// <summary>
+        /// The caller gets null when the call does not run.
+        /// </summary>
+        public void QueryBinaryValue( string valueName, out byte[] pValue ) {
+            byte[] pv = null;
+            Do(() => Com.QueryBinaryValue(valueName, out pv), "QueryBinaryValue", valueName);
+            pValue = pv;
+        }
+        public void SetBinaryValue( string valueName, byte[] value ) {
+            Do( () => Com.SetBinaryValue(valueName, value), "SetBinaryValue", valueName ); }
         public void QueryDoubleValue( string valueName, out double pValue ) {
             double pv = 0;
             Do(() => Com.QueryDoubleValue(valueName, out pv), "QueryDoubleValue", valueName); 

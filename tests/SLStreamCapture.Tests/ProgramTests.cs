@@ -1,0 +1,101 @@
+using System;
+using System.Linq;
+using System.Reflection;
+using System.Windows.Forms;
+using Xunit;
+using static SLStreamCapture.Tests.Dialogs;
+
+namespace SLStreamCapture.Tests
+{
+    /// <summary>
+    /// The start's registration check, the file-name template rules and the graph configuration
+    /// parser, without the graph chain.
+    /// </summary>
+    public class ProgramTests
+    {
+        public ProgramTests()
+        {
+            Unexpected.Clear();
+        }
+
+        /// <summary>
+        /// The message-queue stand-in registers no computer, so the start says so and closes.
+        /// </summary>
+        [Fact]
+        public void StartIsRefusedOnAnUnregisteredComputer()
+        {
+            WindowsFormsSynchronizationContext.AutoInstall = false;
+            MainForm form = new MainForm();
+            MainForm.This = form;
+            string message = null;
+            // Mono's message box keeps its text in a field of its own form
+            using (Answer(form, Press("OK", w => message = w.GetType().GetFields(BindingFlags.Instance | BindingFlags.NonPublic)
+                .Select(f => f.GetValue(w) as string).FirstOrDefault(t => t != null && t.Contains("registration")))))
+            {
+                form.Show();
+                DateTime deadline = DateTime.Now.AddSeconds(20);
+                while (!form.IsDisposed && DateTime.Now < deadline)
+                {
+                    Application.DoEvents();
+                    System.Threading.Thread.Sleep(50);
+                }
+            }
+            Assert.True(form.IsDisposed);
+            Assert.Equal(SLStreamCapture.Properties.Resources.Err_No_RegistrationLocalhost, message);
+        }
+
+        [Fact]
+        public void FileNameTemplatesNameRecordsByIndexOrStartTime()
+        {
+            FileNameTemplateHolder holder = new FileNameTemplateHolder();
+            DateTime start = new DateTime(2024, 3, 5, 14, 7, 9);
+            Assert.Equal("news.wmv", holder.applyTemplate("news.wmv", start, start, 3));
+
+            holder.TemplateType = FileNameTemplateHolder.FileNameTemplateType.Consecutive;
+            holder.NameMask = "rec";
+            Assert.Equal("rec3.wmv", holder.applyTemplate("news.wmv", start, start, 3));
+
+            holder.TemplateType = FileNameTemplateHolder.FileNameTemplateType.DateTime;
+            Assert.Equal("rec.wmv", holder.applyTemplate("news.wmv", start, start, 3));
+            holder.UseDate = true;
+            holder.DateMask = "yyyy_MM_dd";
+            holder.UseMinutes = true;
+            Assert.Equal("rec_2024_03_05_07.wmv", holder.applyTemplate("news.wmv", start, start, 3));
+        }
+
+        [Fact]
+        public void ParserEditsTheCaptureDevicesParameters()
+        {
+            string xml = "<Graph Name=\"AppSLNews\">" +
+                "<InputDevice Id=\"1\" DisplayName=\"SL UDP/RTP\"><Settings Id=\"Network\"><Param ParamID=\"p\" Name=\"FileName\" Value=\"in\"/></Settings></InputDevice>" +
+                "<OutputDevice Id=\"2\" DisplayName=\"SL RTP/UDP\"><Settings Id=\"Network\"><Param ParamID=\"a\" Name=\"FileName\" Value=\"net\"/></Settings></OutputDevice>" +
+                "<OutputDevice Id=\"3\" DisplayName=\"SL File Writer\"><Settings Id=\"File\">" +
+                "<Param ParamID=\"b\" Name=\"FileName\" Value=\"capture.ts\"/>" +
+                "<Param ParamID=\"c\" Name=\"Each day\" Value=\"1\"><Enum Name=\"Yes\" Value=\"1\"/><Enum Name=\"No\" Value=\"0\"/></Param>" +
+                "</Settings></OutputDevice></Graph>";
+
+            // named device, or the first output device
+            Assert.Equal("capture.ts", XmlGraphConfigParser.getDeviceFileName(xml, " sl file writer "));
+            Assert.Equal("net", XmlGraphConfigParser.getDeviceFileName(xml, "Capture device"));
+            Assert.Equal("Yes", XmlGraphConfigParser.getDeviceEnumParamValue(xml, "SL File Writer", "Each day"));
+            Assert.Equal("1", XmlGraphConfigParser.getDeviceParam(xml, "SL File Writer", "Each day"));
+            Assert.Null(XmlGraphConfigParser.getDeviceParam(xml, "SL File Writer", "Split destination file"));
+
+            string edited = XmlGraphConfigParser.setDeviceFileName(xml, "SL File Writer", @"D:\rec\a.wmv");
+            edited = XmlGraphConfigParser.setDeviceFileTemplate(edited, "SL File Writer", 1, "%Y_%m_%d");
+            edited = XmlGraphConfigParser.setGraphName(edited, "AppSLNews_0");
+            int type;
+            string template;
+            XmlGraphConfigParser.getDeviceFileTemplate(edited, "SL File Writer", out type, out template);
+            Assert.Equal(1, type);
+            Assert.Equal("%Y_%m_%d", template);
+            Assert.Equal(@"D:\rec\a.wmv", XmlGraphConfigParser.getDeviceFileName(edited, "SL File Writer"));
+            Assert.Equal("net", XmlGraphConfigParser.getDeviceFileName(edited, "SL RTP/UDP"));
+            Assert.Contains("<Graph Name=\"AppSLNews_0\">", edited);
+
+            // what doesn't parse is handed back
+            Assert.Equal("<Graph", XmlGraphConfigParser.setDeviceFileName("<Graph", "x", "y"));
+            Assert.Null(XmlGraphConfigParser.getDeviceFileName("<Graph", "x"));
+        }
+    }
+}
