@@ -17,12 +17,6 @@ namespace RemultiplexerSimpleNS
             get { return _pid; }
             set { _pid = value; }
         }
-        private string _name;
-        public string Name
-        {
-            get { return _name; }
-            set { _name = value; }
-        }
         private ObservableCollection<ElementaryStream> _streams = new ObservableCollection<ElementaryStream>();
         public ObservableCollection<ElementaryStream> Streams
         {
@@ -63,7 +57,7 @@ namespace RemultiplexerSimpleNS
         /// From a program the parser found in the stream.
         /// </summary>
         public InputProgram(SLGProgram program)
-            : this(program.Index, program.ToString(), program.GetStreamsEnumerator())
+            : this(program.Index, program.GetStreamsEnumerator())
         {
         }
 
@@ -71,14 +65,13 @@ namespace RemultiplexerSimpleNS
         /// From a program added to the demultiplexer device.
         /// </summary>
         public InputProgram(SLGInputProgram program)
-            : this(program.Index, program.Name, program.GetStreamsEnumerator())
+            : this(program.Index, program.GetStreamsEnumerator())
         {
         }
 
-        private InputProgram(uint pid, string name, IEnumerator<SLGStream> streams)
+        private InputProgram(uint pid, IEnumerator<SLGStream> streams)
         {
             _pid = pid;
-            _name = name;
             while (streams != null && streams.MoveNext())
             {
                 _streams.Add(new ElementaryStream(streams.Current));

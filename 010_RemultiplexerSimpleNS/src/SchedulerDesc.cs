@@ -12,7 +12,7 @@ namespace RemultiplexerSimpleNS
         private string _address;
 
         /// <summary>
-        /// A local scheduler is reached at "localhost"; another one at the Address set before Connect.
+        /// A local scheduler is reached at "localhost" (the only one the program asks for).
         /// </summary>
         public SchedulerDesc(bool isLocal)
         {
@@ -22,12 +22,6 @@ namespace RemultiplexerSimpleNS
         public SLGScheduler Scheduler
         {
             get { return _scheduler; }
-        }
-
-        public string Address
-        {
-            get { return _address; }
-            set { _address = value; }
         }
 
         /// <summary>

@@ -124,7 +124,8 @@ namespace SLStreamCapture
 
         private void treeFolders_AfterSelect(object sender, TreeViewEventArgs e)
         {
-            if (e.Node.Tag != null)
+            // the tree selects its first folder by itself when it is shown: only the user's choice counts
+            if (e.Node.Tag != null && e.Action != TreeViewAction.Unknown)
             {
                 txtFolder.Text = (string)e.Node.Tag;
             }

@@ -18,8 +18,8 @@ namespace SLStreamCapture
 
         private ComboBox cmbInputDevice;
         private ComboBox cmbOutputDevice;
-        private PropertyGridEx.PropertyGridEx gridInputDevice;
-        private PropertyGridEx.PropertyGridEx gridOutputDevice;
+        private System.Windows.Forms.PropertyGrid gridInputDevice;
+        private System.Windows.Forms.PropertyGrid gridOutputDevice;
         private SLGScheduler m_scheduler;
         private string m_server;
         private string m_inputDeviceName;
@@ -93,7 +93,7 @@ namespace SLStreamCapture
             set { m_outputDeviceConfig = value; }
         }
 
-        private static GroupBox createDevicePanel(string title, Point location, out ComboBox cmbDevice, out PropertyGridEx.PropertyGridEx grid)
+        private static GroupBox createDevicePanel(string title, Point location, out ComboBox cmbDevice, out System.Windows.Forms.PropertyGrid grid)
         {
             GroupBox group = new GroupBox();
             group.Text = title;
@@ -105,7 +105,7 @@ namespace SLStreamCapture
             cmbDevice.DisplayMember = "DisplayName";
             cmbDevice.Location = new Point(8, 20);
             cmbDevice.Size = new Size(286, 21);
-            grid = new PropertyGridEx.PropertyGridEx();
+            grid = new System.Windows.Forms.PropertyGrid();
             grid.Location = new Point(8, 50);
             grid.Size = new Size(286, 326);
             grid.Anchor = AnchorStyles.Top | AnchorStyles.Bottom | AnchorStyles.Left | AnchorStyles.Right;
@@ -130,7 +130,7 @@ namespace SLStreamCapture
             fillDevices(cmbOutputDevice, gridOutputDevice, types, m_outputDeviceName, m_outputDeviceConfig);
         }
 
-        private void fillDevices(ComboBox cmbDevice, PropertyGridEx.PropertyGridEx grid, IEnumerator types, string name, string config)
+        private void fillDevices(ComboBox cmbDevice, System.Windows.Forms.PropertyGrid grid, IEnumerator types, string name, string config)
         {
             while (types != null && types.MoveNext())
             {
@@ -150,7 +150,7 @@ namespace SLStreamCapture
             }
         }
 
-        private void showDefaultConfig(ComboBox cmbDevice, PropertyGridEx.PropertyGridEx grid)
+        private void showDefaultConfig(ComboBox cmbDevice, System.Windows.Forms.PropertyGrid grid)
         {
             SLGDeviceType type = cmbDevice.SelectedItem as SLGDeviceType;
             string config = null;
@@ -161,7 +161,7 @@ namespace SLStreamCapture
             grid.SelectedObject = config == null ? null : new ObjectClass(config, SectionTag, false);
         }
 
-        private static string getConfig(PropertyGridEx.PropertyGridEx grid)
+        private static string getConfig(System.Windows.Forms.PropertyGrid grid)
         {
             ObjectClass settings = grid.SelectedObject as ObjectClass;
             return settings == null ? null : settings.GetXml();

@@ -488,23 +488,23 @@ namespace SLStreamCapture
                 // whole run, and an Invoke made while holding it could leave both threads waiting
                 // on each other.
                 TabPage selectedTab = getSelectedTab();
+                ScheduleCtrl ctrl = null;
                 lock (schedulesTabCtrl)
                 {
                     if (selectedTab != null && selectedTab.Controls.Count > 0)
                     {
-                        ScheduleCtrl ctrl = selectedTab.Controls[0] as ScheduleCtrl;
+                        ctrl = selectedTab.Controls[0] as ScheduleCtrl;
                         if (ctrl != null)
                         {
                             ctrl.updateGraphState();
-                            if (ctrl.updateLog())
-                            {
-                                // updateScheduleLog posts the refresh with BeginInvoke when called
-                                // from here, so the worker never waits for the UI thread while it
-                                // holds the lock.
-                                updateScheduleLog(ctrl);
-                            }
                         }
                     }
+                }
+                // updateLog reads the selected row with a blocking Invoke too, so it runs after the
+                // lock is left; updateScheduleLog posts the refresh with BeginInvoke from here.
+                if (ctrl != null && ctrl.updateLog())
+                {
+                    updateScheduleLog(ctrl);
                 }
             } while (!m_updateThreadStopEvent.WaitOne(s_updateThreadWaitTime, false));
         }

@@ -14,6 +14,10 @@ namespace SLStreamCapture
         {
             Application.EnableVisualStyles();
             Application.SetCompatibleTextRenderingDefault(false);
+            // The graph client's WCF calls are made on this thread. Under Mono they get no reply
+            // while WinForms' synchronization context is installed on it (they time out). The code
+            // posts its own work with Invoke/BeginInvoke, so nothing else uses the context.
+            WindowsFormsSynchronizationContext.AutoInstall = false;
             MainForm.This = new MainForm();
             Application.Run(MainForm.This);
         }

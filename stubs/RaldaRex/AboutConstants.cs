@@ -1,6 +1,8 @@
 // Stand-in constants of the maker's about-box type library (RaldaRex) that 010 names; the real
 // values are not in the code. SetString's slot for the product description is eSLAInfoProgramDescr
-// (3, the slot 024 passes); the modal mode is the dialog's plain mode (0: modal, no licence part).
+// (3, the slot 024 passes). The modal mode is what 010 passes as ShowAboutDlg2's lUserLicenseRequire:
+// 1, the flags 024's same call passes, which SLAbout's LicenseDlg and the stand-in read as "with the
+// licence part".
 namespace RaldaRex
 {
     public static class SetStringItem
@@ -10,6 +12,6 @@ namespace RaldaRex
 
     public enum AboutDialogConst
     {
-        SLA_ModalMode = 0
+        SLA_ModalMode = SLAbout.LicenseDlg.withuserlicenseinfo
     }
 }

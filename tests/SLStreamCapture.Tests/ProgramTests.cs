@@ -24,6 +24,7 @@ namespace SLStreamCapture.Tests
         [Fact]
         public void StartIsRefusedOnAnUnregisteredComputer()
         {
+            // as Program.Main
             WindowsFormsSynchronizationContext.AutoInstall = false;
             MainForm form = new MainForm();
             MainForm.This = form;

@@ -2,7 +2,6 @@ using System;
 using Microsoft.Win32;
 using System.ComponentModel;
 using System.Windows.Forms;
-using PropertyGridEx;
 namespace SLStreamCapture.PropertyGrid
 {
     /// <summary>
