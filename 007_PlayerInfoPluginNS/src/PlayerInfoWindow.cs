@@ -810,6 +810,26 @@ namespace PlayerInfoPluginNS
             this.disappearanceSB = null;
             this.idleSB = null;
         }
+
+        /// <summary>
+        /// Adds the optional elements of player slots 1 to count, the TextBlocks Player{n}_{text}
+        /// and the Image Player{n}_Photo, and returns the state that the whole list gives.
+        /// </summary>
+        protected static PluginState CheckPlayerSlots(UserControl top, int count, string[] texts, List<AbsentElementDesc> absentElements)
+        {
+            for (int n = 1; n <= count; n++)
+            {
+                foreach (string text in texts)
+                {
+                    string name = string.Format("Player{0}_{1}", n, text);
+                    absentElements.Add(new AbsentElementDesc(string.Format("<TextBlock x:Name='{0}' />", name), top.FindName(name) is TextBlock, false));
+                }
+                string photo = string.Format("Player{0}_Photo", n);
+                absentElements.Add(new AbsentElementDesc(string.Format("<Image x:Name='{0}' />", photo), top.FindName(photo) is Image, false));
+            }
+            return absentElements.Exists(e => e.Critical && !e.Present) ? PluginState.Error
+                : absentElements.Exists(e => !e.Present) ? PluginState.Ok : PluginState.Good;
+        }
         #endregion Absracts Implementations
     }
 }

@@ -58,19 +58,7 @@ namespace PlayersInfoPluginNS
             {
                 return;
             }
-            for (int n = 1; n <= m_plugin.PlayersCount; n++)
-            {
-                foreach (string text in s_playerTexts)
-                {
-                    string name = string.Format("Player{0}_{1}", n, text);
-                    absentElements.Add(new AbsentElementDesc(string.Format("<TextBlock x:Name='{0}' />", name), top.FindName(name) is TextBlock, false));
-                }
-                string photo = string.Format("Player{0}_Photo", n);
-                absentElements.Add(new AbsentElementDesc(string.Format("<Image x:Name='{0}' />", photo), top.FindName(photo) is Image, false));
-            }
-
-            state = absentElements.Exists(e => e.Critical && !e.Present) ? PluginState.Error
-                : absentElements.Exists(e => !e.Present) ? PluginState.Ok : PluginState.Good;
+            state = CheckPlayerSlots(top, m_plugin.PlayersCount, s_playerTexts, absentElements);
         }
     }
 }

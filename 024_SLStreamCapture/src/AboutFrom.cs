@@ -13,12 +13,8 @@ namespace SLStreamCapture
         public AboutFrom()
         {
             FileVersionInfo info = FileVersionInfo.GetVersionInfo(typeof(AboutFrom).Assembly.Location);
-            Text = "About " + Application.ProductName;
+            DialogLayout.SetFixed(this, "About " + Application.ProductName, 380, 130);
             Icon = Properties.Resources.App;
-            FormBorderStyle = FormBorderStyle.FixedDialog;
-            MaximizeBox = MinimizeBox = ShowInTaskbar = false;
-            StartPosition = FormStartPosition.CenterParent;
-            ClientSize = new Size(380, 130);
 
             PictureBox picIcon = new PictureBox();
             picIcon.Location = new Point(12, 12);

@@ -1,6 +1,5 @@
 using System;
 using System.Collections;
-using System.Drawing;
 using System.Windows.Forms;
 using SLGraphClient;
 
@@ -20,39 +19,12 @@ namespace SLStreamCapture
 
         public AddGraphForm()
         {
-            Text = "Add graph";
-            FormBorderStyle = FormBorderStyle.FixedDialog;
-            MaximizeBox = MinimizeBox = ShowInTaskbar = false;
-            StartPosition = FormStartPosition.CenterParent;
-            ClientSize = new Size(380, 110);
-
-            Label lblServer = new Label();
-            lblServer.Location = new Point(12, 15);
-            lblServer.AutoSize = true;
-            lblServer.Text = "Server:";
-            cmbServer = new ComboBox();
-            cmbServer.Name = "cmbServer";
-            cmbServer.Location = new Point(130, 12);
-            cmbServer.Size = new Size(238, 21);
-            Label lblName = new Label();
-            lblName.Location = new Point(12, 44);
-            lblName.AutoSize = true;
-            lblName.Text = "Schedule name:";
-            txtName = new TextBox();
-            txtName.Name = "txtName";
-            txtName.Location = new Point(130, 41);
-            txtName.Size = new Size(238, 20);
-            Button btnOk = new Button();
-            btnOk.Text = "OK";
-            btnOk.Location = new Point(212, 76);
-            btnOk.Click += new EventHandler(btnOk_Click);
-            Button btnCancel = new Button();
-            btnCancel.Text = "Cancel";
-            btnCancel.DialogResult = DialogResult.Cancel;
-            btnCancel.Location = new Point(293, 76);
-            Controls.AddRange(new Control[] { lblServer, cmbServer, lblName, txtName, btnOk, btnCancel });
-            AcceptButton = btnOk;
-            CancelButton = btnCancel;
+            DialogLayout.SetFixed(this, "Add graph", 380, 110);
+            cmbServer = DialogLayout.CreateField<ComboBox>("cmbServer", 130, 12, 238);
+            txtName = DialogLayout.CreateField<TextBox>("txtName", 130, 41, 238);
+            Controls.AddRange(new Control[] { DialogLayout.Create<Label>(null, "Server:", 12, 15), cmbServer,
+                DialogLayout.Create<Label>(null, "Schedule name:", 12, 44), txtName });
+            DialogLayout.AddOkCancel(this, 212, 76, new EventHandler(btnOk_Click));
             Load += new EventHandler(AddGraphForm_Load);
         }
 

@@ -25,47 +25,23 @@ namespace SLStreamCapture
 
         public FileNameTemplateForm()
         {
-            Text = "File name template";
-            FormBorderStyle = FormBorderStyle.FixedDialog;
-            MaximizeBox = MinimizeBox = ShowInTaskbar = false;
-            StartPosition = FormStartPosition.CenterParent;
-            ClientSize = new Size(380, 250);
-
-            rbSimple = createRadio("rbSimple", "Keep the record's file name", 12);
-            rbConsecutive = createRadio("rbConsecutive", Properties.Resources.FileNameMaskNum, 36);
-            rbDateTime = createRadio("rbDateTime", Properties.Resources.FileNameMaskDate, 60);
-            Label lblNameMask = new Label();
-            lblNameMask.Location = new Point(12, 93);
-            lblNameMask.AutoSize = true;
-            lblNameMask.Text = "Name:";
-            txtNameMask = new TextBox();
-            txtNameMask.Name = "txtNameMask";
-            txtNameMask.Location = new Point(100, 90);
-            txtNameMask.Size = new Size(268, 20);
-            cmbDateMask = new ComboBox();
-            cmbDateMask.Name = "cmbDateMask";
-            cmbDateMask.Location = new Point(100, 118);
-            cmbDateMask.Size = new Size(268, 21);
+            DialogLayout.SetFixed(this, "File name template", 380, 250);
+            rbSimple = DialogLayout.Create<RadioButton>("rbSimple", "Keep the record's file name", 12, 12);
+            rbConsecutive = DialogLayout.Create<RadioButton>("rbConsecutive", Properties.Resources.FileNameMaskNum, 12, 36);
+            rbDateTime = DialogLayout.Create<RadioButton>("rbDateTime", Properties.Resources.FileNameMaskDate, 12, 60);
+            txtNameMask = DialogLayout.CreateField<TextBox>("txtNameMask", 100, 90, 268);
+            cmbDateMask = DialogLayout.CreateField<ComboBox>("cmbDateMask", 100, 118, 268);
             cmbDateMask.Items.AddRange(FileNameTemplateHolder.s_dateFormats);
-            chkDate = createCheck("chkDate", "Date", 12);
-            chkHours = createCheck("chkHours", "Hours", 100);
-            chkMinutes = createCheck("chkMinutes", "Minutes", 188);
-            chkSeconds = createCheck("chkSeconds", "Seconds", 276);
+            chkDate = DialogLayout.Create<CheckBox>("chkDate", "Date", 12, 150);
+            chkHours = DialogLayout.Create<CheckBox>("chkHours", "Hours", 100, 150);
+            chkMinutes = DialogLayout.Create<CheckBox>("chkMinutes", "Minutes", 188, 150);
+            chkSeconds = DialogLayout.Create<CheckBox>("chkSeconds", "Seconds", 276, 150);
             lblSample = new Label();
             lblSample.Location = new Point(12, 180);
             lblSample.Size = new Size(356, 20);
-            Button btnOk = new Button();
-            btnOk.Text = "OK";
-            btnOk.Location = new Point(212, 216);
-            btnOk.Click += new EventHandler(btnOk_Click);
-            Button btnCancel = new Button();
-            btnCancel.Text = "Cancel";
-            btnCancel.DialogResult = DialogResult.Cancel;
-            btnCancel.Location = new Point(293, 216);
-            Controls.AddRange(new Control[] { rbSimple, rbConsecutive, rbDateTime, lblNameMask, txtNameMask, cmbDateMask,
-                chkDate, chkHours, chkMinutes, chkSeconds, lblSample, btnOk, btnCancel });
-            AcceptButton = btnOk;
-            CancelButton = btnCancel;
+            Controls.AddRange(new Control[] { rbSimple, rbConsecutive, rbDateTime, DialogLayout.Create<Label>(null, "Name:", 12, 93),
+                txtNameMask, cmbDateMask, chkDate, chkHours, chkMinutes, chkSeconds, lblSample });
+            DialogLayout.AddOkCancel(this, 212, 216, new EventHandler(btnOk_Click));
             foreach (Control c in Controls)
             {
                 if (c is RadioButton || c is CheckBox || c is TextBox || c is ComboBox)
@@ -93,26 +69,6 @@ namespace SLStreamCapture
                 chkSeconds.Checked = value.UseSeconds;
                 updateSample();
             }
-        }
-
-        private RadioButton createRadio(string name, string text, int y)
-        {
-            RadioButton rb = new RadioButton();
-            rb.Name = name;
-            rb.Text = text;
-            rb.Location = new Point(12, y);
-            rb.AutoSize = true;
-            return rb;
-        }
-
-        private CheckBox createCheck(string name, string text, int x)
-        {
-            CheckBox chk = new CheckBox();
-            chk.Name = name;
-            chk.Text = text;
-            chk.Location = new Point(x, 150);
-            chk.AutoSize = true;
-            return chk;
         }
 
         private FileNameTemplateHolder.FileNameTemplateType selectedType

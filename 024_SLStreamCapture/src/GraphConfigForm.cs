@@ -41,18 +41,11 @@ namespace SLStreamCapture
             cmbInputDevice.SelectedIndexChanged += delegate { showDefaultConfig(cmbInputDevice, gridInputDevice); };
             cmbOutputDevice.SelectedIndexChanged += delegate { showDefaultConfig(cmbOutputDevice, gridOutputDevice); };
 
-            Button btnOk = new Button();
-            btnOk.Text = "OK";
-            btnOk.Anchor = AnchorStyles.Bottom | AnchorStyles.Right;
-            btnOk.Location = new Point(472, 406);
-            btnOk.Click += new EventHandler(btnOk_Click);
-            Button btnCancel = new Button();
-            btnCancel.Text = "Cancel";
-            btnCancel.Anchor = AnchorStyles.Bottom | AnchorStyles.Right;
-            btnCancel.DialogResult = DialogResult.Cancel;
-            btnCancel.Location = new Point(553, 406);
-            Controls.AddRange(new Control[] { grpInput, grpOutput, btnOk, btnCancel });
-            CancelButton = btnCancel;
+            Controls.AddRange(new Control[] { grpInput, grpOutput });
+            DialogLayout.AddOkCancel(this, 472, 406, new EventHandler(btnOk_Click));
+            ((Control)AcceptButton).Anchor = ((Control)CancelButton).Anchor = AnchorStyles.Bottom | AnchorStyles.Right;
+            // no default button: Enter stays with the property grids
+            AcceptButton = null;
             Load += new EventHandler(GraphConfigForm_Load);
         }
 

@@ -1,5 +1,4 @@
 using System;
-using System.Drawing;
 using System.Windows.Forms;
 
 namespace SLStreamCapture
@@ -14,28 +13,11 @@ namespace SLStreamCapture
 
         public OptionsForm()
         {
-            Text = "Options";
-            FormBorderStyle = FormBorderStyle.FixedDialog;
-            MaximizeBox = MinimizeBox = ShowInTaskbar = false;
-            StartPosition = FormStartPosition.CenterParent;
-            ClientSize = new Size(380, 80);
-
-            chkShowWrnMessage = new CheckBox();
-            chkShowWrnMessage.Name = "chkShowWrnMessage";
-            chkShowWrnMessage.Location = new Point(12, 12);
-            chkShowWrnMessage.AutoSize = true;
-            chkShowWrnMessage.Text = "Warn before disconnecting or exiting while records are scheduled";
-            Button btnOk = new Button();
-            btnOk.Text = "OK";
-            btnOk.DialogResult = DialogResult.OK;
-            btnOk.Location = new Point(212, 46);
-            Button btnCancel = new Button();
-            btnCancel.Text = "Cancel";
-            btnCancel.DialogResult = DialogResult.Cancel;
-            btnCancel.Location = new Point(293, 46);
-            Controls.AddRange(new Control[] { chkShowWrnMessage, btnOk, btnCancel });
-            AcceptButton = btnOk;
-            CancelButton = btnCancel;
+            DialogLayout.SetFixed(this, "Options", 380, 80);
+            chkShowWrnMessage = DialogLayout.Create<CheckBox>("chkShowWrnMessage",
+                "Warn before disconnecting or exiting while records are scheduled", 12, 12);
+            Controls.Add(chkShowWrnMessage);
+            DialogLayout.AddOkCancel(this, 212, 46, null);
         }
 
         public bool ShowWrnMessage

@@ -1,5 +1,4 @@
 using System;
-using System.Drawing;
 using System.Windows.Forms;
 
 namespace SLStreamCapture
@@ -14,37 +13,12 @@ namespace SLStreamCapture
 
         public SchedulerForm()
         {
-            Text = "Select scheduler";
-            FormBorderStyle = FormBorderStyle.FixedDialog;
-            MaximizeBox = MinimizeBox = ShowInTaskbar = false;
-            StartPosition = FormStartPosition.CenterParent;
-            ClientSize = new Size(380, 110);
-
-            Label lblAddress = new Label();
-            lblAddress.Location = new Point(12, 15);
-            lblAddress.AutoSize = true;
-            lblAddress.Text = "Scheduler address:";
-            txtAddress = new TextBox();
-            txtAddress.Name = "txtAddress";
-            txtAddress.Location = new Point(130, 12);
-            txtAddress.Size = new Size(238, 20);
+            DialogLayout.SetFixed(this, "Select scheduler", 380, 110);
+            txtAddress = DialogLayout.CreateField<TextBox>("txtAddress", 130, 12, 238);
             txtAddress.Text = "localhost";
-            chkAutoConnect = new CheckBox();
-            chkAutoConnect.Name = "chkAutoConnect";
-            chkAutoConnect.Location = new Point(12, 44);
-            chkAutoConnect.AutoSize = true;
-            chkAutoConnect.Text = "Connect now and at start";
-            Button btnOk = new Button();
-            btnOk.Text = "OK";
-            btnOk.Location = new Point(212, 76);
-            btnOk.Click += new EventHandler(btnOk_Click);
-            Button btnCancel = new Button();
-            btnCancel.Text = "Cancel";
-            btnCancel.DialogResult = DialogResult.Cancel;
-            btnCancel.Location = new Point(293, 76);
-            Controls.AddRange(new Control[] { lblAddress, txtAddress, chkAutoConnect, btnOk, btnCancel });
-            AcceptButton = btnOk;
-            CancelButton = btnCancel;
+            chkAutoConnect = DialogLayout.Create<CheckBox>("chkAutoConnect", "Connect now and at start", 12, 44);
+            Controls.AddRange(new Control[] { DialogLayout.Create<Label>(null, "Scheduler address:", 12, 15), txtAddress, chkAutoConnect });
+            DialogLayout.AddOkCancel(this, 212, 76, new EventHandler(btnOk_Click));
         }
 
         public string Address

@@ -14,32 +14,15 @@ namespace SLStreamCapture
 
         public WarningForm()
         {
-            Text = "SLStreamCapture";
-            FormBorderStyle = FormBorderStyle.FixedDialog;
-            MaximizeBox = MinimizeBox = ShowInTaskbar = false;
-            StartPosition = FormStartPosition.CenterParent;
-            ClientSize = new Size(380, 120);
+            DialogLayout.SetFixed(this, "SLStreamCapture", 380, 120);
 
             Label lblMessage = new Label();
             lblMessage.Location = new Point(12, 12);
             lblMessage.Size = new Size(356, 40);
             lblMessage.Text = "The scheduled records stay on the scheduler and are recorded without this program. Continue?";
-            chkDontShow = new CheckBox();
-            chkDontShow.Name = "chkDontShow";
-            chkDontShow.Location = new Point(12, 56);
-            chkDontShow.AutoSize = true;
-            chkDontShow.Text = "Don't show this message again";
-            Button btnOk = new Button();
-            btnOk.Text = "OK";
-            btnOk.DialogResult = DialogResult.OK;
-            btnOk.Location = new Point(212, 86);
-            Button btnCancel = new Button();
-            btnCancel.Text = "Cancel";
-            btnCancel.DialogResult = DialogResult.Cancel;
-            btnCancel.Location = new Point(293, 86);
-            Controls.AddRange(new Control[] { lblMessage, chkDontShow, btnOk, btnCancel });
-            AcceptButton = btnOk;
-            CancelButton = btnCancel;
+            chkDontShow = DialogLayout.Create<CheckBox>("chkDontShow", "Don't show this message again", 12, 56);
+            Controls.AddRange(new Control[] { lblMessage, chkDontShow });
+            DialogLayout.AddOkCancel(this, 212, 86, null);
         }
 
         public bool DontShowMsg

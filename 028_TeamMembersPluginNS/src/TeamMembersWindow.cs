@@ -4,7 +4,6 @@ using System.Collections.Generic;
 using System.IO;
 using System.Windows;
 using System.Windows.Controls;
-using System.Windows.Markup;
 using System.Windows.Media;
 using System.Windows.Media.Animation;
 using System.Windows.Media.Imaging;
@@ -180,21 +179,6 @@ namespace TeamMembersPluginNS
         #endregion
 
         #region TitleWindowBase members
-        private static UserControl LoadTemplate(string fileName)
-        {
-            using (FileStream stream = File.OpenRead(fileName))
-            {
-                ParserContext context = new ParserContext();
-                context.BaseUri = new Uri(Path.GetDirectoryName(Path.GetFullPath(fileName)) + Path.DirectorySeparatorChar);
-                UserControl top = XamlReader.Load(stream, context) as UserControl;
-                if (top == null)
-                {
-                    throw new NotSupportedException("The root of the template must be a UserControl.");
-                }
-                return top;
-            }
-        }
-
         protected override void CheckXamlInternal(string fileName, List<AbsentElementDesc> absentElements, out PluginState state)
         {
             absentElements.Clear();
@@ -211,19 +195,8 @@ namespace TeamMembersPluginNS
                 absentElements.Add(new AbsentElementDesc(string.Format("<Storyboard x:Key='{0}' Duration='...' />", StoryboardName(name)),
                     sb != null && sb.Duration.HasTimeSpan, true));
             }
-            state = PluginState.Good;
-            foreach (AbsentElementDesc element in absentElements)
-            {
-                if (!element.Present && element.Critical)
-                {
-                    state = PluginState.Error;
-                    break;
-                }
-                if (!element.Present)
-                {
-                    state = PluginState.Ok;
-                }
-            }
+            state = absentElements.Exists(e => e.Critical && !e.Present) ? PluginState.Error
+                : absentElements.Exists(e => !e.Present) ? PluginState.Ok : PluginState.Good;
         }
 
         protected override void FillRestrictedNames()

@@ -96,6 +96,12 @@ namespace TitlePluginsInterfaces
             return _images.ContainsKey(name);
         }
 
+        /// <summary>The UserControl of a template file, for a window's own checks.</summary>
+        protected static UserControl LoadTemplate(string fileName)
+        {
+            return TemplateLoader.Load(fileName);
+        }
+
         private void RunOnCtrlThread(Action action)
         {
             if (m_titleWndCtrl != null && !m_titleWndCtrl.Dispatcher.CheckAccess())
