@@ -92,6 +92,12 @@ namespace SLStreamCapture
                 MessageBox.Show(Properties.Resources.Err_NoScheduleName, Text, MessageBoxButtons.OK, MessageBoxIcon.Error);
                 return;
             }
+            // Sub-graphs are named "<base>_<n>", so MainForm shows no base graph whose name holds '_'.
+            if (txtName.Text.IndexOf('_') >= 0)
+            {
+                MessageBox.Show(Properties.Resources.Err_Graph_InvalidChar, Text, MessageBoxButtons.OK, MessageBoxIcon.Error);
+                return;
+            }
             DialogResult = DialogResult.OK;
         }
     }

@@ -57,7 +57,7 @@ namespace SLStreamCapture
             get { return m_templateType; }
             set { m_templateType = value; }
         }
-        private string m_dateMask = "YYYY_MM_DD";
+        private string m_dateMask = "yyyy_MM_dd";
         public string DateMask
         {
             get { return m_dateMask; }
@@ -161,7 +161,7 @@ namespace SLStreamCapture
         }
         /// <summary>
         /// Builds a .NET custom date format with a leading '_'. For example, date "yy_MM_dd" with
-        /// hours gives "_yy_MM_dd_hh". "hh" is the 12-hour clock, so 14:00 formats as "02".
+        /// hours gives "_yy_MM_dd_HH" (the 24-hour clock).
         /// </summary>
         private string generateDateNumFileName()
         {
@@ -172,7 +172,7 @@ namespace SLStreamCapture
             }
             if (UseHours)
             {
-                strResult += "_hh";
+                strResult += "_HH";
             }
             if (UseMinutes)
             {

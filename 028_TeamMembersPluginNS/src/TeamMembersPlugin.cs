@@ -732,7 +732,7 @@ namespace TeamMembersPluginNS
             if (pluginElement == null)
                 return;
             m_tableManager.DataBaseAddress = pluginElement.GetAttribute(s_xmlFieldDatabaseAddr);
-            m_tableManager.TeamName = pluginElement.GetAttribute(s_xmlFieldTeamName);
+            _teamName = pluginElement.GetAttribute(s_xmlFieldTeamName);
             // Missing or invalid boolean attributes leave these three flags false, since TryParse
             // writes false on failure.
             bool.TryParse(pluginElement.GetAttribute(s_xmlFieldShow).ToString(), out m_bShowOnStart);
@@ -762,7 +762,7 @@ namespace TeamMembersPluginNS
             if (pluginElement == null)
                 return;
             pluginElement.SetAttribute(s_xmlFieldDatabaseAddr, m_tableManager.DataBaseAddress);
-            pluginElement.SetAttribute(s_xmlFieldTeamName, m_tableManager.TeamName);
+            pluginElement.SetAttribute(s_xmlFieldTeamName, _teamName);
             pluginElement.SetAttribute(s_xmlFieldShow, m_bShowOnStart.ToString());
             pluginElement.SetAttribute(s_xmlFieldUseDataObject, _bUseDataObject.ToString());
             pluginElement.SetAttribute(s_xmlFieldUseDefaultTeam, _bUseDefaultTeam.ToString());
@@ -964,7 +964,7 @@ namespace TeamMembersPluginNS
             plugin.XamlFile = base.XamlFile;
             plugin.m_bUseDefaultFile = m_bUseDefaultFile;
             plugin.m_tableManager.DataBaseAddress = m_tableManager.DataBaseAddress;
-            plugin.m_tableManager.TeamName = m_tableManager.TeamName;
+            plugin._teamName = _teamName;
             plugin.m_bShowOnStart = m_bShowOnStart;
             plugin.m_projectPath = m_projectPath;
             plugin._bUseDataObject = _bUseDataObject;

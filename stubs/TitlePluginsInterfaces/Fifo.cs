@@ -17,6 +17,7 @@ namespace TitlePluginsInterfaces
         private readonly EventWaitHandle _readyToGoEvent = new ManualResetEvent(false);
         private int _pauseAtFrame = -1;
         private int _stopAtFrame = -1;
+        private int _nextShot = 1;
 
         public bool Initialized { get; private set; }
         public uint Width { get; private set; }
@@ -74,6 +75,7 @@ namespace TitlePluginsInterfaces
                 _ready.Clear();
                 _pauseAtFrame = -1;
                 _stopAtFrame = -1;
+                _nextShot = globalShot + 1;
                 UpdateEvents();
             }
             _readyToGoEvent.Reset();
@@ -99,9 +101,9 @@ namespace TitlePluginsInterfaces
         }
 
         /// <summary>
-        /// The player side: the ready frame with the lowest global shot. Frames after a pause frame
-        /// wait until the pause is lifted; frames after the stop frame are dropped. False when no
-        /// frame can go now.
+        /// The player side: the ready frame of the next global shot (the first after Reset's), so a
+        /// frame waits while a lower shot is still rendering. Frames after a pause frame wait until
+        /// the pause is lifted; frames after the stop frame are dropped. False when no frame can go now.
         /// </summary>
         public bool GetReadyBuffer(out byte[] buffer, out int globalShot)
         {
@@ -118,12 +120,13 @@ namespace TitlePluginsInterfaces
                         _ready.RemoveAt(0);
                         continue;
                     }
-                    if (_pauseAtFrame >= 0 && shot > _pauseAtFrame)
+                    if (shot > _nextShot || (_pauseAtFrame >= 0 && shot > _pauseAtFrame))
                     {
                         break;
                     }
                     buffer = _ready.Values[0];
                     globalShot = shot;
+                    _nextShot = shot + 1;
                     _ready.RemoveAt(0);
                     break;
                 }
@@ -177,7 +180,8 @@ namespace TitlePluginsInterfaces
         private void UpdateEvents()
         {
             if (_free.Count > 0) _hasFreeEvent.Set(); else _hasFreeEvent.Reset();
-            bool canGo = _ready.Count > 0 && (_pauseAtFrame < 0 || _ready.Keys[0] <= _pauseAtFrame
+            bool canGo = _ready.Count > 0 && ((_ready.Keys[0] <= _nextShot
+                && (_pauseAtFrame < 0 || _ready.Keys[0] <= _pauseAtFrame))
                 || (_stopAtFrame >= 0 && _ready.Keys[0] > _stopAtFrame));
             if (canGo) _hasReadyEvent.Set(); else _hasReadyEvent.Reset();
         }

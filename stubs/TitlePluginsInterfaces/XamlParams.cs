@@ -20,6 +20,7 @@ namespace TitlePluginsInterfaces
     /// <summary>
     /// Game info keys as they are; each team's columns as Team_{1|2}_{column} (team 1 = database
     /// team 0); the chosen team's columns also as Team_{column}. A parameter already given stays.
+    /// Loads the game info (keeping keys already loaded) and the teams first.
     /// </summary>
     public class StandartXamlParamsSource
     {
@@ -34,6 +35,8 @@ namespace TitlePluginsInterfaces
 
         public void LoadAndPrepareParams(ITitleParamsWindow window, string teamBaseId, Dictionary<string, string> xamlParams)
         {
+            _tableManager.LoadGameInfo(false);
+            _tableManager.LoadTeamInfo2();
             foreach (KeyValuePair<string, string> info in _tableManager.GameInfoDict)
             {
                 Add(window, xamlParams, info.Key, info.Value);

@@ -3,6 +3,8 @@ using System.Collections;
 using System.Collections.Generic;
 using System.IO;
 using System.Xml;
+using Microsoft.Win32;
+using RemultiplexerSimple;
 using RemultiplexerSimpleNS;
 using SLGraphClient;
 using SLGraphClient.Tests;
@@ -12,8 +14,8 @@ using Xunit;
 namespace RemultiplexerSimple.Tests
 {
     /// <summary>
-    /// The remultiplexer's WPF-free classes and graph templates against the running graph chain
-    /// (the window and DeviceManager are WPF and don't load under Mono).
+    /// The remultiplexer's DeviceManager and graph templates against the running graph chain (the
+    /// windows and dialogs are WPF and don't run under Mono).
     /// </summary>
     [Collection("Graph chain")]
     public class RemultiplexerTests
@@ -53,34 +55,50 @@ namespace RemultiplexerSimple.Tests
         }
 
         /// <summary>
-        /// The working graph as DeviceManager builds it over SchedulerDesc's connection: the network
-        /// demultiplexer and multiplexer, programs parsed, each sent straight to the multiplexer
-        /// (ConnectDirect); the window's program model is built from the parsed program and from the
-        /// demultiplexer's input program alike.
+        /// The remultiplexer's job through DeviceManager, as MainWindow drives it: load the saved
+        /// mux and demux, connect and pick the server, make the working graph, load it, Begin
+        /// configure (the program is parsed and sent straight to the multiplexer), End configure,
+        /// Start and Stop. Only the mux-type and device dialogs (WPF) are done by the test: it
+        /// saves their choice and adds the two devices with their default settings.
         /// </summary>
         [Fact]
-        public void WorkingGraph_IsBuiltOverTheSchedulerConnection()
+        public void RemultiplexerJob_RunsThroughDeviceManager()
         {
-            SchedulerDesc desc = new SchedulerDesc(true);
-            desc.Connect();
-            string name = UniqueName("0_");
-            SLGServer server = null;
+            // instance 7, as "RemultiplexerSimple.exe 7" starts it; what its mux-type dialog saved
+            App.s_remuxerInd = 7;
+            string settingsKey = @"Software\BelnoTia\RemultiplexerSimple\DeviceManager7";
+            using (RegistryKey key = Registry.CurrentUser.CreateSubKey(settingsKey))
+            {
+                key.SetValue("MuxType", "NET");
+                key.SetValue("DemuxType", "NET");
+                key.SetValue("MuxName", DeviceManager._cOutputNETMuxDeviceName);
+                key.SetValue("DemuxName", DeviceManager._cInputNETDemuxDeviceName);
+            }
+            // made on a thread with a dispatcher, as on the program's UI thread
+            Assert.NotNull(System.Windows.Threading.Dispatcher.CurrentDispatcher);
+            DeviceManager manager = new DeviceManager();
+            SLGServer server = _chain.Server;
             try
             {
-                Assert.True(desc.Scheduler.IsConnected);
-                Assert.Equal(HR.S_OK, desc.Scheduler.GetServer("localhost", out server));
+                manager.Load();
+                Assert.Equal(DeviceManager.eMuxDemuxType.NET, manager.MuxType);
+                manager.Connect();
+                manager.FillServersList();
+                Assert.Contains("localhost", manager.ServerNames);
+                manager.WorkingServerName = "localhost";
+
+                manager.CreateWorkingGraph();
+                Assert.Equal("SLMultiplexer7_Graph", manager.WorkingGraphName);
+                SLGGraph graph;
+                server.UpdateGraphs();
+                Assert.Equal(HR.S_OK, server.GetGraphByName(manager.WorkingGraphName, out graph));
                 Assert.Equal(HR.S_OK, server.UpdateInputDevices());
                 Assert.Equal(HR.S_OK, server.UpdateOutputDevices());
                 IEnumerator types;
                 server.GetInputDevicesEnumenator(out types);
-                SLGDeviceType demuxType = FindType(types, DeviceManager._cInputNETDemuxDeviceName,
-                    DeviceManager._cInputDemuxDeviceType, DeviceManager._cInputDemuxDeviceSubtype);
+                SLGDeviceType demuxType = FindType(types, manager.DemuxName, DeviceManager._cInputDemuxDeviceType, DeviceManager._cInputDemuxDeviceSubtype);
                 server.GetOutputDevicesEnumenator(out types);
-                SLGDeviceType muxType = FindType(types, DeviceManager._cOutputNETMuxDeviceName,
-                    DeviceManager._cOutputMuxDeviceType, DeviceManager._cOutputMuxDeviceSubtype);
-
-                SLGGraph graph;
-                Assert.Equal(HR.S_OK, server.CreateGraph(name, out graph));
+                SLGDeviceType muxType = FindType(types, manager.MuxName, DeviceManager._cOutputMuxDeviceType, DeviceManager._cOutputMuxDeviceSubtype);
                 Assert.Equal(HR.S_OK, graph.BeginConfigure());
                 string config;
                 SLGInputDevice demux;
@@ -89,36 +107,52 @@ namespace RemultiplexerSimple.Tests
                 Assert.Equal(HR.S_OK, graph.AddInputDevice(demuxType, demuxType.DisplayName, config, out demux));
                 muxType.GetConfiguration(out config);
                 Assert.Equal(HR.S_OK, graph.AddOutputDevice(muxType, muxType.DisplayName, config, out mux));
-                Assert.Equal(HR.S_OK, graph.ParseProgram());
-
-                IEnumerator<SLGProgram> programs = graph.GetProgramsEnumerator();
-                Assert.True(programs.MoveNext());
-                SLGProgram program = programs.Current;
-                Assert.Same(demux, program.InputDevice);
-                InputProgram parsed = new InputProgram(program);
-                AssertStreams(parsed);
-
-                uint[] pids = { parsed.Streams[0].Pid, parsed.Streams[1].Pid };
-                SLGInputProgram inputProgram;
-                Assert.Equal(HR.S_OK, demux.AddInputProgram("Program" + program.Index, program.Index, pids, new[] { true, true }, out inputProgram));
-                SLGOutputProgram outputProgram;
-                Assert.Equal(HR.S_OK, inputProgram.AddOutputProgram(mux, program.Index, pids[0], "OutProgram" + program.Index, pids, pids, out outputProgram));
                 Assert.Equal(HR.S_OK, graph.EndConfigure(true));
 
-                Assert.Equal(HR.S_OK, graph.Update());
-                IEnumerator<SLGInputDevice> devices = graph.GetInputDevicesEnumerator();
-                Assert.True(devices.MoveNext());
-                IEnumerator<SLGInputProgram> saved = devices.Current.GetInputProgramsEnumerator();
-                Assert.True(saved.MoveNext());
-                AssertStreams(new InputProgram(saved.Current));
+                // Connect: the graph is valid, its task made, its (still empty) routes read
+                Assert.True(manager.LoadGraph());
+                Assert.Empty(manager.Programs);
+
+                // Begin configure: the program is parsed and sent straight to the multiplexer
+                manager.StopWorkingTask();
+                manager.BeginConfigure();
+                Assert.True(manager.IsEditMode);
+                manager.ParseProgram();
+                manager.UpdatePrograms();
+                InputProgram program = Assert.Single(manager.Programs);
+                Assert.True(program.DirectConnect);
+                AssertStreams(program);
+                manager.EndConfigure(true);
+                Assert.False(manager.IsEditMode);
+
+                // saved on the server: read back as a direct route when the graph is loaded again
+                Assert.True(manager.LoadGraph());
+                program = Assert.Single(manager.Programs);
+                Assert.True(program.DirectConnect);
+                AssertStreams(program);
+
+                // Start puts the working task in the schedule "always on", Stop takes it out
+                manager.StartWorkingTask();
+                manager.StartAllProcessingTasks();
+                Assert.NotNull(GraphChainFixture.Scheduled(_chain.Scheduler, manager.WorkingGraphName));
+                manager.StopWorkingTask();
+                manager.StopAllProcessingTasks();
+                Assert.Null(GraphChainFixture.Scheduled(_chain.Scheduler, manager.WorkingGraphName));
             }
             finally
             {
-                if (server != null)
-                    server.DeleteGraph(name);
-                desc.Disconnect();
+                if (manager.WorkingGraphName != null)
+                {
+                    manager.DeleteWorkingTask();
+                    manager.DeleteWorkingGraph();
+                }
+                manager.Disconnect();
+                Registry.CurrentUser.DeleteSubKeyTree(settingsKey, false);
             }
-            Assert.False(desc.Scheduler.IsConnected);
+            server.UpdateGraphs();
+            SLGGraph deleted;
+            server.GetGraphByName("SLMultiplexer7_Graph", out deleted);
+            Assert.Null(deleted);
         }
 
         /// <summary>

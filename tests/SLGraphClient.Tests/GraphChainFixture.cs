@@ -66,6 +66,18 @@ namespace SLGraphClient.Tests
                 _lock.Dispose();
         }
 
+        /// <summary>The schedule's entry of the task with this name, or null.</summary>
+        public static SLGScheduleTask Scheduled(SLGScheduler scheduler, string taskName)
+        {
+            scheduler.UpdateTaskList();
+            scheduler.Schedule.Update();
+            System.Collections.Generic.IEnumerator<SLGScheduleTask> tasks = scheduler.Schedule.GetTaskEnumerator();
+            while (tasks.MoveNext())
+                if (tasks.Current.Task.Name == taskName)
+                    return tasks.Current;
+            return null;
+        }
+
         // a byte-range lock: it holds between processes under Mono too, where FileShare doesn't
         static FileStream TakeLock()
         {

@@ -58,10 +58,37 @@ namespace SLStreamCapture.Tests
 
             holder.TemplateType = FileNameTemplateHolder.FileNameTemplateType.DateTime;
             Assert.Equal("rec.wmv", holder.applyTemplate("news.wmv", start, start, 3));
+            // the default date mask, the 24-hour clock
             holder.UseDate = true;
-            holder.DateMask = "yyyy_MM_dd";
+            holder.UseHours = true;
             holder.UseMinutes = true;
-            Assert.Equal("rec_2024_03_05_07.wmv", holder.applyTemplate("news.wmv", start, start, 3));
+            Assert.Equal("rec_2024_03_05_14_07.wmv", holder.applyTemplate("news.wmv", start, start, 3));
+        }
+
+        /// <summary>Sub-graphs are named "base_n", so a format's name with '_' is refused in the form.</summary>
+        [Fact]
+        public void AddGraphRefusesANameWithTheSubGraphSeparator()
+        {
+            WindowsFormsSynchronizationContext.AutoInstall = false;
+            using (Form host = new Form())
+            using (AddGraphForm dialog = new AddGraphForm())
+            {
+                host.Show();
+                dialog.Server = "localhost";
+                bool refused = false;
+                DialogResult result;
+                using (Answer(host,
+                    w =>
+                    {
+                        Press("OK", d => Find<TextBox>(d, "txtName").Text = "Night_Show")(w);
+                        w.Close();
+                    },
+                    Press("OK", w => refused = w.GetType().GetFields(BindingFlags.Instance | BindingFlags.NonPublic)
+                        .Any(f => f.GetValue(w) as string == SLStreamCapture.Properties.Resources.Err_Graph_InvalidChar))))
+                    result = dialog.ShowDialog(host);
+                Assert.Equal(DialogResult.Cancel, result);
+                Assert.True(refused);
+            }
         }
 
         [Fact]
