@@ -176,18 +176,25 @@ namespace FDMixer
 
             Common.WindowStyle.SetNoMinMaxButton(this);
 
+            tb_Hotkey.PreviewKeyDown -= w_Main.w_ButtonDialog.tb_Hotkey_PreviewKeyDown_1;
             tb_Hotkey.PreviewKeyDown += w_Main.w_ButtonDialog.tb_Hotkey_PreviewKeyDown_1;
             // The shared button dialog edits a copy of the take hotkey; OK copies it back.
             w_Main.w_ButtonDialog.HotKey = new clHotKey(w_Main.bp_b_Take.HotKey);
             w_Main.w_ButtonDialog.bprop = w_Main.bp_b_Take;
 
+            tb_Hotkey.GotFocus -= w_Main.w_ButtonDialog.tb_Hotkey_GotFocus;
             tb_Hotkey.GotFocus += w_Main.w_ButtonDialog.tb_Hotkey_GotFocus;
+            tb_Hotkey.LostFocus -= w_Main.w_ButtonDialog.tb_Hotkey_LostFocus;
             tb_Hotkey.LostFocus += w_Main.w_ButtonDialog.tb_Hotkey_LostFocus;
 
             //GPI part
+            cb_GPIEvents.SelectionChanged -= w_Main.w_ButtonDialog.wbd_cb_GPIEvents_SelectionChanged;
             cb_GPIEvents.SelectionChanged += w_Main.w_ButtonDialog.wbd_cb_GPIEvents_SelectionChanged;
+            cb_GPIEvents.KeyDown -= w_Main.w_ButtonDialog.wbd_cb_GPIEvents_KeyDown;
             cb_GPIEvents.KeyDown += w_Main.w_ButtonDialog.wbd_cb_GPIEvents_KeyDown;
+            cb_GPIEvents.MouseDown -= w_Main.w_ButtonDialog.wbd_cb_GPIEvents_MouseDown;
             cb_GPIEvents.MouseDown += w_Main.w_ButtonDialog.wbd_cb_GPIEvents_MouseDown;
+            cb_GPIEvents.DropDownClosed -= w_Main.w_ButtonDialog.wbd_cb_GPIEvents_DropDownClosed;
             cb_GPIEvents.DropDownClosed += w_Main.w_ButtonDialog.wbd_cb_GPIEvents_DropDownClosed;
 
             //Config
