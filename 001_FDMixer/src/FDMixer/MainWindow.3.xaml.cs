@@ -313,7 +313,7 @@ namespace FDMixer
       if (!WinAPI.HeapLock(hHandle)) return false;
 
       WinAPI.PROCESS_HEAP_ENTRY Entry = new WinAPI.PROCESS_HEAP_ENTRY();
-      while (!WinAPI.HeapWalk(hHandle, ref Entry))
+      while (WinAPI.HeapWalk(hHandle, ref Entry))
       {
         // Flag 4 is PROCESS_HEAP_ENTRY_BUSY, which marks an allocated block. MemSum is a uint, so
         // totals above 4 GB wrap in an unchecked context.
@@ -404,7 +404,7 @@ namespace FDMixer
       for (i = 0; i < list.Length; i++) if (list[i] == null) list[i] = "Null";
 
       if (i > 0) LogFormat = '(' + LogFormat + ')';
-      DbgStr += string.Format(Text, list) + stackList;
+      DbgStr += (list.Length > 0 ? string.Format(Text, list) : Text) + stackList;
 
       DefTrace.WriteLine("<FDMixer>" + DbgStr);
       if (!LoggingUnavailable)
