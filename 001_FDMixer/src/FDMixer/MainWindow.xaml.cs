@@ -658,8 +658,8 @@ namespace FDMixer
         public List<string> GetAllMediaFilters()
             {
             FuncTrace(true);
-            List<string> lsWithoutStream = w_Main.GetMediaFilters(false);
-            List<string> lsImages = w_Main.GetMediaFilters(true);
+            List<string> lsWithoutStream = w_Main.GetMediaFilters(false) ?? new List<string>(new string[] {ts_Allfiles});
+            List<string> lsImages = w_Main.GetMediaFilters(true) ?? new List<string>();
             if (lsImages.Count > 1)
                 {
                 string sImages = lsImages[0];
