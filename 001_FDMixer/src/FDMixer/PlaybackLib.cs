@@ -790,11 +790,11 @@ namespace FDMixer {
                 return true;
             } catch( Exception ex ) {
                 MainWindow.Trace( MainWindow.DbgT.Exception, "NEW EXCEPTION:" + ex.Message );
+                sLastException = ex.Message;
+                return false;
             } finally {
                 MainWindow.FuncTrace( false );
             }
-
-            return true;
         }
 
         void dt_RestoreVolume_Tick( object sender, EventArgs e ) {
