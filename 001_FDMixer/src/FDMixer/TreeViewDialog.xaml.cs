@@ -114,11 +114,13 @@ namespace FDMixer
                 else if (Item.Tag is DirectoryInfo)
                 {
                     DirectoryInfo dir = (DirectoryInfo)Item.Tag;
+                    Item.Items.Clear();
                     CreateDirBranch(Item, dir);
                 }
                 else if (Item.Tag is MainWindow.clLocalNetShare)
                 {
                     MainWindow.clLocalNetShare LocalShare = Item.Tag as MainWindow.clLocalNetShare;
+                    Item.Items.Clear();
                     //Создаём шары в этом компе
                     foreach (Share RemoteShare in LocalShare.Shares)
                     {
@@ -374,7 +376,7 @@ namespace FDMixer
                             TreeViewItem tvi1 = o1a as TreeViewItem;
                             // Root items have a Grid header, so they are matched by their Tag
                             // ("Drives" or "Net") instead of by header text.
-                            string sHeader = (tvi1.Header is Grid) ? tvi1.Tag as string : tvi1.Header.ToString();
+                            string sHeader = (tvi1.Header is Grid) ? tvi1.Tag as string : (tvi1.Tag is DriveInfo ? tvi1.Tag.ToString() : tvi1.Header.ToString());
                             if (FolderStruct[j].Equals(sHeader))
                             {
                                 curItem1 = o1a as TreeViewItem;
@@ -542,7 +544,7 @@ namespace FDMixer
 
         public bool ReadFileList(ref stSelectedDirectory SelectedDir, bool AnyWayRefresh = false)
         {
-            if (SelectedDir.Dir == null) return false;
+            if (SelectedDir.Dir == null) { SelectedDir.IsFolderRead = false; return false; }
             SelectedDir.Dir.Refresh();
             if (!SelectedDir.Dir.Exists) return false;
             // A folder whose write time is unchanged is not read again unless AnyWayRefresh is
