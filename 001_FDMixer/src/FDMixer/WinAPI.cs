@@ -26,17 +26,32 @@ namespace FDMixer
 
     }
     /// <summary>
-    /// Heap handles are declared as Int64 so they keep a full pointer width in both 32- and 64-bit
-    /// processes.
+    /// Heap handles are passed to Kernel32 as IntPtr; the wrappers keep Int64 for their callers.
     /// </summary>
-    [System.Runtime.InteropServices.DllImport("Kernel32.Dll")]
-    public static extern Int64 GetProcessHeap();
-    [System.Runtime.InteropServices.DllImport("Kernel32.Dll")]
-    public static extern Boolean HeapLock(Int64 hHeap);
-    [System.Runtime.InteropServices.DllImport("Kernel32.Dll")]
-    public static extern Boolean HeapWalk(Int64 hHeap, ref PROCESS_HEAP_ENTRY Entry);
-    [System.Runtime.InteropServices.DllImport("Kernel32.Dll")]
-    public static extern Boolean HeapUnlock(Int64 hHeap);
+    [System.Runtime.InteropServices.DllImport("Kernel32.Dll", EntryPoint = "GetProcessHeap")]
+    private static extern IntPtr GetProcessHeapNative();
+    [System.Runtime.InteropServices.DllImport("Kernel32.Dll", EntryPoint = "HeapLock")]
+    private static extern Boolean HeapLockNative(IntPtr hHeap);
+    [System.Runtime.InteropServices.DllImport("Kernel32.Dll", EntryPoint = "HeapWalk")]
+    private static extern Boolean HeapWalkNative(IntPtr hHeap, ref PROCESS_HEAP_ENTRY Entry);
+    [System.Runtime.InteropServices.DllImport("Kernel32.Dll", EntryPoint = "HeapUnlock")]
+    private static extern Boolean HeapUnlockNative(IntPtr hHeap);
+    public static Int64 GetProcessHeap()
+    {
+      return GetProcessHeapNative().ToInt64();
+    }
+    public static Boolean HeapLock(Int64 hHeap)
+    {
+      return HeapLockNative(new IntPtr(hHeap));
+    }
+    public static Boolean HeapWalk(Int64 hHeap, ref PROCESS_HEAP_ENTRY Entry)
+    {
+      return HeapWalkNative(new IntPtr(hHeap), ref Entry);
+    }
+    public static Boolean HeapUnlock(Int64 hHeap)
+    {
+      return HeapUnlockNative(new IntPtr(hHeap));
+    }
     /// <summary>
     /// Sets each public field to its default by reflection. Called on a boxed struct, only the
     /// boxed copy changes, not the caller's variable.
