@@ -405,12 +405,15 @@ namespace FDMixer
             else if (!w_Main.Playback.CurrentVideoDevice.IsInitialized) { Problems = true; }
 
             wbd_rb_FileSelected.IsChecked = bprop.Source == SourceType.File;
-            // When the video device is missing or not initialised, the method returns here, so the
-            // GPI list is not refilled and the deferred repeat check is skipped.
+            wbd_rb_VideoSelected.IsChecked = bprop.Source == SourceType.VideoIn;
+            // When the video device is missing or not initialised, the method returns here after
+            // refilling the GPI list, so the deferred repeat check is skipped.
             if (Problems)
             {
                 wbd_cb_VideoDevices.Trans().Text = ts_Problemswithactivevideodevice;
                 wbd_cb_VideoDevices.IsEnabled = false;
+                this.FillGPIComboBox();
+                AllowSelectReaction = true;
                 return;
             }
             else if (!w_Main.Playback.FillHwVideoList(null, false))
@@ -420,7 +423,9 @@ namespace FDMixer
             }
             else
             {
+                ProgramChange = true;
                 this.wbd_cb_VideoDevices.Items.Clear();
+                ProgramChange = false;
                 this.wbd_cb_AudioDevices.Items.Clear();
 
                 //Заполним список видео-устройств, найдя активное в программе видео-устройство
@@ -612,7 +617,7 @@ namespace FDMixer
             }
             // When the button has no audio, Stereo1 is selected if present, else the last item,
             // and that choice is written back to the button at once.
-            if (bprop.SoundLine.ID == AudioIDs.NoAudio)
+            if (bprop.SoundLine.ID == AudioIDs.NoAudio && wbd_cb_AudioDevices.Items.Count != 0)
             {
                 int i = wbd_cb_AudioDevices.Items.Count - 1;
                 foreach (ComboBoxItem ci in wbd_cb_AudioDevices.Items)
