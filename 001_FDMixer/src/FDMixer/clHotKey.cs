@@ -43,8 +43,9 @@ namespace FDMixer
     {
       set
       {
-        // Resets modifiers but appends to HotKeys, so setting this twice adds the keys again.
+        // Resets modifiers and HotKeys, so setting this again replaces the keys.
         ModKeys = ModifierKeys.None;
+        HotKeys.Clear();
         String[] SA = value.Split('+');
         FieldInfo[] fi = typeof(Key).GetFields();
         foreach (string s in SA)
