@@ -91,9 +91,9 @@ namespace FDMixer {
                 //Попытка создания файла
                 MovieListLibraryLib.ISLTMMovie7 tmp_mov;
                 try {
-                    // The previous COM object is released before creating the next one, so a
-                    // failed open leaves movie null.
-                    if (movie != null) {
+                    // When preparing, the previous COM object is released before creating the next
+                    // one, so a failed open leaves movie null.
+                    if (DoPrepare && movie != null) {
                         Marshal.ReleaseComObject(movie);
                         movie = null;
                     }
@@ -275,8 +275,8 @@ namespace FDMixer {
             public int[] Arr;
         }
         /// <summary>
-        /// Wraps raw frame memory in a WPF bitmap; without alpha the pixels are copied and forced
-        /// opaque, with alpha the bitmap is made directly from the pointer.
+        /// Wraps raw frame memory in a WPF bitmap; 32-bit pixels without alpha are copied and forced
+        /// opaque, otherwise the bitmap is made directly from the pointer.
         /// </summary>
         public unsafe static BitmapSource CreateBmp(IntPtr ip, int dX, int dY, MovieFormats Format, bool WithAlpha) {
             System.Windows.Media.PixelFormat Format1;
@@ -292,7 +292,7 @@ namespace FDMixer {
             };
 
             // Copies dX*dY 32-bit values, so this path assumes 4 bytes per pixel.
-            if (!WithAlpha) {
+            if (!WithAlpha && Format != MovieFormats.MF_BGR) {
                 int dw = dX * dY;
                 if (LastShot.Len != dw)
                     LastShot.Arr = new int[dw];
@@ -341,7 +341,7 @@ namespace FDMixer {
                 MainWindow.FuncTrace(false);
             }
 
-            return true;
+            return false;
         }
 
         /// <summary>
@@ -392,7 +392,7 @@ namespace FDMixer {
                 MainWindow.FuncTrace(false);
             }
 
-            return true;
+            return false;
         }
     }
 }
