@@ -164,18 +164,25 @@ namespace FDToolkit
 
             // Set button style for TitleBar Minimize and Maximize buttons
             Common.WindowStyle.SetNoMinMaxButton(this);
+            tb_Hotkey.PreviewKeyDown -= new KeyEventHandler(w_Main.w_ButtonDialog.tb_Hotkey_PreviewKeyDown_1);
             tb_Hotkey.PreviewKeyDown += new KeyEventHandler(w_Main.w_ButtonDialog.tb_Hotkey_PreviewKeyDown_1);
 
             // Temporary button hot key
             w_Main.w_ButtonDialog.HotKey = new clHotKey(w_Main.bp_b_Take.HotKey);
             w_Main.w_ButtonDialog.bprop = w_Main.bp_b_Take;
 
+            tb_Hotkey.GotFocus -= new RoutedEventHandler(w_Main.w_ButtonDialog.tb_Hotkey_GotFocus);
             tb_Hotkey.GotFocus += new RoutedEventHandler(w_Main.w_ButtonDialog.tb_Hotkey_GotFocus);
+            tb_Hotkey.LostFocus -= new RoutedEventHandler(w_Main.w_ButtonDialog.tb_Hotkey_LostFocus);
             tb_Hotkey.LostFocus += new RoutedEventHandler(w_Main.w_ButtonDialog.tb_Hotkey_LostFocus);
 
+            cb_GPIEvents.SelectionChanged -= new SelectionChangedEventHandler(w_Main.w_ButtonDialog.wbd_cb_GPIEvents_SelectionChanged);
             cb_GPIEvents.SelectionChanged += new SelectionChangedEventHandler(w_Main.w_ButtonDialog.wbd_cb_GPIEvents_SelectionChanged);
+            cb_GPIEvents.KeyDown -= new KeyEventHandler(w_Main.w_ButtonDialog.wbd_cb_GPIEvents_KeyDown);
             cb_GPIEvents.KeyDown += new KeyEventHandler(w_Main.w_ButtonDialog.wbd_cb_GPIEvents_KeyDown);
+            cb_GPIEvents.MouseDown -= new MouseButtonEventHandler(w_Main.w_ButtonDialog.wbd_cb_GPIEvents_MouseDown);
             cb_GPIEvents.MouseDown += new MouseButtonEventHandler(w_Main.w_ButtonDialog.wbd_cb_GPIEvents_MouseDown);
+            cb_GPIEvents.DropDownClosed -= new EventHandler(w_Main.w_ButtonDialog.wbd_cb_GPIEvents_DropDownClosed);
             cb_GPIEvents.DropDownClosed += new EventHandler(w_Main.w_ButtonDialog.wbd_cb_GPIEvents_DropDownClosed);
                 
             if ((bool)e.NewValue)
@@ -386,7 +393,9 @@ namespace FDToolkit
 
             // For each button, change which state of GPI-objects it 
             //   associated with
-            foreach (clButtonProperty bprop in w_Main.ButtonsCollection.ButtonProperties)
+            List<clButtonProperty> cbpSum = new List<clButtonProperty>(w_Main.ButtonsCollection.ButtonProperties);
+            cbpSum.Add(w_Main.bp_b_Take);
+            foreach (clButtonProperty bprop in cbpSum)
             {
                 // Buttons with no signal, or whose button is disabled or hidden, ignore inputs.
                 if (bprop.GPIObjName == "")
