@@ -64,9 +64,9 @@ namespace FDToolkit {
 
         // PREVIEW INPUT HANDLER
         private void tb_DelayShots_PreviewKeyDown(object sender, KeyEventArgs e) {
-            // Only top-row digit keys pass; numpad digits and letters are blocked, and the next
+            // Only unshifted top-row digit keys pass; numpad digits and letters are blocked, and the next
             // line re-allows editing and navigation keys.
-            if (e.Key<Key.D0 || e.Key>Key.D9) e.Handled = true;
+            if (e.Key<Key.D0 || e.Key>Key.D9 || (Keyboard.Modifiers & ModifierKeys.Shift) != 0) e.Handled = true;
             if (e.Key == Key.Back || e.Key == Key.Delete || e.Key == Key.Tab || e.Key == Key.Enter || e.Key == Key.Escape) e.Handled = false;
         }
         private void tb_DelayShots_LostFocus(object sender, RoutedEventArgs e) {
