@@ -239,7 +239,7 @@ namespace FDToolkit
 
             RowInfo.sFullName = RowToUpdate.ToolTip.ToString();
             FileInfo fi = new FileInfo(RowInfo.sFullName);
-            RowInfo.sFileName = fi.Name.Substring(0, fi.Name.LastIndexOf('.'));
+            RowInfo.sFileName = Path.GetFileNameWithoutExtension(fi.Name);
 
             TransString[] FileString = null;
 
@@ -503,8 +503,8 @@ namespace FDToolkit
                     return null;
 
                 // The collection name drops everything from the last dot on. A name without a dot
-                // makes LastIndexOf return -1, and Substring then throws.
-                NewRow = cg.InsertLine(new TransString[] { (TransString)fi.Name.Substring(0, fi.Name.LastIndexOf('.')) }, index);
+                // is kept whole.
+                NewRow = cg.InsertLine(new TransString[] { (TransString)Path.GetFileNameWithoutExtension(fi.Name) }, index);
                 NewRow.ContextMenu = tvi_ContextMenu;
                 NewRow.actMouseLeftButtonDown = new Action<CustomGrid.stRow, MouseButtonEventArgs>(cg_CollectionItem_MouseLeftButtonDown);
                 NewRow.actMouseLeftButtonUp = new Action<CustomGrid.stRow, MouseButtonEventArgs>(cg_CollectionItem_MouseLeftButtonUp);
@@ -651,8 +651,8 @@ namespace FDToolkit
 
             string Name = new FileInfo(FileName).Name;
             // The button name is the file name without its last extension. A name with no dot
-            // makes Remove throw.
-            Property.Name = (TransString)Name.Remove(Name.LastIndexOf('.'));
+            // is kept whole.
+            Property.Name = (TransString)Path.GetFileNameWithoutExtension(Name);
         }
 
         #endregion
