@@ -26,10 +26,10 @@ namespace FDToolkit {
     [SuppressMessage("Microsoft.Interoperability", "CA1405:ComVisibleTypeBaseTypesShouldBeComVisible")]
     public interface IPropertyBag {
         /// <summary>
-        /// Void returns mean COM sees S_OK for every call, including unknown names.
+        /// Void returns mean COM sees S_OK unless the call throws; an unknown name fails with E_INVALIDARG.
         /// </summary>
         unsafe void Read([In, MarshalAs(UnmanagedType.LPWStr)] string propName,
-          [MarshalAs(UnmanagedType.Interface,IidParameterIndex=2)] out object ptrVar, [In] int errorLog);
+          [MarshalAs(UnmanagedType.Struct)] out object ptrVar, [In] int errorLog);
 
         unsafe void Write([In, MarshalAs(UnmanagedType.LPWStr)] string propName,
             [In, ComAliasName("VARIANT")]ref object ptrVar);
@@ -40,7 +40,7 @@ namespace FDToolkit {
         [ComVisible(true)]
         public unsafe void Read([In, MarshalAs(UnmanagedType.LPWStr)] string propName,
           [MarshalAs(UnmanagedType.IUnknown)] out object ptrVar, [In] int errorLog) {
-            // An unknown name or a null value leaves the result null.
+            // A null value leaves the result null; an unknown name fails with E_INVALIDARG.
             ptrVar = null;
             int res;
             // The first entry with this name wins, so later Writes of the same name are never read
@@ -56,6 +56,7 @@ namespace FDToolkit {
                     return;
                 }
             }
+            throw new COMException("Property not found: " + propName, unchecked((int)0x80070057));
         }
 
         [ComVisible(true)]
