@@ -171,7 +171,7 @@ namespace FDToolkit
                 // its children, so the next level can be searched straight away.
                 System.Collections.IEnumerable IC = newItem1 == null ? tv_DirList.Items.SourceCollection : newItem1.Items.SourceCollection;
                 foreach (TreeViewItem I in IC)
-                    if (lName[l].CompareTo((I).Header) == 0) {
+                    if (lName[l].CompareTo(newItem1 == null ? (I.Tag as DriveInfo).Name : (I).Header) == 0) {
                         newItem1 = I;
                         break;
                     }
