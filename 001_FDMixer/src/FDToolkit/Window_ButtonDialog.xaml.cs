@@ -271,7 +271,7 @@ namespace FDToolkit
             // Setting Height one pixel up and then one pixel down, from the rendered height, makes
             // the button lay out again at its current size. This only runs when the button has
             // already been rendered (ActualHeight above zero).
-            if (b_Mute.ActualHeight > 0) { b_Mute.Height = b_Mute.ActualHeight + 1; b_Mute.Height = b_Mute.ActualHeight - 1; }
+            if (b_Mute.ActualHeight > 0) { double h = b_Mute.ActualHeight; b_Mute.Height = h + 1; b_Mute.Height = h; }
             // The slider cannot hold negative infinity, so a stored mute (NegativeInfinity) is
             // shown as the slider minimum of -60. The OK handler turns the minimum back into
             // NegativeInfinity.
@@ -296,10 +296,13 @@ namespace FDToolkit
                 if (!w_Main.Playback.CurrentVideoDevice.IsInitialized)
                     fail = true;
             wbd_rb_FileSelected.IsChecked = (bprop.Source == SourceType.File);
+            wbd_rb_VideoSelected.IsChecked = (bprop.Source == SourceType.VideoIn);
             if (fail)
             {
                 wbd_cb_VideoDevices.Trans().Text = ts_Problemswithactivevideodevice;
                 wbd_cb_VideoDevices.IsEnabled = false;
+                FillGPIComboBox();
+                AllowSelectReaction = true;
             }
             else
             {
@@ -310,7 +313,9 @@ namespace FDToolkit
                 }
                 else
                 {
+                    ProgramChange = true;
                     wbd_cb_VideoDevices.Items.Clear();
+                    ProgramChange = false;
                     wbd_cb_AudioDevices.Items.Clear();
                     foreach (stVideoLineInfo vli in w_Main.Playback.CurrentVideoDevice.VLinesAndRegions)
                     {
@@ -462,8 +467,8 @@ namespace FDToolkit
             }
             // When the stored sound line is NoAudio, the entry with ID Stereo1 is chosen, or the
             // last entry if there is none. The choice is also written back to bprop. If the list
-            // is empty the index is -1, SelectedItem is null, and the cast that follows throws.
-            if (bprop.SoundLine.ID == AudioIDs.NoAudio )
+            // is empty nothing is chosen and bprop is left as it is.
+            if (bprop.SoundLine.ID == AudioIDs.NoAudio && wbd_cb_AudioDevices.Items.Count != 0)
             {
 
                 int index = wbd_cb_AudioDevices.Items.Count - 1;
@@ -522,6 +527,7 @@ namespace FDToolkit
             }
             else if (HotKey.sKeys == "Escape" && HotKey.ModKeys == ModifierKeys.None)
             {
+                HotKey.HotKeys.Clear();
                 tb.Text = "";
                 tt.IsOpen = false;
             }
@@ -647,7 +653,7 @@ namespace FDToolkit
             if (!UserInput) return;
             if (tb_Volume.Text == "-Inf" || tb_Volume.Text == "") return;
             double d;
-            if (!Double.TryParse(tb_Volume.Text.Replace(',', '.'), out d)) return;
+            if (!Double.TryParse(tb_Volume.Text.Replace(',', '.'), NumberStyles.Float, CultureInfo.InvariantCulture, out d)) return;
             // Typed positive numbers are treated as attenuation, so 6 becomes -6. The result is
             // then clamped to the range -60 to 0.
             if (d > 0) d = -d;
