@@ -209,9 +209,10 @@ namespace FDToolkit
 
                 // Меняем состояние кнопки в UI
                 _AffectedButton.IsEnabled = ButtonEnabled;
-                // Because this runs after ButtonEnabled, the caption shows the name even when the
-                // button is disabled.
+                // Name runs after ButtonEnabled, so a disabled button re-applies its state to
+                // restore the caption chosen for disabled buttons.
                 Name = _Name;                   // Чтобы обновить имя на кнопке
+                if (!_ButtonEnabled) ButtonEnabled = _ButtonEnabled;
             }
         }
 
