@@ -27,11 +27,11 @@ namespace MivaRia
         {
             var Result = GetMediaFilters();
             var ImageResult = GetMediaFilters(true);
-            if (ImageResult.Count > 1)
+            if (ImageResult != null && ImageResult.Count > 1 && Result != null)
             {
                 var Images = ImageResult[0];
-                // Result.Count > 1 means the video list loaded; without it Result is null here and
-                // this would throw, so only the video branch is guarded by the count.
+                // Result.Count > 1 means the video list loaded; Result is known to be non-null
+                // here, so only the video branch is guarded by the count.
                 if (Result.Count > 1)
                 {
                     Result.Insert(1, Images);
