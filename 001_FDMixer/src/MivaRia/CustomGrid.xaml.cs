@@ -450,10 +450,9 @@ namespace MivaRia
 					{
 						var Col = (gr.Tag as stColAndRow).Col;
 						var mtb = gr.Children[0] as TextBlock;
-						// Indexing by ColNum means the array must hold at least as many terms as
-						// there are columns. The outer loop repeats the same assignments once per
-						// column.
-						var Str = (string)Arr[Col.ColNum];
+						// Terms are matched by ColNum, and columns without a term get empty text. The
+						// outer loop repeats the same assignments once per column.
+						var Str = Col.ColNum < Arr.Length ? (string)Arr[Col.ColNum] : "";
 						mtb.Trans().Text=Str;
 					}
 				}
@@ -843,14 +842,19 @@ namespace MivaRia
 						// Removes columns from the end of Cols without updating MainGrid's
 						// definitions per column. Both grids are trimmed by the same range
 						// afterwards.
-						while (Cols.Count > value)
+						while (Cols.Count(c => c.IsVisible) > value)
 						{
 							var Col = Cols[Cols.Count - 1];
 							foreach (var gr in Col.Grids)
 							{
 								DataGrid.Children.Remove(gr);
+								foreach (var Row in Rows)
+								{
+									Row.Grids.Remove(gr);
+								}
 							}
 							MainGrid.Children.Remove(Col.Btn);
+							MainGrid.Children.Remove(Col.grSplitter);
 							Cols.Remove(Col);
 						}
 
@@ -1235,6 +1239,7 @@ namespace MivaRia
 			foreach (var gr in Row.Grids)
 			{
 				DataGrid.Children.Remove(gr);
+				(gr.Tag as stColAndRow).Col.Grids.Remove(gr);
 			}
 
 			Rows.Remove(Row);
@@ -1629,8 +1634,12 @@ namespace MivaRia
 				}
 			}
 
-			// The sort key cell is found by its position in Rows[0].Grids. This relies on every
-			// row listing its cell grids in the same column order.
+			// Every row's cell grids are put in ColNum order, so the sort key cell found by its
+			// position in Rows[0].Grids sits in the same column in every row.
+			foreach (var Row in Rows)
+			{
+				Row.Grids.Sort((a, b) => (a.Tag as stColAndRow).Col.ColNum.CompareTo((b.Tag as stColAndRow).Col.ColNum));
+			}
 			int NumOfGridInRowsArr = -1;
 
 			foreach (Grid gr in Rows[0].Grids)
@@ -1911,15 +1920,15 @@ namespace MivaRia
 					case eColType.FileSize:
 						double xf = GetNum(xs);
 						double yf = GetNum(ys);
-						Res = xf > yf ? 1 : xf == yf ? 0 : -1;
+						Res = xf.CompareTo(yf);
 						break;
 
 					case eColType.Date:
 
-						// Dates are parsed with the installed UI culture. Text that cannot be
-						// parsed makes the sort throw.
-						DateTime xt = Convert.ToDateTime(xs, CultureInfo.InstalledUICulture);
-						DateTime yt = Convert.ToDateTime(ys, CultureInfo.InstalledUICulture);
+						// Dates are parsed with the installed UI culture. Empty cells sort as the
+						// earliest date; other text that cannot be parsed makes the sort throw.
+						DateTime xt = xs == "" ? DateTime.MinValue : Convert.ToDateTime(xs, CultureInfo.InstalledUICulture);
+						DateTime yt = ys == "" ? DateTime.MinValue : Convert.ToDateTime(ys, CultureInfo.InstalledUICulture);
 						Res = xt.CompareTo(yt);
 						break;
 				}
