@@ -39,7 +39,7 @@ namespace MivaRia
             }
             catch (Exception ex)
             {
-                ShowDebug(DbgType.Exception, "ERROR while getting settings dir: " + ex.Message, 2);
+                ShowDebug(DbgType.Exception, "ERROR while getting settings dir: {0}", 2, ex.Message);
                 ConfDir = "";
                 return "";
             }
@@ -72,7 +72,7 @@ namespace MivaRia
             set
             {
                 _sLastError = value;
-                ShowDebug(DbgType.Exception, _sLastError, 4);
+                ShowDebug(DbgType.Exception, "{0}", 4, _sLastError);
             }
         }
 
@@ -179,7 +179,8 @@ namespace MivaRia
                         {
                             // Enum values are matched by exact member name.
                             var f2 = f.FieldType.GetField(element.Value);
-                            f.SetValue(Obj, f2.GetValue(Obj));
+                            if (f2 != null)
+                                f.SetValue(Obj, f2.GetValue(Obj));
                         }
                         else
                         {
@@ -290,10 +291,13 @@ namespace MivaRia
                 if (di_ConfigPath == null)
                 {
                     string s;
+                    LoggingUnavailable = true;
                     GetDefaultConfFile(out s);
-                    di_ConfigPath = new DirectoryInfo(s);
+                    LoggingUnavailable = s == "";
+                    if (!LoggingUnavailable)
+                        di_ConfigPath = new DirectoryInfo(s);
                 }
-                if (!di_ConfigPath.Exists)
+                if (!LoggingUnavailable && !di_ConfigPath.Exists)
                 {
                     try
                     {
