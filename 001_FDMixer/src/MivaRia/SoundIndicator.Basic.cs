@@ -872,7 +872,7 @@ namespace MivaRia
     ShowLRCaptions = Source_SI._ShowLRCaptions;
 
     AllowRepaint = true;
-            SI_Repaint();
+            UpdateBarGrids();
         }
 
         public void GetBarChunksProperties(out double[] ScaleMarks, out Brush[] SegmentColors)
