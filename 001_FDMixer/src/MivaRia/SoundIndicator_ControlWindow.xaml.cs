@@ -356,7 +356,7 @@ namespace MivaRia
             si_Worked.Copy_SI_Properties(si_Preview);
             si_Worked.SubOpacity = so;
             si_Worked.UpdateBarGrids(true);
-            si_Worked.ShowEngRusLabels = true;
+            si_Worked.ShowEngRusLabels = si_Preview.ShowEngRusLabels;
             this.Hide();
 
             if (OK_Pressed != null)
@@ -515,6 +515,10 @@ namespace MivaRia
             if (dCurrBorder > up_border)
                 dCurrBorder = up_border;
 
+            // The last chunk has no next chunk to absorb the difference.
+            if (ChunkNumber >= si_Preview.BarChunks.Count - 1)
+                return;
+
             //границы выбранного канала, индексом заведует ChunkNumber
             //значит у следующего
             SoundIndicator.BarChunkDefinition bcd2 = si_Preview.BarChunks[ChunkNumber + 1];
@@ -671,7 +675,7 @@ namespace MivaRia
         {
             s = s.Replace(',', '.');
             double d;
-            if (double.TryParse(s, out d) == false)
+            if (double.TryParse(s, NumberStyles.Float | NumberStyles.AllowThousands, CultureInfo.InvariantCulture, out d) == false)
                 return double.NaN;
 
             return Math.Abs(d);
