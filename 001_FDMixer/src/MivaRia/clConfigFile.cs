@@ -49,7 +49,7 @@ namespace MivaRia
 			}
 			catch (Exception e)
 			{
-				ShowDebug(DbgType.Exception, "ERROR while getting settings dir: " + e.Message, 2);
+				ShowDebug(DbgType.Exception, "ERROR while getting settings dir: {0}", 2, e.Message);
 				ConfDir = "";
 				return "";
 			}
@@ -79,7 +79,7 @@ namespace MivaRia
 			set
 			{
 				_sLastError = value;
-				ShowDebug(DbgType.Exception, _sLastError, 4);
+				ShowDebug(DbgType.Exception, "{0}", 4, _sLastError);
 			}
 		}
 		//Файл конфигурации
@@ -154,6 +154,7 @@ namespace MivaRia
 					{
 						// The element text must match an enum member name exactly, case included.
 						var enumObj = fld.FieldType.GetField(xSubNode.Value);
+						if (enumObj == null) return false;
 						fld.SetValue(Obj, enumObj.GetValue(Obj));
 					}
 					else
@@ -236,12 +237,15 @@ namespace MivaRia
 					//Создаём каталог общий для всех (для записи в папку LocalMachine)
 					string sAppDataPath;
 					// This call can log its own failure, which re-enters ShowDebug before LogFile
-					// is set.
+					// is set; set-up is marked unavailable meanwhile so that message goes only to trace.
+					LoggingUnavailable = true;
 					GetDefaultConfFile(out sAppDataPath);
-					di_ConfigPath = new DirectoryInfo(sAppDataPath);
+					LoggingUnavailable = sAppDataPath == "";
+					if (!LoggingUnavailable)
+						di_ConfigPath = new DirectoryInfo(sAppDataPath);
 				}
 				//Создаём директорию если её нет
-				if (!di_ConfigPath.Exists)
+				if (!LoggingUnavailable && !di_ConfigPath.Exists)
 				{
 					try
 					{
