@@ -291,7 +291,7 @@ namespace MivaRia
       public void ClipImageAndFill(ImageSource imgSource)
       {
         // Size comes from the first loaded layer, so all layer images are expected to share that
-        // size. With no layer loaded, sizes stay 0 and the centre viewbox gets a negative width.
+        // size. With no layer loaded, sizes stay 0 and the centre viewbox gets a zero width.
         double PixelWidth = 0, PixelHeight = 0;
         foreach (stSubstrateLayer sublr in Layers)
         {
@@ -314,9 +314,9 @@ namespace MivaRia
             // one way, the centre both. For a 100x40 image: columns start 0, 15, 85 with widths
             // 15, 70, 15; rows start 0, 15, 25 with heights 15, 10, 15.
             if (i == 0) x = 0; else if (i == 1) x = Rx; else x = (PixelWidth) - Rx;
-            if (i == 1) cx = (PixelWidth) - 2 * Rx; else cx = Rx;
+            if (i == 1) cx = Math.Max(0, (PixelWidth) - 2 * Rx); else cx = Rx;
             if (j == 0) y = 0; else if (j == 1) y = Ry; else y = (PixelHeight) - Ry;
-            if (j == 1) cy = (PixelHeight) - 2 * Ry; else cy = Ry;
+            if (j == 1) cy = Math.Max(0, (PixelHeight) - 2 * Ry); else cy = Ry;
             ib.ViewboxUnits = BrushMappingMode.Absolute;
             ib.Viewbox = new Rect(x, y, cx, cy);
             InnerGrids[i, j].Background = ib;
