@@ -73,12 +73,12 @@ namespace PlayerShotsPlugin {
 
         public void StartPreviewAnimation()
         {
-            _appearanceSB.Sb?.Begin(mainCanvas, HandoffBehavior.SnapshotAndReplace);
+            _appearanceSB.Sb?.Begin(mainCanvas, HandoffBehavior.SnapshotAndReplace, true);
         }
 
         public void StopPreviewAnimation()
         {
-            _appearanceSB.Sb?.Stop();
+            _appearanceSB.Sb?.Stop(mainCanvas);
         }
 
         /// <summary>
