@@ -147,7 +147,7 @@ namespace FiveInfoPluginNS
                     fileDialog.FileName = XamlFile.Replace(System.IO.Path.AltDirectorySeparatorChar, System.IO.Path.DirectorySeparatorChar);
                     // A relative path in XamlFile is resolved against the current working
                     // directory here.
-                    fileDialog.InitialDirectory = System.IO.Path.GetFullPath(System.IO.Path.GetDirectoryName(XamlFile));
+                    fileDialog.InitialDirectory = System.IO.Path.GetDirectoryName(System.IO.Path.GetFullPath(XamlFile));
                 }
                 if ((fileDialog.ShowDialog() == true))
                 {
