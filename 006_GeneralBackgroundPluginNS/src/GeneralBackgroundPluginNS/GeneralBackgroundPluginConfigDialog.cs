@@ -77,7 +77,8 @@ namespace GeneralBackgroundPluginNS
 					dlg.FileName = XamlFile.Replace(System.IO.Path.AltDirectorySeparatorChar, System.IO.Path.DirectorySeparatorChar);
 					// GetFullPath resolves a relative stored path against the current directory so
 					// the dialog opens in the right folder.
-					dlg.InitialDirectory = System.IO.Path.GetFullPath(System.IO.Path.GetDirectoryName(XamlFile));
+					string dir = System.IO.Path.GetDirectoryName(XamlFile);
+					dlg.InitialDirectory = System.IO.Path.GetFullPath(String.IsNullOrEmpty(dir) ? "." : dir);
 				}
 				// ShowDialog returns a nullable bool; the cast treats it as having a value.
 				if ((bool)dlg.ShowDialog())
