@@ -68,7 +68,7 @@ namespace PlayerInfoPluginNS
                     // the platform separator in its file name.
                     dlg.FileName = XamlFile.Replace(Path.AltDirectorySeparatorChar, Path.DirectorySeparatorChar);
                     // A relative path is resolved against the current working directory here.
-                    dlg.InitialDirectory = Path.GetFullPath(Path.GetDirectoryName(XamlFile));
+                    dlg.InitialDirectory = Path.GetDirectoryName(Path.GetFullPath(XamlFile));
                 }
 
                 if (dlg.ShowDialog() == true)
