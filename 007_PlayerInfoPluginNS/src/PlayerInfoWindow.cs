@@ -510,7 +510,7 @@ namespace PlayerInfoPluginNS
         {
             if (appearanceSB != null)
             {
-                appearanceSB.Begin(mainCanvas);
+                appearanceSB.Begin(mainCanvas, true);
             }
         }
 
@@ -518,7 +518,7 @@ namespace PlayerInfoPluginNS
         {
             if (appearanceSB != null)
             {
-                appearanceSB.Stop();
+                appearanceSB.Stop(mainCanvas);
             }
         }
 
@@ -805,6 +805,10 @@ namespace PlayerInfoPluginNS
             this.teamName = null;
             this.teamShortName = null;
             this.teamLogo = null;
+
+            this.teamsNamedBlocks.Clear();
+            this.teamsNamedImages.Clear();
+            this.teamsNamedImageBrushes.Clear();
 
             this.appearanceSB = null;
             this.disappearanceSB = null;
