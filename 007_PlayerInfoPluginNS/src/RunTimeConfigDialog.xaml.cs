@@ -35,6 +35,7 @@ namespace PlayerInfoPluginNS
         }
         
         private TablesManager m_tableManager = null;
+        private string m_originalTeamName = null;
         public TablesManager TableManager
         {
             get { return m_tableManager; }
@@ -48,6 +49,10 @@ namespace PlayerInfoPluginNS
             InitializeComponent();
             m_tableManager = tableManager;
             m_number = playerNumber;
+            if (m_tableManager != null)
+            {
+                m_originalTeamName = m_tableManager.TeamName;
+            }
             FillTeamCmb();
             FillPlayerCmb();
             // Focus goes to the player list, since picking a player is the usual task here.
@@ -73,6 +78,10 @@ namespace PlayerInfoPluginNS
 
         private void btnCancel_Click(object sender, RoutedEventArgs e)
         {
+            if (m_tableManager != null)
+            {
+                m_tableManager.TeamName = m_originalTeamName;
+            }
             DialogResult = false;
             Close();
         }
