@@ -80,9 +80,9 @@ namespace PlayersInfoPluginNS
                 // The stored path may use forward slashes; the file dialog is given the platform
                 // separator form.
                 dlg.FileName = XamlFile.Replace(Path.AltDirectorySeparatorChar, Path.DirectorySeparatorChar);
-                // GetDirectoryName returns an empty string for a bare file name, and GetFullPath
-                // throws on an empty string, so a name with no folder fails here.
-                dlg.InitialDirectory = Path.GetFullPath(Path.GetDirectoryName(XamlFile));
+                // GetDirectoryName returns an empty string for a bare file name, so the full path
+                // is taken first and a name with no folder resolves against the current folder.
+                dlg.InitialDirectory = Path.GetDirectoryName(Path.GetFullPath(XamlFile));
             }
             if (dlg.ShowDialog() == true)
             {
