@@ -167,9 +167,20 @@ namespace PlayersInfoPluginNS
 
                 row++;
 
-                // Every combo is passed true, so each one starts on the same first player rather
-                // than on its own entry in _players.
-                FillPlayerCmb(cmb, teamPlayers, true);
+                // The first combo starts on _firstPlayerNumber's player when the roster holds one;
+                // every other combo starts on its own entry in _players.
+                FillPlayerCmb(cmb, teamPlayers, i == 0);
+                if (i < _players.Count && (i > 0 || !teamPlayers.Exists(p => string.Compare(p.Number, _firstPlayerNumber) == 0)))
+                {
+                    foreach (TablesManager.PlayerDesc p in teamPlayers)
+                    {
+                        if (string.Compare(p.Number, _players[i]) == 0)
+                        {
+                            cmb.SelectedItem = p;
+                            break;
+                        }
+                    }
+                }
                 _cmbsPlayers.Add(cmb);
             }
 
