@@ -160,7 +160,7 @@ namespace RemultiplexerSimpleNS
             using (RegistryKey newKey = key.OpenSubKey(subKey))
             {
                 GridView gridView = listView.View as GridView;
-                if (gridView == null)
+                if (gridView == null || newKey == null)
                 {
                     return;
                 }
