@@ -1574,10 +1574,9 @@ namespace RemultiplexerSimpleNS
                                         pids.Add(substreamEnums.Current.PID);
                                         streamInfos.Add(substreamEnums.Current.StreamInfo);
                                         streamLangs.Add(substreamEnums.Current.Language);
-										// An encoder config is appended only when one is present.
-										// This makes streamEncoderConfigs shorter than pids
-										// whenever some substream has none, so its indices no
-										// longer match streamInfos.
+										// An empty entry is appended when no encoder config is
+										// present, so the indices of streamEncoderConfigs match
+										// streamInfos.
 										if(!string.IsNullOrEmpty(substreamEnums.Current.EncodeConfig))
 										{
 											string concEncFormatCfg=substreamEnums.Current.EncodeConfig;
@@ -1590,6 +1589,10 @@ namespace RemultiplexerSimpleNS
 											// wrapper. CreateVPGraphInternal passes it on as an
 											// encoder configuration.
 											streamEncoderConfigs.Add(concEncFormatCfg);
+										}
+										else
+										{
+											streamEncoderConfigs.Add(string.Empty);
 										}
                                     }
                                 }
@@ -1755,11 +1758,9 @@ namespace RemultiplexerSimpleNS
 								// Each stream is marked as used.
 								XmlHelper.AppendAttribute(xmlDoc,streamNode,"Use","1");
                                 XmlHelper.AppendAttribute(xmlDoc, streamNode, "Type", "Audio");
-                                // The language index is nextLang + i while nextLang is also
-                                // incremented, so it moves forward by two per extra audio stream.
-                                // With 1 template stream and i = 0, 1, the languages come from
-                                // indices 1 and 3.
-                                XmlHelper.AppendAttribute(xmlDoc, streamNode, "Language", streamLangs[nextLang + i]);
+                                // The language index nextLang moves forward by one per extra
+                                // audio stream.
+                                XmlHelper.AppendAttribute(xmlDoc, streamNode, "Language", streamLangs[nextLang]);
                                 nextLang++;
                             }
 
@@ -2180,9 +2181,18 @@ namespace RemultiplexerSimpleNS
         }
 
         /// <summary>
-        /// Deletes every graph on the server whose name contains a processing prefix. The remuxer
-        /// index is not checked, so processing graphs of other instances on the same server are
-        /// deleted too.
+        /// True when name starts with this instance's graph prefix followed by a processing prefix.
+        /// </summary>
+        private bool IsOwnProcessingName(string name)
+        {
+            string ownPrefix = string.Format("{0}{1}", DeviceManager._cGraphPrefix, App.s_remuxerInd);
+            return name.StartsWith(ownPrefix + DeviceManager._cNRPrefix)
+                || name.StartsWith(ownPrefix + DeviceManager._cVPPrefix)
+                || name.StartsWith(ownPrefix + DeviceManager._cSplicerPrefix);
+        }
+
+        /// <summary>
+        /// Deletes every processing graph of this remuxer instance on the server.
         /// </summary>
         public void DeleteAllProcessingGraphs()
         {
@@ -2204,10 +2214,8 @@ namespace RemultiplexerSimpleNS
                 List<string> deleteList = new List<string>();
                 while (graphEnums.MoveNext())
                 {
-                    // Names are matched by processing prefix only.
-                    if (graphEnums.Current.Name.Contains(DeviceManager._cNRPrefix)
-                        || graphEnums.Current.Name.Contains(DeviceManager._cVPPrefix)
-                        || graphEnums.Current.Name.Contains(DeviceManager._cSplicerPrefix))
+                    // Names are matched by this instance's processing prefixes.
+                    if (this.IsOwnProcessingName(graphEnums.Current.Name))
                     {
                         deleteList.Add(graphEnums.Current.Name);
                     }
@@ -2222,8 +2230,7 @@ namespace RemultiplexerSimpleNS
         }
 
         /// <summary>
-        /// Stops and deletes every task whose name contains a processing prefix, across all remuxer
-        /// instances.
+        /// Stops and deletes every processing task of this remuxer instance.
         /// </summary>
         public void DeleteAllProcessingTasks()
         {
@@ -2241,10 +2248,8 @@ namespace RemultiplexerSimpleNS
             IEnumerator<SLGTask> taskEnums = this._schedulerDesc.Scheduler.GetTasksEnumerator();
             while (taskEnums.MoveNext())
             {
-                // Names are matched by processing prefix only.
-                if (taskEnums.Current.Name.Contains(DeviceManager._cNRPrefix)
-                    || taskEnums.Current.Name.Contains(DeviceManager._cVPPrefix)
-                    || taskEnums.Current.Name.Contains(DeviceManager._cSplicerPrefix))
+                // Names are matched by this instance's processing prefixes.
+                if (this.IsOwnProcessingName(taskEnums.Current.Name))
                 {
                     deleteList.Add(taskEnums.Current.Name);
                 }
@@ -2259,7 +2264,7 @@ namespace RemultiplexerSimpleNS
         }
 
         /// <summary>
-        /// Schedules every processing task on the scheduler, across all remuxer instances.
+        /// Schedules every processing task of this remuxer instance on the scheduler.
         /// </summary>
         public void StartAllProcessingTasks()
         {
@@ -2276,10 +2281,8 @@ namespace RemultiplexerSimpleNS
             IEnumerator<SLGTask> taskEnums = this._schedulerDesc.Scheduler.GetTasksEnumerator();
             while (taskEnums.MoveNext())
             {
-                // Names are matched by processing prefix only.
-                if (taskEnums.Current.Name.Contains(DeviceManager._cNRPrefix)
-                    || taskEnums.Current.Name.Contains(DeviceManager._cVPPrefix)
-                    || taskEnums.Current.Name.Contains(DeviceManager._cSplicerPrefix))
+                // Names are matched by this instance's processing prefixes.
+                if (this.IsOwnProcessingName(taskEnums.Current.Name))
                 {
                     taskList.Add(taskEnums.Current.Name);
                 }
@@ -2294,7 +2297,7 @@ namespace RemultiplexerSimpleNS
         }
 
         /// <summary>
-        /// Stops every processing task on the scheduler, across all remuxer instances.
+        /// Stops every processing task of this remuxer instance on the scheduler.
         /// </summary>
         public void StopAllProcessingTasks()
         {
@@ -2311,10 +2314,8 @@ namespace RemultiplexerSimpleNS
             IEnumerator<SLGTask> taskEnums = this._schedulerDesc.Scheduler.GetTasksEnumerator();
             while (taskEnums.MoveNext())
             {
-                // Names are matched by processing prefix only.
-                if (taskEnums.Current.Name.Contains(DeviceManager._cNRPrefix)
-                    || taskEnums.Current.Name.Contains(DeviceManager._cVPPrefix)
-                    || taskEnums.Current.Name.Contains(DeviceManager._cSplicerPrefix))
+                // Names are matched by this instance's processing prefixes.
+                if (this.IsOwnProcessingName(taskEnums.Current.Name))
                 {
                     taskList.Add(taskEnums.Current.Name);
                 }
@@ -3943,8 +3944,7 @@ namespace RemultiplexerSimpleNS
         }
 
         /// <summary>
-        /// Picks the first graph whose name contains the prefix plus remuxer index. Index 1 also
-        /// matches names for index 10, 11 and so on, so the enumeration order decides between them.
+        /// Picks the graph whose name equals this instance's working graph name.
         /// </summary>
         public bool GetWorkingGraph()
         {
@@ -3974,7 +3974,7 @@ namespace RemultiplexerSimpleNS
                     // Entries that are not graphs are skipped.
                     SLGGraph graph = graphEnums.Current as SLGGraph;
                     // The first matching graph becomes the working graph.
-                    if (graph != null && graph.Name.Contains(string.Format("{0}{1}",DeviceManager._cGraphPrefix,App.s_remuxerInd)))
+                    if (graph != null && graph.Name == string.Format("{0}{1}_{2}", DeviceManager._cGraphPrefix, App.s_remuxerInd, "Graph"))
                     {
                         // Its name becomes the working graph name.
                         this._workingGraphName = graph.Name;
@@ -4606,6 +4606,7 @@ namespace RemultiplexerSimpleNS
 			if(graph.State==SLGGraphState.SLGGraphState_Running)
 			{
 				// The running graph's programs are read without a session.
+				this._workingGraph=graph;
 				this.UpdateProgramsOnWorkingGraph();
 				return;
 			}
@@ -4699,12 +4700,12 @@ namespace RemultiplexerSimpleNS
         }
         
 		/// <summary>
-		/// Requires edit mode, yet LoadCurrentConfiguration calls it for a running graph without
-		/// opening a session.
+		/// Reads the programs of the cached working graph. No configure session is needed, so
+		/// LoadCurrentConfiguration can call it for a running graph.
 		/// </summary>
 		public void UpdateProgramsOnWorkingGraph()
 		{
-			this.CheckConfigurationOperationValidity();
+			this.CheckOperationValidity();
 			
             // The program list is rebuilt from scratch.
             this._programs.Clear();
@@ -5158,7 +5159,7 @@ namespace RemultiplexerSimpleNS
 					if(!String.IsNullOrEmpty(baseInputDeviceConfiguration))
 					{
 						// The endpoint is read from the base input configuration.
-						xmlDoc.LoadXml(baseInputDeviceConfiguration);
+						xmlDoc.LoadXml(string.Format("<Config>{0}</Config>",baseInputDeviceConfiguration));
 						
 						string inputIPAddr;
 						this.GetParamValueByGUID(xmlDoc,"{ED452CD2-D540-4555-B58E-9F2AF67BA21C}",out inputIPAddr);
@@ -5190,7 +5191,7 @@ namespace RemultiplexerSimpleNS
 					if(!String.IsNullOrEmpty(baseOutputDeviceConfiguration))
 					{
 						// The endpoint is read from the base output configuration.
-						xmlDoc.LoadXml(baseOutputDeviceConfiguration);
+						xmlDoc.LoadXml(string.Format("<Config>{0}</Config>",baseOutputDeviceConfiguration));
 						string outputIPAddr;
 						this.GetParamValueByGUID(xmlDoc,"{16A8E6D3-6A4A-4b26-8677-125BC1EFF983}",out outputIPAddr);
 						string outputIPPortStr; 
@@ -5220,8 +5221,8 @@ namespace RemultiplexerSimpleNS
         }
 
         /// <summary>
-        /// configuration is parsed as it is, without a &lt;Config&gt; wrapper, so it must have a
-        /// single root element.
+        /// configuration is wrapped in &lt;Config&gt; before parsing because device XML has no
+        /// single root.
         /// </summary>
         public void AutoConfigureNRGraph(uint pid, string configuration)
         {
@@ -5261,8 +5262,8 @@ namespace RemultiplexerSimpleNS
 						throw new System.InvalidOperationException();
 					}
 					XmlDocument xmlDoc=new XmlDocument();
-					// The configuration is parsed without a wrapper.
-					xmlDoc.LoadXml(configuration);
+					// The configuration is wrapped in <Config> because device XML has no single root.
+					xmlDoc.LoadXml(string.Format("<Config>{0}</Config>",configuration));
 					string outputIPAddr;
 					this.GetParamValueByGUID(xmlDoc,"{16A8E6D3-6A4A-4b26-8677-125BC1EFF983}",out outputIPAddr);
 					string outputIPPortStr; 
@@ -5375,8 +5376,8 @@ namespace RemultiplexerSimpleNS
 						throw new System.InvalidOperationException();
 					}
 					XmlDocument xmlDoc=new XmlDocument();
-					// The configuration is parsed without a wrapper.
-					xmlDoc.LoadXml(configuration);
+					// The configuration is wrapped in <Config> because device XML has no single root.
+					xmlDoc.LoadXml(string.Format("<Config>{0}</Config>",configuration));
 					string outputIPAddr;
 					this.GetParamValueByGUID(xmlDoc,"{ED452CD2-D540-4555-B58E-9F2AF67BA21C}",out outputIPAddr);
 					string outputIPPortStr; 

@@ -138,6 +138,14 @@ namespace RemultiplexerSimple.Tests
                 manager.StopWorkingTask();
                 manager.StopAllProcessingTasks();
                 Assert.Null(GraphChainFixture.Scheduled(_chain.Scheduler, manager.WorkingGraphName));
+
+                // Deleting the processing graphs leaves another instance's alone
+                SLGGraph other;
+                Assert.Equal(HR.S_OK, server.CreateGraph("SLMultiplexer8_NR_5", out other));
+                manager.DeleteAllProcessingGraphs();
+                server.UpdateGraphs();
+                Assert.Equal(HR.S_OK, server.GetGraphByName("SLMultiplexer8_NR_5", out other));
+                server.DeleteGraph("SLMultiplexer8_NR_5");
             }
             finally
             {
