@@ -135,6 +135,7 @@ namespace RemultiplexerSimpleNS
                 if (!_deviceMgr.LoadGraph())
                 {
                     btnDisconnect_Click(null, null);
+                    return;
                 }
                 _deviceMgr.StartStateUpdate();
                 UpdateProgramCtrls();
