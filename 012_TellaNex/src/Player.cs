@@ -128,6 +128,7 @@ namespace TellaNex
 			// get one time parameters
 			if (!CheckParam(nTypeUsage, eCfgParamType.eCfgDevice, true)) return false;
 			if (!CheckParam(nTypeUsage, eCfgParamType.eCfgTask, true)) return false;
+			if (!CheckParam(nTypeUsage, eCfgParamType.eCfgName, false)) return false;
 			// store name for future usage
 			int nParamIndex = (int)eCfgParamType.eCfgName;
 			m_szName = szInfo[nTypeIndex[nParamIndex]].Substring(szCfgParamName[nParamIndex].Length).TrimEnd(charsToTrim);
@@ -639,8 +640,9 @@ namespace TellaNex
 		{
 			// set name
 			int nParamIndex = (int)eCfgParamType.eCfgName;
-			// Only trailing blanks are trimmed, so a space after '=' stays in the value.
-			m_szName = szInfo[nTypeIndex[nParamIndex]].Substring(szCfgParamName[nParamIndex].Length).TrimEnd(charsToTrim);
+			// Only trailing blanks are trimmed, so a space after '=' stays in the value. Without a
+			// Name line the name stays as it is.
+			if (nTypeUsage[nParamIndex] > 0) m_szName = szInfo[nTypeIndex[nParamIndex]].Substring(szCfgParamName[nParamIndex].Length).TrimEnd(charsToTrim);
 			try
 			{
 				m_Player.PlayerName = m_szName;
@@ -686,7 +688,7 @@ namespace TellaNex
 			nParamIndex = (int)eCfgParamType.eCfgTask;
 			// An empty Task value still gets applied, but it leaves the missing-task error set
 			// below.
-			m_szTask = szInfo[nTypeIndex[nParamIndex]].Substring(szCfgParamName[nParamIndex].Length).TrimEnd(charsToTrim);
+			m_szTask = (nTypeUsage[nParamIndex] > 0) ? szInfo[nTypeIndex[nParamIndex]].Substring(szCfgParamName[nParamIndex].Length).TrimEnd(charsToTrim) : "";
 			try
 			{
 				m_Player.Task = m_szTask;

@@ -19,6 +19,7 @@ namespace TellaNex.Tests
                 new[] { "Name=a\nDevice=" + TestEnv.Device, "ERROR! Task was not specified!" },
                 new[] { "Name=a\nTask=t\nTask=u\nDevice=" + TestEnv.Device, "ERROR! Task must be specified one time only!" },
                 new[] { "Name=a\nTask=t\nDevice=Board1 In1", "ERROR! Can't find title engine for device 'Board1 In1'" },
+                new[] { "Task=t\nDevice=" + TestEnv.Device, "ERROR! Name was not specified!" },
                 new[] { "Name=a\r\nTask=t\r\nDevice=" + TestEnv.Device + "\r\n", "ERROR! There is no free license" },
             };
             foreach (string[] c in cases)
@@ -26,7 +27,7 @@ namespace TellaNex.Tests
                 Assert.False(service.SetConfig("P", c[0]));
                 Assert.Equal(c[1], service.GetError("P"));
             }
-            Assert.Contains("PlayerID=P;State=Error;PreviewFrame=0;Timeout=0;ConfigCount=5\n", service.GetState());
+            Assert.Contains("PlayerID=P;State=Error;PreviewFrame=0;Timeout=0;ConfigCount=6\n", service.GetState());
             Assert.Equal("", service.GetConfig("P"));
             Assert.True(service.SetConfig("P", ""));
             Assert.Equal("Wrang player ID", service.GetError("P"));
