@@ -14,10 +14,11 @@ namespace EvveVex
         public static List<FieldEntry> InitializeFields(Object obj)
         {
             var list = new List<FieldEntry>();
-            foreach (var field in obj.GetType().GetFields(System.Reflection.BindingFlags.Public | System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.FlattenHierarchy))
+            for (var type = obj.GetType(); type != null; type = type.BaseType)
+            foreach (var field in type.GetFields(System.Reflection.BindingFlags.Public | System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.DeclaredOnly))
             {
-                // The attribute is looked up on the field itself, so inherited fields are still
-                // found through GetFields.
+                // The attribute is looked up on the field itself, so inherited fields are
+                // found by walking each base type in turn.
                 var attr = field.GetCustomAttributes(typeof(AutoInitAttribute), false);
                 if (attr.Length == 0) continue;
                 var value = field.GetValue(obj);
