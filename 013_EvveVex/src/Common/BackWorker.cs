@@ -101,7 +101,8 @@ namespace Common
         /// </summary>
         public void ThrowCancel()
         {
-            throw new OperationCanceledException();
+            if (_CancelRequest)
+                throw new OperationCanceledException();
         }
     }
 }
