@@ -124,7 +124,8 @@ namespace Common
     {
       StringBuilder sb = new StringBuilder() ;
       sb.Append(Directory) ;
-      sb.Append(System.IO.Path.DirectorySeparatorChar) ;
+      if ( DirectoryPart.Length > 0 )
+        sb.Append(System.IO.Path.DirectorySeparatorChar) ;
       sb.Append(Incrementor.None.Increment(FileNameOnly,number)) ;
       sb.Append(Extension) ;
       return sb.ToString() ;
@@ -227,12 +228,12 @@ namespace Common
     {
       item = default(T) ;
       // An empty queue returns false at once, with item left at default(T).
-      if ( Count == 0 )
-      {
-        return false ;
-      }
       lock ( Lock )
       {
+        if ( Count == 0 )
+        {
+          return false ;
+        }
         item = Queue.Dequeue() ;
         _Count-- ;
       }
