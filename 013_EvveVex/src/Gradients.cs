@@ -176,7 +176,10 @@ namespace EvveVex {
                 foreach (GradientStop stop in gradient) {
                     // The first stop at or past the end closes the result with the colour blended
                     // at endoffset.
-                    if (stop.Offset > endoffset - 0.001) { gr.Add(new GradientStop(MixColor(pstop, stop, endoffset), 1)); gr.Freeze(); return gr; }
+                    if (stop.Offset > endoffset - 0.001) {
+                        if (gr.Count == 0) gr.Add(new GradientStop(MixColor(pstop, stop, startoffset), 0));
+                        gr.Add(new GradientStop(MixColor(pstop, stop, endoffset), 1)); gr.Freeze(); return gr;
+                    }
                     else if (stop.Offset >= startoffset) {
                         // If the crop starts between two stops, a blended stop at 0 is added so
                         // the start colour is kept.
