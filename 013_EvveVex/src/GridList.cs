@@ -339,7 +339,7 @@ namespace EvveVex
             get { return IsLoaded ? ListBox.SelectedIndex : -1; }
             set
             {
-                ListBox.SelectedIndex = value;
+                if (ListBox != null) ListBox.SelectedIndex = value;
             }
         }
         public int TopVisible
