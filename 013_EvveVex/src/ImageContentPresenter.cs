@@ -178,7 +178,7 @@ namespace EvveVex
 			PText = new TextBlock();
 			// This TextBlock is never shown and is only measured as a height reference for the
 			// image.
-			PText.Visibility = Visibility.Collapsed;
+			PText.Visibility = Visibility.Hidden;
 			Visuals.Add(PText);
 
 			PImage = new ImagePresenter();
