@@ -136,7 +136,7 @@ namespace EvveVex
 			// Creates the child partition and its carry node on first request, so repeated calls
 			// return the same partition.
 			if (!Partitions.Find(name, out ret)) {
-				ret = new SavePartition( Carry.FindOrCreate( name ) ); Partitions.Add(ret);
+				ret = new SavePartition( Carry.FindOrCreate( name ) ) { Str = name }; Partitions.Add(ret);
 			}
 			return ret;
 		}
