@@ -116,7 +116,7 @@ namespace EvveVex
                 var folder = Path.GetDirectoryName(file);
                 // Creating the folder first lets a save into a new directory succeed instead of
                 // failing the write.
-                if (!Directory.Exists(folder))
+                if (!string.IsNullOrEmpty(folder) && !Directory.Exists(folder))
                     Directory.CreateDirectory(folder);
                 File.WriteAllText(file, item.ToChunkString());
             }
