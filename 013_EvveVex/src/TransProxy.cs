@@ -151,6 +151,8 @@ namespace EvveVex
                 TitleProperty = TransProxy.DummyProperty;
                 ToolTipProperty = FrameworkContentElement.ToolTipProperty;
                 TextProperty = TransProxy.DummyProperty;
+                BackgroundProperty = Object is TextElement ? TextElement.BackgroundProperty :
+                                     TransProxy.DummyProperty;
             }
         }
 
