@@ -143,7 +143,7 @@ namespace EvveVex
             }
             foreach (var child in GetChildren(obj))
             {
-                if (FindChild(child, type, ref result)) return true;
+                if (child != null && FindChild(child, type, ref result)) return true;
             }
             return false;
         }
