@@ -43,6 +43,7 @@ namespace SLCommonWork
             // ignored.
             Set = true;
             InitializeComponent();
+            _Parameters = SoundIndicator.Parameters.Default;
             ShowParameters(SoundIndicator.Parameters.Default);
         }
         void ShowParameters(SoundIndicator.Parameters parameters)
