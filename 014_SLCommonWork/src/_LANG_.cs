@@ -361,11 +361,10 @@ public class SLGPIFace
 	
 		int zoomrange (int a, int b, int c) {
 			// сжатие, растяжение отрезка диапазона (0..b) до общей длины (0..b+1) [с округлением]
-			if (c==0) return 0; // сводим к нолю
+			if (c==0 || b==0) return 0; // сводим к нолю
 			// Rescales a within 0..b onto 0..c with rounding. Example: a=5, b=10, c=100 takes the
 			// second branch, (5*100+5)/10 = 50. When b>c it divides by b+1, so a=10, b=10, c=4
-			// gives (10*5+1)/11 = 4, and b=0 with c>0 is safe because b>c is then false only if
-			// c<0, which callers never pass.
+			// gives (10*5+1)/11 = 4, and a zero-length source (b=0) maps to 0.
 			return (b>c)? (a*(c+1)+1)/(b+1): (a*c+b/2)/b;
 			}
 			

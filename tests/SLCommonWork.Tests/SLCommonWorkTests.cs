@@ -249,6 +249,8 @@ namespace SLCommonWork.Tests
             output.SetName("out1", true);
             output.SetState(true);
             Assert.Equal(1, Registry.LocalMachine.OpenSubKey(@"Software\PrivaDor-Nsk\SLGPIServer\GPIs\Out1").GetValue("State"));
+            // A handle whose bounds are equal scales to the start of the range.
+            Assert.Equal(0, new SLGPIFace.HandleInfo { MinValue = 5, MaxValue = 5, Value = 5 }.Zoom(0, 100));
             input.Close();
             output.Close();
         }
