@@ -258,9 +258,10 @@ namespace SLGraphScheduler
                     XmlElement xmlRoot = xmlNode as XmlElement;
                     if (xmlRoot != null && xmlRoot.Name == "GraphScheduler")
                     {
-                        foreach (XmlElement xmlElem in xmlRoot.ChildNodes)
+                        foreach (XmlNode xmlChild in xmlRoot.ChildNodes)
                         {
-                            if (xmlElem.Name != "Server")
+                            XmlElement xmlElem = xmlChild as XmlElement;
+                            if (xmlElem == null || xmlElem.Name != "Server")
                                 continue;
                             XmlAttribute xmlAttrName = XmlHelper.GetAttributeByName(xmlElem, "Name");
                             XmlAttribute xmlAttrAddress = XmlHelper.GetAttributeByName(xmlElem, "Address");
