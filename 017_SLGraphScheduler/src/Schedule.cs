@@ -475,7 +475,7 @@ namespace SLGraphScheduler
 			List<Task> toStart = new List<Task>();
 			List<Task> toStop = new List<Task>();
 			Trace.WriteLine("Schedule::WorkLoop() in");
-			while (_bRunning)
+			while (_bRunning && _scheduleThread == Thread.CurrentThread)
 			{
 				try
 				{
