@@ -77,9 +77,13 @@ namespace SLGraphScheduler
                     }
                     catch (Exception ex)
                     {
-                        // A host that fails to open is only traced; the service still reports as
-                        // running, with no endpoints.
+                        // A host that fails to open is traced and aborted, and the service stops.
                         System.Diagnostics.Trace.WriteLine(string.Format("SchedulerService::OnStart::initThread exception: {0}", ex.Message));
+                        if (serviceHost != null)
+                        {
+                            serviceHost.Abort();
+                        }
+                        Stop();
                     }
                 });
                 // Background thread, so it never keeps the process alive after the service stops.
@@ -90,8 +94,9 @@ namespace SLGraphScheduler
             }
             catch (Exception ex)
             {
-                // Failures are only traced and OnStart returns normally.
+                // Failures are traced and rethrown so that the start is reported as failed.
                 System.Diagnostics.Trace.WriteLine(string.Format("SchedulerService::OnStart exception: {0}", ex.Message));
+                throw;
             }
         }
 
@@ -105,7 +110,14 @@ namespace SLGraphScheduler
             {
                 if (serviceHost != null)
                 {
-                    serviceHost.Close();
+                    try
+                    {
+                        serviceHost.Close();
+                    }
+                    catch
+                    {
+                        serviceHost.Abort();
+                    }
                 }
                 serviceHost = null;
                 if (scheduler != null)
