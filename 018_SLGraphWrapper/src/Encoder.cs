@@ -106,7 +106,7 @@ namespace SLGraphWrapper
                 else
                     throw new Exception("Unknown encoder type.");
             }
-            catch { }
+            catch { throw; }
         }
 
         /// <summary>
