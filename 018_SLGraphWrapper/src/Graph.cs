@@ -1301,7 +1301,7 @@ namespace SLGraphWrapper
                                                 XmlDocument xmlDocument = new XmlDocument();
                                                 xmlDocument.LoadXml(strSetting);
 
-                                                xmlSubstream.OwnerDocument.ImportNode(xmlDocument.DocumentElement, true);
+                                                xmlSubstream.AppendChild(xmlSubstream.OwnerDocument.ImportNode(xmlDocument.DocumentElement, true));
                                             }
                                         }
                                         catch (Exception ex2)
