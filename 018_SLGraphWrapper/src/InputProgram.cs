@@ -129,8 +129,7 @@ namespace SLGraphWrapper
 
         /// <summary>
         /// Only Substream elements that have both PID and StreamInfo are kept. AvrBitRate defaults
-        /// to 0 when it is absent. Language is required in this case: without it the Value access
-        /// throws.
+        /// to 0 when it is absent. Language defaults to an empty string when it is absent.
         /// </summary>
         private void LoadSubstreams(ProgramStream stream, XmlNode xmlStream)
         {
@@ -154,7 +153,9 @@ namespace SLGraphWrapper
                     {
                         XmlHelper.GetUintAttribute(xmlSubstream, "AvrBitRate", out avrBitRate);
 
-                        language = XmlHelper.GetAttributeByName(xmlSubstream, "Language").Value;
+                        XmlAttribute attLanguage = XmlHelper.GetAttributeByName(xmlSubstream, "Language");
+                        if (attLanguage != null)
+                            language = attLanguage.Value;
 
                         stream.Substreams.Add(new ProgramSubstream(
                             streamPID, (int)streamInfo, language, (int)avrBitRate, settings));
