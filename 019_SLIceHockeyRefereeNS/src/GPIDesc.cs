@@ -46,7 +46,14 @@ namespace SLIceHockeyRefereeNS
             {
                 if (key != null)
                 {
-                    key.SetValue("Name", Name, RegistryValueKind.String);
+                    if (Name != null)
+                    {
+                        key.SetValue("Name", Name, RegistryValueKind.String);
+                    }
+                    else
+                    {
+                        key.DeleteValue("Name", false);
+                    }
                     key.SetValue("OnUp", OnUp, RegistryValueKind.DWord);
                 }
             }

@@ -25,6 +25,12 @@ namespace SLIceHockeyReferee.Tests
                 Assert.Equal("Goal lamp", clone.Name);
                 Assert.Equal(0, clone.OnUp);
 
+                // Saving a GPI without a name drops the stored name.
+                new GPIDesc { OnUp = 0 }.Save(subFolder);
+                GPIDesc unnamed = new GPIDesc();
+                unnamed.Load(subFolder);
+                Assert.Null(unnamed.Name);
+
                 // A missing key leaves the values as they are.
                 GPIDesc missing = new GPIDesc { Name = "Kept" };
                 missing.Load(subFolder + "Missing");
