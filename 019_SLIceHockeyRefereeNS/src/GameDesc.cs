@@ -288,6 +288,7 @@ namespace SLIceHockeyRefereeNS
             }
             catch
             {
+                _nPeriodCount = 0;
                 _periodsDuration = null;
                 _periodsName = null;
                 _periodsShortName = null;

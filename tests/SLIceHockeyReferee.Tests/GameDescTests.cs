@@ -75,6 +75,11 @@ namespace SLIceHockeyReferee.Tests
             Assert.False(gameDesc.Exist);
             Assert.Null(gameDesc.PeriodsDuration);
             Assert.Equal(gameDesc.DefaultPeriodDuration, gameDesc.PeriodDuration(0));
+
+            // A failed reload after a good load lists no periods.
+            GameDesc reloaded = Load(IceHockey);
+            reloaded.Load(Path.Combine(Path.GetTempPath(), Path.GetRandomFileName()));
+            Assert.DoesNotContain("Period 1", reloaded.ToString());
         }
     }
 }
