@@ -375,6 +375,8 @@ namespace SLIceHockeyRefereeNS
         /// </summary>
         public void StartNextPeriod(int period, bool bContinue)
         {
+            lock (_fenverexInfoInternal)
+            {
             _fenverexInfoInternal.StartTime = DateTime.Now;
             _fenverexInfoInternal.StartFenverexTime = 0;
             _fenverexInfoInternal.IsRunning = true;
@@ -411,6 +413,8 @@ namespace SLIceHockeyRefereeNS
             {
                 _fenverexInfoInternal.Team1PeriodsScore.RemoveAt(_fenverexInfoInternal.Team1PeriodsScore.Count - 1);
                 _fenverexInfoInternal.Team2PeriodsScore.RemoveAt(_fenverexInfoInternal.Team2PeriodsScore.Count - 1);
+            }
+
             }
 
             OnDataUpdated();
