@@ -53,9 +53,9 @@ namespace ZendeTia
             }
             catch (Exception exc)
             {
-                // If the exception comes before a main window exists, MainWindow is null and this
-                // line throws as well.
-                MessageBox.Show(exc.Message, application.MainWindow.Title, MessageBoxButton.OK, MessageBoxImage.Hand);
+                // If the exception comes before a main window exists, MainWindow is null and the
+                // default caption is used instead.
+                MessageBox.Show(exc.Message, application.MainWindow != null ? application.MainWindow.Title : "RemoteOnAir", MessageBoxButton.OK, MessageBoxImage.Hand);
             }
         }
     }
