@@ -197,9 +197,8 @@ namespace ZendeTia
             if (_requestsLst == null || _requestsLst.Contains(request))
                 return false;
 
-            // This locks the instance, while the other request methods and the update thread lock
-            // the list itself, so this add is not serialised with them.
-            lock (this)
+            // Locks the list itself, like the other request methods and the update thread.
+            lock (_requestsLst)
             {
                 _requestsLst.Add(request);
             }
@@ -236,9 +235,10 @@ namespace ZendeTia
         // ----------------------------------------------------------------
         public void ClearRequestedStates()
         {
-            // Clears without taking the list lock, unlike the other request operations.
+            // Clears under the list lock, like the other request operations.
             if (_requestsLst != null)
-                 _requestsLst.Clear();
+                lock (_requestsLst)
+                    _requestsLst.Clear();
         }
         // ----------------------------------------------------------------
         public bool Initialize(CaptureInfo captureInfo)
@@ -536,11 +536,12 @@ namespace ZendeTia
 			}
 
 			ConnectionStatus = enum_ConnectionStatus.Error;
-			if (OnFromCaptureError != null)
-				_dispatcher.BeginInvoke(OnFromCaptureError, new object[] { ErrorStateStr, errorCode, resultCode });
+			OnFromCaptureErrorHandler errorHandler = OnFromCaptureError;
+			if (errorHandler != null)
+				_dispatcher.BeginInvoke(DispatcherPriority.Normal, new SendOrPostCallback(delegate { errorHandler(ErrorStateStr, errorCode, resultCode); }), null);
 
 			if (OnFromCaptureCmd != null)
-				_dispatcher.Invoke(OnFromCaptureCmd, new object[] { s_stopCmd });
+				_dispatcher.BeginInvoke(OnFromCaptureCmd, new object[] { s_stopCmd });
         }
         #endregion
 
@@ -581,9 +582,8 @@ namespace ZendeTia
                         {
                             SLMSErrorCode errorCode = default(SLMSErrorCode);
                             int resultCode = 0;
-                            // The running index i is passed in the message-type position, so each
-                            // request in a round carries a different value starting at 0.
-                            _msQueue.SendMessage(ref errorCode, ref resultCode, i++, 0, 0, host, _captureInfo.CaptureQueueName, _captureInfo.SubjectQuery, request);
+                            // Each request in a round is sent with message type QUERY.
+                            _msQueue.SendMessage(ref errorCode, ref resultCode, (int)SLMSMessageType.SLMSMT_QUERY, 0, 0, host, _captureInfo.CaptureQueueName, _captureInfo.SubjectQuery, request);
 
                             m_lastErrorCode = errorCode;
                             _lastResultCode = resultCode;
