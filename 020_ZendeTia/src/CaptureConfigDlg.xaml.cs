@@ -154,6 +154,10 @@ namespace ZendeTia
 
         private void OnBtnCancelClick(object sender, RoutedEventArgs e)
         {
+            // restore previous values
+            _captureInfo.Alias = _prevAlias;
+            _captureInfo.HostName = _prevHost;
+            _captureInfo.CaptureName = _prevCaptureNum;
             Close();
         }        
 
