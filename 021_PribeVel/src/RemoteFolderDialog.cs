@@ -40,7 +40,7 @@ namespace PribeVel
             if (_folderMgr != null && !string.IsNullOrEmpty(_host))
             {
                 _folderMgr.GetFoldersList(_host, @"", ref foldersList);
-                string[] folders = foldersList.Split(new char[] { '|' });
+                string[] folders = foldersList == null ? new string[0] : foldersList.Split(new char[] { '|' });
                 foreach (string folder in folders)
                 {
                     TreeViewItem item = new TreeViewItem();
