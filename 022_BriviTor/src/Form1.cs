@@ -976,7 +976,7 @@ namespace BriviTor
                     // Templates come from the current database's CSV folder when it exists,
                     // otherwise from the executable's folder. The two append scripts are copied
                     // along with them.
-                    string p = Path.Combine(Path.GetDirectoryName(dbfile), "CSV");
+                    string p = String.IsNullOrEmpty(dbfile) ? "" : Path.Combine(Path.GetDirectoryName(dbfile), "CSV");
                     if (!Directory.Exists(p))
                         p = Path.GetDirectoryName(Application.ExecutablePath);
                     foreach (String fl in Directory.GetFiles(p, "*.csv"))
@@ -1354,9 +1354,9 @@ namespace BriviTor
                             while (max-- > 0);
                             if (again) throw new IOException("Can't delete old file.");
                             File.Move(path + ".$$$", path);
-                            // _dbf still holds the database path from before this call. Callers
-                            // assign dbfile only after SaveDB returns true.
-                            _olddbf = _dbf;
+                            // The file just written holds the current GameEvent rows, so the next
+                            // save copies them from it.
+                            _olddbf = path;
 
                             SLLocalMachineKey kl = new SLLocalMachineKeyClass();
                             kl.Create("HockeyDataBase");
@@ -1571,6 +1571,8 @@ namespace BriviTor
                     if (res == DialogResult.Yes)
                     {
                         saveToolStripMenuItem_Click(saveToolStripMenuItem, null);
+                        if (this.Changed)
+                            e.Cancel = true;
                     }
                     else if (res != DialogResult.No)
                     {
@@ -1786,7 +1788,8 @@ namespace BriviTor
         private void dgvGameInfo_CellMouseDoubleClick(object sender, DataGridViewCellMouseEventArgs e)
         {
             DataGridView dgv = (DataGridView)sender;
-            if (dgv.Columns[e.ColumnIndex].Tag != null 
+            if (e.ColumnIndex >= 0 && e.ColumnIndex < dgv.ColumnCount
+                && dgv.Columns[e.ColumnIndex].Tag != null 
                 && dgv.Columns[e.ColumnIndex].Tag.GetType().Equals(typeof(TypeOfColumn))
                 && ((TypeOfColumn)dgv.Columns[e.ColumnIndex].Tag).CsvType == "p"
                 && e.RowIndex >= 0 && e.RowIndex < dgv.RowCount && (ofp.ShowDialog(this) == DialogResult.OK))
@@ -1920,7 +1923,7 @@ namespace BriviTor
                         }
                         catch
                         {
-                            ReadCSV(Path.Combine(Path.GetDirectoryName(dbfile), "CSV\\GameEvent.csv"), dgvGameEvent);
+                            ReadCSV(Path.Combine(Path.GetDirectoryName(fileDB), "CSV\\GameEvent.csv"), dgvGameEvent);
                         }
 
                         cmd.CommandText = "SELECT Key, Value FROM GameInfo ORDER BY id";
@@ -2105,7 +2108,9 @@ namespace BriviTor
             ImportOrad ior = new ImportOrad("", dbfile, Settings.Default.PathToLog, dgvSTeamInfo, dgvSTeamPlayers);
             if (ior.ShowDialog(this) == DialogResult.OK)
             {
-                string path = ior.PathToPhoto;
+                string path = ior.PathToTeamFolder;
+                if (!Directory.Exists(path))
+                    Directory.CreateDirectory(path);
                 WriteCSV(Path.Combine(path, "TeamInfo.csv"), dgvSTeamInfo);
                 WriteCSV(Path.Combine(path, "TeamPlayers.csv"), dgvSTeamPlayers);
                 Changed = true;
@@ -2408,7 +2413,23 @@ namespace BriviTor
                     }
                 }
                 if (File.Exists(FibaLogFile))
-                    new Action(this.FIBAScope).BeginInvoke(null, null);
+                    new Action(() =>
+                    {
+                        try
+                        {
+                            this.FIBAScope();
+                        }
+                        catch (Exception ex)
+                        {
+                            Stoped = true;
+                            this.BeginInvoke((Action)(() =>
+                            {
+                                DoCircle = toolStripButton3.Checked = false;
+                                SetLed(0);
+                                MessageBox.Show(this, ex.Message, this.Text, MessageBoxButtons.OK, MessageBoxIcon.Error);
+                            }));
+                        }
+                    }).BeginInvoke(null, null);
             }
         }
 

@@ -264,6 +264,11 @@ namespace BriviTor.Tests
                 TestEnv.Call(f, "saveAsToolStripMenuItem_Click", null, EventArgs.Empty);
             Assert.Equal("Cup", Scalar(copy, "SELECT Value FROM GameInfo WHERE Key = 'Tournament'"));
             Assert.Equal(copy, TestEnv.Get<string>(f, "dbfile"));
+
+            // The next save keeps the copy's own GameEvent rows.
+            Scalar(copy, "INSERT INTO GameEvent (ID, Period, Type, Player1, Player2) VALUES (1, 2, 1, 0, '1_0')");
+            TestEnv.Call(f, "saveToolStripMenuItem_Click", null, EventArgs.Empty);
+            Assert.Equal(1L, Scalar(copy, "SELECT count(*) FROM GameEvent"));
             TestEnv.Close(f);
         }
 
