@@ -68,6 +68,7 @@ namespace SLStreamCapture {
                 return;
             }
 
+            m_timer.Stop();
             SLGGraph createdGraph;
             // If the graph cannot be created, the user is asked whether to go on. No stops the
             // run; Yes skips this file.
@@ -80,6 +81,7 @@ namespace SLStreamCapture {
                 }
                 progressBar.Value = m_progressIndex;
                 m_progressIndex++;
+                m_timer.Start();
                 return;
             }
             
@@ -99,6 +101,7 @@ namespace SLStreamCapture {
 
             progressBar.Value = m_progressIndex;
             m_progressIndex++;
+            m_timer.Start();
         }
 
         private void AddGraphProgressForm_Load(object sender, EventArgs e) {
@@ -127,6 +130,11 @@ namespace SLStreamCapture {
             m_timer.Stop();
             this.DialogResult = DialogResult.Cancel;
             this.Close();
+        }
+
+        protected override void OnFormClosed(FormClosedEventArgs e) {
+            m_timer.Stop();
+            base.OnFormClosed(e);
         }
 
         protected override void Dispose(bool disposing) {
