@@ -124,6 +124,7 @@ namespace SLStreamCapture
 				// selection.
 				if (this.InputProgram != null && this.InputProgram.Index == selectedProg.Index)
 				{
+					this.ProgramIndex = selectedProg.Index;
 					enumer = this.InputProgram.GetStreamsEnumerator();
 				}
 				else
