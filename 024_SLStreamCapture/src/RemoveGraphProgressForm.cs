@@ -87,6 +87,7 @@ namespace SLStreamCapture {
 
             m_timer.Tick += new EventHandler(onTimer);
             m_timer.Interval = 1500;
+            this.FormClosed += delegate { m_timer.Stop(); };
             m_timer.Start();
         }
 
@@ -99,6 +100,9 @@ namespace SLStreamCapture {
         protected override void Dispose(bool disposing) {
             if (disposing && (components != null)) {
                 components.Dispose();
+            }
+            if (disposing) {
+                m_timer.Dispose();
             }
             base.Dispose(disposing);
         }
