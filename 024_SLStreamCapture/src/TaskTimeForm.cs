@@ -842,6 +842,7 @@ namespace SLStreamCapture
                         {
                             MessageBox.Show (Resources.Err_StartTimeGreater, Text,
                                              MessageBoxButtons.OK, MessageBoxIcon.Exclamation);
+                            return false;
                         }
 
                         _dayOfWeeks.Add (DayOfWeek.Monday);
@@ -856,6 +857,7 @@ namespace SLStreamCapture
                         {
                             MessageBox.Show (Resources.Err_StartTimeGreater, Text,
                                              MessageBoxButtons.OK, MessageBoxIcon.Exclamation);
+                            return false;
                         }
 
                         _dayOfWeeks.Add (DayOfWeek.Tuesday);
@@ -870,6 +872,7 @@ namespace SLStreamCapture
                         {
                             MessageBox.Show (Resources.Err_StartTimeGreater, Text,
                                              MessageBoxButtons.OK, MessageBoxIcon.Exclamation);
+                            return false;
                         }
 
                         _dayOfWeeks.Add (DayOfWeek.Wednesday);
@@ -884,6 +887,7 @@ namespace SLStreamCapture
                         {
                             MessageBox.Show (Resources.Err_StartTimeGreater, Text,
                                              MessageBoxButtons.OK, MessageBoxIcon.Exclamation);
+                            return false;
                         }
 
                         _dayOfWeeks.Add (DayOfWeek.Thursday);
@@ -898,6 +902,7 @@ namespace SLStreamCapture
                         {
                             MessageBox.Show (Resources.Err_StartTimeGreater, Text,
                                              MessageBoxButtons.OK, MessageBoxIcon.Exclamation);
+                            return false;
                         }
 
                         _dayOfWeeks.Add (DayOfWeek.Friday);
@@ -912,6 +917,7 @@ namespace SLStreamCapture
                         {
                             MessageBox.Show (Resources.Err_StartTimeGreater, Text,
                                              MessageBoxButtons.OK, MessageBoxIcon.Exclamation);
+                            return false;
                         }
 
                         _dayOfWeeks.Add (DayOfWeek.Saturday);
@@ -926,6 +932,7 @@ namespace SLStreamCapture
                         {
                             MessageBox.Show (Resources.Err_StartTimeGreater, Text,
                                              MessageBoxButtons.OK, MessageBoxIcon.Exclamation);
+                            return false;
                         }
 
                         _dayOfWeeks.Add (DayOfWeek.Sunday);
