@@ -68,7 +68,7 @@ namespace TeamInfoPluginNS
           dlg.FileName = XamlFile.Replace(System.IO.Path.AltDirectorySeparatorChar, System.IO.Path.DirectorySeparatorChar);
           // GetFullPath turns a relative stored path into an absolute folder, taken relative to
           // the current directory.
-          dlg.InitialDirectory = System.IO.Path.GetFullPath(System.IO.Path.GetDirectoryName(XamlFile));
+          dlg.InitialDirectory = System.IO.Path.GetDirectoryName(System.IO.Path.GetFullPath(XamlFile));
         }
 
         if (dlg.ShowDialog() == true)
