@@ -503,9 +503,9 @@ namespace TeamInfoPluginNS
         }
         protected override unsafe void AnimationThread(int threadNum)
         {            
-            // The copy rectangle leaves out the last row. The stride is width times bytes per
+            // The copy rectangle covers the whole frame. The stride is width times bytes per
             // pixel, and the destination size given is the full frame.
-            Int32Rect rect = new Int32Rect(0, 0, (int)m_width, (int)m_height - 1);
+            Int32Rect rect = new Int32Rect(0, 0, (int)m_width, (int)m_height);
             uint frameSize = m_width * m_height * m_bpps;            
             TeamInfoWindow.TitleWindowStoryboardTypes sbType;
             byte[] buffer;
