@@ -882,9 +882,9 @@ namespace TeamMembersPluginNS
         /// </summary>
         protected override unsafe void AnimationThread(int threadNum)
         {
-            // The copy rectangle is one row shorter than the frame, so the last row of the buffer
-            // is not rewritten by CopyPixels.
-            Int32Rect rect = new Int32Rect(0, 0, (int)m_width, (int)m_height - 1);
+            // The copy rectangle covers the whole frame, so every row of the buffer is
+            // rewritten by CopyPixels.
+            Int32Rect rect = new Int32Rect(0, 0, (int)m_width, (int)m_height);
             uint uiSize = m_width * m_height * m_bpps;
 
             TeamMembersWindow.TitleWindowStoryboardTypes sbType;
