@@ -600,9 +600,9 @@ namespace PlayerShotsPlugin
 
                 fixed (byte* ptr = nextBuffer)
                 {
-                    // One row fewer than the height is copied. The buffer size and stride assume
-                    // _bpps bytes per pixel.
-                    m_renderTargerBMPs[threadNum].CopyPixels(new Int32Rect(0, 0, (int)_width, (int)_height - 1),
+                    // The whole frame is copied. The buffer size and stride assume _bpps bytes per
+                    // pixel.
+                    m_renderTargerBMPs[threadNum].CopyPixels(new Int32Rect(0, 0, (int)_width, (int)_height),
                         new IntPtr(ptr),
                         (int)(_width * _height * _bpps), (int)(_width * _bpps));
                 }

@@ -752,9 +752,8 @@ namespace FiveInfoPluginNS
 
         protected override void AnimationThread(int threadNum)
         {
-            // Copies one row less than the full height. The buffer size, however, is worked out
-            // for the full height.
-            Int32Rect bitmapSrcRect = new Int32Rect(0, 0, (int)m_width, (int)m_height - 1);
+            // Copies the full height, for which the buffer size is worked out.
+            Int32Rect bitmapSrcRect = new Int32Rect(0, 0, (int)m_width, (int)m_height);
             uint bufferSize = m_width * m_height * m_bpps;
 
             byte[] buffer;

@@ -265,7 +265,7 @@ namespace PlayerInfoPluginNS
 
         unsafe protected override void AnimationThread(int threadNum)
         {
-            Int32Rect destRect = new Int32Rect(0, 0, (int)m_width, (int)m_height - 1);
+            Int32Rect destRect = new Int32Rect(0, 0, (int)m_width, (int)m_height);
             uint bufferSize = m_width * m_height * m_bpps;
 
             byte[] buffer;

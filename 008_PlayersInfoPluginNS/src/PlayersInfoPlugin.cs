@@ -691,9 +691,8 @@ namespace PlayersInfoPluginNS
         /// </summary>
         protected override unsafe void AnimationThread(int threadNum)
         {
-            // The copied height is one row less than the bitmap, while the buffer size and stride
-            // use the full width and height.
-            Int32Rect fullRect = new Int32Rect(0, 0, (int)m_width, (int)m_height - 1);
+            // The copied rectangle, the buffer size and the stride use the full width and height.
+            Int32Rect fullRect = new Int32Rect(0, 0, (int)m_width, (int)m_height);
             uint bufferSize = m_width * m_height * m_bpps;
             byte[] buffer;
 

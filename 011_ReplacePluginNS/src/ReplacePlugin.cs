@@ -844,9 +844,8 @@ namespace ReplacePluginNS
 
         protected unsafe override void AnimationThread(int threadNum)
         {
-			// The copy rectangle covers one row less than the full height, while the size and
-			// stride are computed for the full frame.
-			System.Windows.Int32Rect rect = new System.Windows.Int32Rect(0, 0, (int)m_width, (int)m_height - 1);
+			// The copy rectangle, the size and the stride cover the full frame.
+			System.Windows.Int32Rect rect = new System.Windows.Int32Rect(0, 0, (int)m_width, (int)m_height);
 			uint size = m_width * m_height * m_bpps;
 			
 			// Get current frame

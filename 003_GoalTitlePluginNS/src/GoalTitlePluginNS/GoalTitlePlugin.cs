@@ -1587,7 +1587,7 @@ namespace GoalTitlePluginNS
                 m_renderTargerBMPs[threadNum].Render(m_titleWndCtrls[threadNum]);
                 fixed (byte* pBuffer = buffer)
                 {
-                    m_renderTargerBMPs[threadNum].CopyPixels(new Int32Rect(0, 0, (int)_width, (int)_height - 1), (IntPtr)pBuffer, (int)(_width * _height * _bpps), (int)(_width * _bpps));
+                    m_renderTargerBMPs[threadNum].CopyPixels(new Int32Rect(0, 0, (int)_width, (int)_height), (IntPtr)pBuffer, (int)(_width * _height * _bpps), (int)(_width * _bpps));
                 }
                 m_regionFifo.AddReadyBuffer(buffer, globalShot);
 

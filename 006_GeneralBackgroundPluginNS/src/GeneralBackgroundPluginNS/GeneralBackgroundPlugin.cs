@@ -567,9 +567,8 @@ namespace GeneralBackgroundPluginNS
         /// </summary>
         private unsafe void AnimationThread(int threadNum)
         {
-            // The copy rectangle is one row shorter than the bitmap, so the last row of each
-            // buffer is never written here.
-            Int32Rect InvalidateRect = new Int32Rect(0, 0, (int)m_width, (int)(m_height - 1));
+            // The copy rectangle covers the whole bitmap, so every row of each buffer is written.
+            Int32Rect InvalidateRect = new Int32Rect(0, 0, (int)m_width, (int)m_height);
             // This is the byte size of one frame. At 720x576 with 4 bytes per pixel it is
             // 1,658,880. The stride is width * 4.
             uint bufferSize = m_width * m_height * m_bpps;
