@@ -165,7 +165,7 @@ namespace TeamMembersPluginNS
         {
             if (_appearanceSB != null)
             {
-                _appearanceSB.Begin(mainCanvas);
+                _appearanceSB.Begin(mainCanvas, true);
             }
         }
 

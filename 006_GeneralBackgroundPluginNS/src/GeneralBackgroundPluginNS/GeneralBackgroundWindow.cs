@@ -100,7 +100,7 @@ namespace GeneralBackgroundPluginNS
 		{
 			if (m_storyboards[0] != null)
 			{
-				m_storyboards[0].Begin(mainCanvas);
+				m_storyboards[0].Begin(mainCanvas, true);
 			}
 		}
 
@@ -108,7 +108,7 @@ namespace GeneralBackgroundPluginNS
 		{
 			if (m_storyboards[0] != null)
 			{
-				m_storyboards[0].Stop();
+				m_storyboards[0].Stop(mainCanvas);
 			}
 		}
 
