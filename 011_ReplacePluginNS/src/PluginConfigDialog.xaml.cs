@@ -90,9 +90,8 @@ namespace ReplacePluginNS
           // Forward slashes are turned into the platform separator so the file dialog accepts the
           // stored path.
           dlg.FileName = XamlFile.Replace(System.IO.Path.AltDirectorySeparatorChar, System.IO.Path.DirectorySeparatorChar);
-          // A relative path is resolved against the current directory; a path with no directory
-          // part throws here and is reported by the outer handler.
-          dlg.InitialDirectory = System.IO.Path.GetFullPath(System.IO.Path.GetDirectoryName(XamlFile));
+          // A relative path is resolved against the current directory.
+          dlg.InitialDirectory = System.IO.Path.GetDirectoryName(System.IO.Path.GetFullPath(XamlFile));
         }
 
         if (dlg.ShowDialog() == true)
@@ -153,10 +152,9 @@ namespace ReplacePluginNS
 
         if (!string.IsNullOrEmpty(ReplaceFile))
         {
-          // Same path handling as for the XAML file; an unusable stored path is reported and no
-          // dialog opens.
+          // Same path handling as for the XAML file.
           dlg.FileName = ReplaceFile.Replace(System.IO.Path.AltDirectorySeparatorChar, System.IO.Path.DirectorySeparatorChar);
-          dlg.InitialDirectory = System.IO.Path.GetFullPath(System.IO.Path.GetDirectoryName(ReplaceFile));
+          dlg.InitialDirectory = System.IO.Path.GetDirectoryName(System.IO.Path.GetFullPath(ReplaceFile));
         }
 
         if (dlg.ShowDialog() == true)

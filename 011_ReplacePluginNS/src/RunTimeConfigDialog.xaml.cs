@@ -17,6 +17,7 @@ namespace ReplacePluginNS
       DependencyProperty.Register("ShowOnStart", typeof(bool), typeof(RunTimeConfigDialog), new PropertyMetadata(false));
 
     private TablesManager _tableManager;
+    private string _originalTeamName = null;
     public bool UseDataObject
     {
       get { return (bool)GetValue(UseDataObjectProperty); }
@@ -57,6 +58,10 @@ namespace ReplacePluginNS
       _replaceDict = replaceDict;
       _replaceFullDict = replaceFullDict;
       _tableManager = tableManager;
+      if (_tableManager != null)
+      {
+        _originalTeamName = _tableManager.TeamName;
+      }
       _number = playerNumber;
       _designUserDict = designUserDict;
 
@@ -87,6 +92,10 @@ namespace ReplacePluginNS
 
     private void btnCancel_Click(object sender, RoutedEventArgs e)
     {
+      if (_tableManager != null)
+      {
+        _tableManager.TeamName = _originalTeamName;
+      }
       DialogResult = false;
       this.Close();
     }
