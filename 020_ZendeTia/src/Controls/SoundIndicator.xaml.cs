@@ -765,10 +765,9 @@ namespace ZendeTia.Controls
             SubOpacity = Source_SI.SubOpacity;
             MainOpacity = Source_SI.MainOpacity;
 
-            // NaN keeps the source chunk opacities. The grids are not rebuilt here, so they keep
-            // the chunks they were built with.
+            // NaN keeps the source chunk opacities. The grids are rebuilt with the new chunks.
             BarChunksList = new BarChunkDefinitions(Source_SI.BarChunksList, Double.NaN);
-            SI_Repaint();
+            UpdateBarGrids(true);
 
         }
 
