@@ -440,8 +440,8 @@ namespace FDMixer
 
       nsi.sFullName = RowToUpdate.ToolTip.ToString();
       FileInfo CurrentFileInfo = new FileInfo(nsi.sFullName);
-      // Drops the extension by cutting at the last dot.
-      nsi.sFileName = CurrentFileInfo.Name.Substring(0, CurrentFileInfo.Name.LastIndexOf('.'));
+      // Drops the extension; a name without one is kept whole.
+      nsi.sFileName = Path.GetFileNameWithoutExtension(CurrentFileInfo.Name);
 
       TransString[] FileString = null;
 
@@ -701,7 +701,7 @@ namespace FDMixer
           // A null fi only ensures the column layout and adds no row.
           if (fi == null) return null;
 
-          row = cg.InsertLine(new TransString[] { fi.Name.Substring(0, fi.Name.LastIndexOf('.')) }, index);
+          row = cg.InsertLine(new TransString[] { Path.GetFileNameWithoutExtension(fi.Name) }, index);
 
           row.ContextMenu = tvi_ContextMenu;
           row.actMouseLeftButtonDown = cg_CollectionItem_MouseLeftButtonDown;
@@ -838,7 +838,7 @@ namespace FDMixer
         p.Source = SourceType.File;
         p.ButtonEnabled = true;
         string shortName = new FileInfo(Name).Name;
-        p.Name = shortName.Remove(shortName.LastIndexOf('.'));
+        p.Name = Path.GetFileNameWithoutExtension(shortName);
       }
       catch (Exception ex) { Trace(DbgT.Exception, "NEW EXCEPTION:" + ex.Message); }
       finally { FuncTrace(false); }
