@@ -34,7 +34,7 @@ namespace FDMixer
         /// </summary>
         private void b_BChainCount_PreviewKeyDown(object sender, KeyEventArgs e)
         {
-            if ((e.Key >= Key.D0 && e.Key <= Key.D9) ||
+            if ((e.Key >= Key.D0 && e.Key <= Key.D9 && (Keyboard.Modifiers & ModifierKeys.Shift) == 0) ||
                 (e.Key >= Key.NumPad0 && e.Key <= Key.NumPad9))
             {
                 e.Handled = false;

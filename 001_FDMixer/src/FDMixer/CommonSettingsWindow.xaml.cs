@@ -29,9 +29,9 @@ namespace FDMixer
 
         private void tb_DelayShots_PreviewKeyDown(object sender, KeyEventArgs e)
         {
-            // Only the top-row digit keys get through; numpad digits are blocked as well. The
-            // editing and navigation keys are re-allowed on the next line.
-            if ((e.Key < Key.D0) || (e.Key > Key.D9))
+            // Only the unshifted top-row digit keys get through; numpad digits are blocked as well.
+            // The editing and navigation keys are re-allowed on the next line.
+            if ((e.Key < Key.D0) || (e.Key > Key.D9) || (Keyboard.Modifiers & ModifierKeys.Shift) != 0)
                 e.Handled = true;
             if ((e.Key == Key.Back) || (e.Key == Key.Delete) || (e.Key == Key.Tab) || (e.Key == Key.Return) || (e.Key == Key.Escape))
                 e.Handled = false;

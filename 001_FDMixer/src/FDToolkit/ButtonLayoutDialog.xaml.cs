@@ -41,7 +41,7 @@ namespace FDToolkit
         private void b_BChainCount_PreviewKeyDown(object sender, KeyEventArgs e)
         {
             // Digits pass; the check below also lets editing and navigation keys through.
-            if ((e.Key >= Key.D0 && e.Key <= Key.D9) ||
+            if ((e.Key >= Key.D0 && e.Key <= Key.D9 && (Keyboard.Modifiers & ModifierKeys.Shift) == 0) ||
                 (e.Key >= Key.NumPad0 && e.Key <= Key.NumPad9))
                 e.Handled = false;
             else
