@@ -653,6 +653,11 @@ namespace TellaNex
                         catch (Exception ex)
                         {
                             Trace.WriteLine(string.Format("TellaNex::OnStart::initThread exception: {0}", ex.Message));
+                            if (serviceHost != null)
+                            {
+                                serviceHost.Abort();
+                            }
+                            Stop();
                         }
                         return;
                     };
@@ -667,6 +672,7 @@ namespace TellaNex
             catch (Exception ex)
             {
                 Trace.WriteLine(string.Format("TellaNex::OnStart exception: {0}", ex.Message));
+                throw;
             }
         }
 
@@ -674,7 +680,17 @@ namespace TellaNex
         {
             try
             {
-                serviceHost.Close();
+                if (serviceHost != null)
+                {
+                    try
+                    {
+                        serviceHost.Close();
+                    }
+                    catch
+                    {
+                        serviceHost.Abort();
+                    }
+                }
                 serviceHost = null;
 
                 if (remover != null)
