@@ -381,8 +381,9 @@ namespace FDMixer
             // it has been measured.
             if (b_Mute.ActualHeight > 0)
             {
-                b_Mute.Height = b_Mute.ActualHeight + 1;
-                b_Mute.Height = b_Mute.ActualHeight - 1;
+                double h = b_Mute.ActualHeight;
+                b_Mute.Height = h + 1;
+                b_Mute.Height = h;
             }
             sld_Volume.Value = bprop.VolumeDb != double.NegativeInfinity ? bprop.VolumeDb : sld_Volume.Minimum;
 
@@ -697,10 +698,10 @@ namespace FDMixer
                 dt_CloseToolTip.Start();
                 return;
             }
-            // Escape without modifiers clears the box text; the keys recorded by InquireKeyboard
-            // are not cleared here.
+            // Escape without modifiers clears the box text and the keys recorded by InquireKeyboard.
             if (HotKey.sKeys == "Escape" && HotKey.ModKeys == 0)
             {
+                HotKey.HotKeys.Clear();
                 tb.Text = "";
                 tt.IsOpen = false;
                 return;
