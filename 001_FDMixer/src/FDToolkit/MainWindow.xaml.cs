@@ -197,14 +197,14 @@ namespace FDToolkit
                 Stack = " [" + Stack + "]";
 
             // Null arguments are replaced in the caller's array so String.Format shows "Null" for
-            // them. Text itself is a format string, so literal braces in it must be doubled.
+            // them. Text is a format string only when arguments are given.
             for (int i = 0; i < list.Length; i++)
             {
                 if (list[i] == null)
                     list[i] = "Null";
             }
 
-            s = s + String.Format(Text, list) + Stack;
+            s = s + (list.Length > 0 ? String.Format(Text, list) : Text) + Stack;
 
             DefTrace.WriteLine("<FDMixer>" + s);
 
