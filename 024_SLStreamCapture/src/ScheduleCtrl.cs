@@ -248,12 +248,12 @@ namespace SLStreamCapture
                 enumGraph.Reset();
                 while (enumGraph.MoveNext())
                 {
-                    // Name.Contains is a case-sensitive substring test, so a name holding
-                    // GraphName anywhere matches, not only as a prefix.
+                    // Name.Contains is a case-sensitive substring test of GraphName plus
+                    // SpecSymbol, as the sub-graphs are named.
                     SLGGraph currGraph = enumGraph.Current as SLGGraph;
                     if (currGraph != null
                         && currGraph != objGraph
-                        && currGraph.Name.Contains(m_graphName))
+                        && currGraph.Name.Contains(m_graphName + GraphOperationHelper.SpecSymbol))
                     {
                         addGraphIntoSchedule(currGraph, m_graphName);
                     }
@@ -366,7 +366,7 @@ namespace SLStreamCapture
                             // the case-sensitive Contains test.
                             if (currGraph != null
                                 && currGraph != objGraph
-                                && currGraph.Name.Contains(m_graphName)
+                                && currGraph.Name.Contains(m_graphName + GraphOperationHelper.SpecSymbol)
                                 && String.Compare(currGraph.Name, taskName, true) == 0)
                             {
                                 currGraph.UpdateLog();
@@ -503,7 +503,7 @@ namespace SLStreamCapture
                         SLGGraph currGraph = enumGraph.Current as SLGGraph;
                         if (currGraph != null
                             && currGraph != objGraph
-                            && currGraph.Name.Contains(m_graphName))
+                            && currGraph.Name.Contains(m_graphName + GraphOperationHelper.SpecSymbol))
                         {
                             addGraphIntoSchedule(currGraph, m_graphName);
                             // Overwritten for each matching graph, so Editable reflects only the
