@@ -195,7 +195,7 @@ namespace SLTMPlaybackLib
             foreach (SLTMVPVideoLineType l in Enum.GetValues(typeof(SLTMVPVideoLineType)))
             {
                 object[] args = { Name(l), null, 0 };
-                read.Invoke(pPropBag, args);
+                try { read.Invoke(pPropBag, args); } catch (TargetInvocationException) { continue; }
                 if (args[1] != null)
                     _enables[l] = Convert.ToInt32(args[1]);
             }

@@ -31,7 +31,7 @@ namespace FDMixer
             {
                 if (ca.ParamName == propName)
                 {
-                    // A stored null leaves ptrVar null, the same result as an unknown name.
+                    // A stored null leaves ptrVar null; an unknown name fails with E_INVALIDARG.
                     if (ca.ParamVal == null)
                         return;
                     // Values that parse as an invariant-culture integer go back as an int, so "15"
@@ -45,7 +45,7 @@ namespace FDMixer
                 }
             }
 
-            return;
+            throw new COMException("Property not found: " + propName, unchecked((int)0x80070057));
         }
 
         /// <summary>
