@@ -24,7 +24,8 @@ namespace SLStreamCapture.Tests
         [Fact]
         public void StartIsRefusedOnAnUnregisteredComputer()
         {
-            // as Program.Main
+            // as Program.Main, on a machine whose installation made the settings folder
+            System.IO.Directory.CreateDirectory(new SLRegServiceLib.SLDefaultDirectoriesClass().GetSettingsDirectory());
             WindowsFormsSynchronizationContext.AutoInstall = false;
             MainForm form = new MainForm();
             MainForm.This = form;
