@@ -37,7 +37,7 @@ namespace SubCOMClass
             RegCount = count;
         }
 
-        private void ReleaseNames() { unsafe { if (pNames != null) { Module1.free(pNames); pNames = null; } } }
+        private void ReleaseNames() { unsafe { if (pNames != null) { CoTaskMemory.free(pNames); pNames = null; } } }
 
         public string GetNextName()
         {
@@ -61,7 +61,7 @@ namespace SubCOMClass
         protected void Dispose(bool disposing)
         {
             // Nulling pNames makes a second Dispose do nothing.
-            if (disposing) { unsafe { if (pNames != null) { Module1.free(pNames); pNames = null; } } }
+            if (disposing) { unsafe { if (pNames != null) { CoTaskMemory.free(pNames); pNames = null; } } }
         }
 
         public void Dispose()
