@@ -501,13 +501,16 @@ namespace GoalTitlePluginNS
                 if (null != _sportAdditionTime)
                 {
                     _sportAdditionTime.IsAdditionTime(out bool bAdditionTime);
-                    if (true == bAdditionTime && _bPrevAdditionTime != bAdditionTime)
+                    lock (_storyboardsQueue)
                     {
-                        _storyboardsQueue.Enqueue(TitleWindowStoryboardTypes.AddTimeAppearance);
-                    }
-                    if (false == bAdditionTime && _bPrevAdditionTime != bAdditionTime)
-                    {
-                        _storyboardsQueue.Enqueue(TitleWindowStoryboardTypes.AddTimeDisappearance);
+                        if (true == bAdditionTime && _bPrevAdditionTime != bAdditionTime)
+                        {
+                            _storyboardsQueue.Enqueue(TitleWindowStoryboardTypes.AddTimeAppearance);
+                        }
+                        if (false == bAdditionTime && _bPrevAdditionTime != bAdditionTime)
+                        {
+                            _storyboardsQueue.Enqueue(TitleWindowStoryboardTypes.AddTimeDisappearance);
+                        }
                     }
                     _sportAdditionTime.GetAdditionTime(currTime, out _additionTime, out _maxAdditionTime);
                     _bPrevAdditionTime = bAdditionTime;
@@ -523,13 +526,16 @@ namespace GoalTitlePluginNS
                     _maxAdditionTime /= 60.0;
                     _sportTimeExt.GetTime(_addTimeInd, currTime, out _additionTime, out _, out _, out int nTimerVisible);
                     bool bAdditionTime = nTimerVisible != 0;
-                    if (true == bAdditionTime && _bPrevAdditionTime != bAdditionTime)
+                    lock (_storyboardsQueue)
                     {
-                        _storyboardsQueue.Enqueue(TitleWindowStoryboardTypes.AddTimeAppearance);
-                    }
-                    if (false == bAdditionTime && _bPrevAdditionTime != bAdditionTime)
-                    {
-                        _storyboardsQueue.Enqueue(TitleWindowStoryboardTypes.AddTimeDisappearance);
+                        if (true == bAdditionTime && _bPrevAdditionTime != bAdditionTime)
+                        {
+                            _storyboardsQueue.Enqueue(TitleWindowStoryboardTypes.AddTimeAppearance);
+                        }
+                        if (false == bAdditionTime && _bPrevAdditionTime != bAdditionTime)
+                        {
+                            _storyboardsQueue.Enqueue(TitleWindowStoryboardTypes.AddTimeDisappearance);
+                        }
                     }
                     _bPrevAdditionTime = bAdditionTime;
                     TimeSpan span = TimeSpan.FromMilliseconds(_additionTime * 1000);
@@ -591,25 +597,28 @@ namespace GoalTitlePluginNS
             if (null != _sportGoalkeeperUsage && !_bStopping)
             {
                 _sportGoalkeeperUsage.GetGoalkeeperUsage(out enumGoalkeeperUsage goalkeeperUsage);
-                if (goalkeeperUsage != _goalkeeperUsage)
+                lock (_storyboardsQueue)
                 {
-                    if (enumGoalkeeperUsage.Team1WithoutGoalkeeper == _goalkeeperUsage && !_storyboardsQueue.Contains(TitleWindowStoryboardTypes.Team1WithoutGoalkeeperDisappearance))
+                    if (goalkeeperUsage != _goalkeeperUsage)
                     {
-                        _storyboardsQueue.Enqueue(TitleWindowStoryboardTypes.Team1WithoutGoalkeeperDisappearance);
+                        if (enumGoalkeeperUsage.Team1WithoutGoalkeeper == _goalkeeperUsage && !_storyboardsQueue.Contains(TitleWindowStoryboardTypes.Team1WithoutGoalkeeperDisappearance))
+                        {
+                            _storyboardsQueue.Enqueue(TitleWindowStoryboardTypes.Team1WithoutGoalkeeperDisappearance);
+                        }
+                        if (enumGoalkeeperUsage.Team2WithoutGoalkeeper == _goalkeeperUsage && !_storyboardsQueue.Contains(TitleWindowStoryboardTypes.Team2WithoutGoalkeeperDisappearance))
+                        {
+                            _storyboardsQueue.Enqueue(TitleWindowStoryboardTypes.Team2WithoutGoalkeeperDisappearance);
+                        }
+                        if (enumGoalkeeperUsage.Team1WithoutGoalkeeper == goalkeeperUsage && !_storyboardsQueue.Contains(TitleWindowStoryboardTypes.Team1WithoutGoalkeeperAppearance))
+                        {
+                            _storyboardsQueue.Enqueue(TitleWindowStoryboardTypes.Team1WithoutGoalkeeperAppearance);
+                        }
+                        if (enumGoalkeeperUsage.Team2WithoutGoalkeeper == goalkeeperUsage && !_storyboardsQueue.Contains(TitleWindowStoryboardTypes.Team2WithoutGoalkeeperAppearance))
+                        {
+                            _storyboardsQueue.Enqueue(TitleWindowStoryboardTypes.Team2WithoutGoalkeeperAppearance);
+                        }
+                        _goalkeeperUsage = goalkeeperUsage;
                     }
-                    if (enumGoalkeeperUsage.Team2WithoutGoalkeeper == _goalkeeperUsage && !_storyboardsQueue.Contains(TitleWindowStoryboardTypes.Team2WithoutGoalkeeperDisappearance))
-                    {
-                        _storyboardsQueue.Enqueue(TitleWindowStoryboardTypes.Team2WithoutGoalkeeperDisappearance);
-                    }
-                    if (enumGoalkeeperUsage.Team1WithoutGoalkeeper == goalkeeperUsage && !_storyboardsQueue.Contains(TitleWindowStoryboardTypes.Team1WithoutGoalkeeperAppearance))
-                    {
-                        _storyboardsQueue.Enqueue(TitleWindowStoryboardTypes.Team1WithoutGoalkeeperAppearance);
-                    }
-                    if (enumGoalkeeperUsage.Team2WithoutGoalkeeper == goalkeeperUsage && !_storyboardsQueue.Contains(TitleWindowStoryboardTypes.Team2WithoutGoalkeeperAppearance))
-                    {
-                        _storyboardsQueue.Enqueue(TitleWindowStoryboardTypes.Team2WithoutGoalkeeperAppearance);
-                    }
-                    _goalkeeperUsage = goalkeeperUsage;
                 }
             }
         }
@@ -620,6 +629,7 @@ namespace GoalTitlePluginNS
         {
             if (null != _sportTimePenalty && !_bStopping)
             {
+                lock (_storyboardsQueue)
                 lock (_penLock)
                 {
                     PenaltiesInfo info;
@@ -1388,11 +1398,14 @@ namespace GoalTitlePluginNS
                 bool bScoreExist = string.IsNullOrEmpty(_titleWindowParams.Team1Goals);
                 _titleWindowParams.Team1Goals = newGoals4Team1.ToString();
                 _titleWindowParams.Team1GoalChangedShot = _globalShot;
-                if (!bScoreExist && !_storyboardsQueue.Contains(TitleWindowStoryboardTypes.Goal1Sb) &&
-                    newGoals4Team1 > currGoals4Team1 && !_bInGoalProcessing)
+                lock (_storyboardsQueue)
                 {
-                    _storyboardsQueue.Enqueue(TitleWindowStoryboardTypes.Goal1Sb);
-                    _bInGoalProcessing = true;
+                    if (!bScoreExist && !_storyboardsQueue.Contains(TitleWindowStoryboardTypes.Goal1Sb) &&
+                        newGoals4Team1 > currGoals4Team1 && !_bInGoalProcessing)
+                    {
+                        _storyboardsQueue.Enqueue(TitleWindowStoryboardTypes.Goal1Sb);
+                        _bInGoalProcessing = true;
+                    }
                 }
             }
 
@@ -1401,11 +1414,14 @@ namespace GoalTitlePluginNS
                 bool bScoreExist = string.IsNullOrEmpty(_titleWindowParams.Team2Goals);
                 _titleWindowParams.Team2Goals = newGoals4Team2.ToString();
                 _titleWindowParams.Team2GoalChangedShot = _globalShot;
-                if (!bScoreExist && !_storyboardsQueue.Contains(TitleWindowStoryboardTypes.Goal2Sb) &&
-                    newGoals4Team2 > currGoals4Team2 && !_bInGoalProcessing)
+                lock (_storyboardsQueue)
                 {
-                    _storyboardsQueue.Enqueue(TitleWindowStoryboardTypes.Goal2Sb);
-                    _bInGoalProcessing = true;
+                    if (!bScoreExist && !_storyboardsQueue.Contains(TitleWindowStoryboardTypes.Goal2Sb) &&
+                        newGoals4Team2 > currGoals4Team2 && !_bInGoalProcessing)
+                    {
+                        _storyboardsQueue.Enqueue(TitleWindowStoryboardTypes.Goal2Sb);
+                        _bInGoalProcessing = true;
+                    }
                 }
             }
         }
@@ -1493,13 +1509,16 @@ namespace GoalTitlePluginNS
                     return false;
                 }
 
-                if (enumUpdationType.Fouls == updationType)
+                lock (_storyboardsQueue4LP)
                 {
-                    _storyboardsQueue4LP.Enqueue(new QueuedStoryboard4LP(TitleWindowStoryboardTypes4LP.LastPlayerFouls, nTeamId, nButtonInd));
-                }
-                else if (enumUpdationType.Score == updationType)
-                {
-                    _storyboardsQueue4LP.Enqueue(new QueuedStoryboard4LP(TitleWindowStoryboardTypes4LP.LastPlayerScore, nTeamId, nButtonInd));
+                    if (enumUpdationType.Fouls == updationType)
+                    {
+                        _storyboardsQueue4LP.Enqueue(new QueuedStoryboard4LP(TitleWindowStoryboardTypes4LP.LastPlayerFouls, nTeamId, nButtonInd));
+                    }
+                    else if (enumUpdationType.Score == updationType)
+                    {
+                        _storyboardsQueue4LP.Enqueue(new QueuedStoryboard4LP(TitleWindowStoryboardTypes4LP.LastPlayerScore, nTeamId, nButtonInd));
+                    }
                 }
 
                 return true;
@@ -1561,8 +1580,14 @@ namespace GoalTitlePluginNS
 
             lock(_nextLock)
             {
-                NextFrameParams4LP(out sbType4LP, out frameNum4LP, out teamId4LP, out playerId4LP, out bUpdatePayerInfo);
-                NextFrameParams(out sbType, out frameNum);
+                lock (_storyboardsQueue4LP)
+                {
+                    NextFrameParams4LP(out sbType4LP, out frameNum4LP, out teamId4LP, out playerId4LP, out bUpdatePayerInfo);
+                }
+                lock (_storyboardsQueue)
+                {
+                    NextFrameParams(out sbType, out frameNum);
+                }
                 NextBuffer(out globalShot, out buffer);
             }
 
@@ -1739,7 +1764,10 @@ namespace GoalTitlePluginNS
 
         protected override void StopInternal()
         {
-            _storyboardsQueue.Enqueue(TitleWindowStoryboardTypes.DisappearanceSb);
+            lock (_storyboardsQueue)
+            {
+                _storyboardsQueue.Enqueue(TitleWindowStoryboardTypes.DisappearanceSb);
+            }
         }
 
         protected override void AbortInternal()
