@@ -390,7 +390,8 @@ namespace GeneralBackgroundPluginNS
             }
             catch (CommunicationObjectFaultedException)
             {
-                //lost connection.
+                // The update loop recreates the connection.
+                throw;
             }
             catch (CommunicationException)
             {
