@@ -108,10 +108,7 @@ namespace EvveVex
 		{
 			int left = 0, right = list.Count; while (left < right) {
 				int middle = (left + right) / 2;
-				// Despite the First name, the <= test moves past equal keys, so index ends one
-				// past the last match and the final check at list[left] only succeeds on an
-				// element that compares greater.
-				if (func(list[middle], item) <= 0)
+				if (func(list[middle], item) < 0)
 					left = middle + 1;
 				else right = middle;
 			}
@@ -137,10 +134,7 @@ namespace EvveVex
 		{
 			int left = 0, right = list.Count; while (left < right) {
 				int middle = (left + right) / 2;
-				// Despite the Last name, the < test stops at the first element not below the key,
-				// so index is the first such position and the check at list[left - 1] looks at the
-				// element before it.
-				if (func(list[middle], item) < 0)
+				if (func(list[middle], item) <= 0)
 					left = middle + 1;
 				else right = middle;
 			}

@@ -148,5 +148,16 @@ namespace EvveVex.Tests
             r.SetRange(5, 3);
             Assert.Equal(5, r.Val);
         }
+
+        [Fact]
+        public void KeySearchesFindTheFirstAndPastTheLastEqualKey()
+        {
+            var list = new System.Collections.Generic.List<int> { 1, 2, 2, 3 };
+            int index;
+            Assert.True(list.BinarySearchFirstKey(2, (t, m) => t.CompareTo(m), out index));
+            Assert.Equal(1, index);
+            Assert.True(list.BinarySearchLastKey(2, (t, m) => t.CompareTo(m), out index));
+            Assert.Equal(3, index);
+        }
     }
 }
