@@ -616,10 +616,10 @@ namespace SLStreamCapture
         {
             ListView view = sender as ListView;            
 
-            if (schedulesTabCtrl.TabPages.Count > 0 &&
-                schedulesTabCtrl.TabPages[0].Controls.Count > 0)
+            if (schedulesTabCtrl.SelectedTab != null &&
+                schedulesTabCtrl.SelectedTab.Controls.Count > 0)
             {
-                ScheduleCtrl ctrl = schedulesTabCtrl.TabPages[0].Controls[0] as ScheduleCtrl;
+                ScheduleCtrl ctrl = schedulesTabCtrl.SelectedTab.Controls[0] as ScheduleCtrl;
                 if (ctrl != null)
                 {
                     ctrl.updateLog();
